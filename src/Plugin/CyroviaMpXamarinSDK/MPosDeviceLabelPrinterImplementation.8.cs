@@ -1,0 +1,447 @@
+using System;
+using System.Text;
+using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions;
+using System.Threading.Tasks;
+using Windows.Graphics.Imaging;
+using Windows.Storage;
+using Windows.Storage.Streams;
+using System.Runtime.InteropServices.WindowsRuntime;
+using Windows.Foundation;
+
+namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
+{
+    internal partial class MPosDeviceLabelPrinterImplementation : MPosControllerLabelPrinter, MPosControllerDevices
+    {
+        public async Task<int> drawImageFile(string filePath, int brightness, int startPosX, int startPosY, int width, bool isCompress, bool isDithering)
+        {
+            int resultCode = 1000;
+
+            MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : START");
+
+            MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : filePath = " + filePath + ", brightness = " + brightness + ", startPosX = " + startPosX + ", startPosY = " + startPosY);
+
+            if (IsOpen == false)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : MPOS_FAIL_NO_OPEN");
+
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
+
+                return 1002;
+            }
+
+            Guid bitmapDecoderGuid;
+            // The extension test is a substring match on the upper-cased path, not a suffix check,
+            // so "photo.png.jpg" is decoded as JPEG. A path with no listed extension throws
+            // instead of returning a code.
+            if (filePath.ToUpper().Contains(".JPG"))
+            {
+                bitmapDecoderGuid = BitmapDecoder.JpegDecoderId;
+            }
+            else if (filePath.ToUpper().Contains(".JPEG"))
+            {
+                bitmapDecoderGuid = BitmapDecoder.JpegDecoderId;
+            }
+            else if (filePath.ToUpper().Contains(".GIF"))
+            {
+                bitmapDecoderGuid = BitmapDecoder.GifDecoderId;
+            }
+            else if (filePath.ToUpper().Contains(".PNG"))
+            {
+                bitmapDecoderGuid = BitmapDecoder.PngDecoderId;
+            }
+            else if (filePath.ToUpper().Contains(".BMP"))
+            {
+                bitmapDecoderGuid = BitmapDecoder.BmpDecoderId;
+            }
+            else
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : MPOS_FAIL_NOT_SUPPORTED_IMAGE_TYPE");
+
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
+
+                throw new Exception("NOT SUPPORTED IMAGE TYPE");
+            }
+
+            // Width is checked only after the image type, so an unsupported extension throws even
+            // when width is 0. Only zero is rejected here; negative widths reach the resize step.
+            if (width == 0)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : MPOS_FAIL_INVALID_PARAMETER");
+
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
+
+                return 1004;
+            }
+
+            try
+            {
+                uint[] resizedImageInfo = new uint[2];
+
+                StorageFile watermarkFile;
+                // App package and app data URIs must be opened through
+                // GetFileFromApplicationUriAsync. Any other string is treated as a file system
+                // path.
+                if (filePath.Contains("ms-appx:///") || filePath.Contains("ms-appdata:///") || filePath.Contains("ms-appx-web:///"))
+                {
+                    watermarkFile = await StorageFile.GetFileFromApplicationUriAsync(new Uri(filePath));
+                }
+                else
+                {
+                    watermarkFile = await StorageFile.GetFileFromPathAsync(filePath);
+                }
+
+                // Fills resizedImageInfo in place; it must be allocated with two slots before this
+                // call, because the command builders read it as width and height.
+                byte[] pixels =	await MPosImagePrintCommand.getResizedPixelData(watermarkFile, bitmapDecoderGuid, width, resizedImageInfo);
+
+                byte[] Results = null;
+
+                if (isCompress)
+                {
+                    // A brightness of zero or below is replaced with 50. The RLE path is used only
+                    // when isCompress is true, and the threshold strategy is fixed at 128.
+                    Results = MPosImagePrintCommand.getLabelRleCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],
+                        (UInt32)(brightness > 0 ? brightness : 50),
+                        isDithering, strategy_selfdefine: 128);
+                }
+                else
+                {
+                    Results = MPosImagePrintCommand.getLabelLDCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],
+                        (UInt32)(brightness > 0 ? brightness : 50),
+                        isDithering, strategy_selfdefine: 128);
+                }
+
+                // If no command bytes were built, nothing is sent and the method returns the
+                // starting 1000.
+                if (Results != null)
+                {
+                    // Every image command is terminated with CR LF before it is written to the
+                    // device.
+                    byte[] sendCmdData = MPosByteArrayHelper.concat(Results, Encoding.ASCII.GetBytes("\r\n"));
+
+                    // The write is limited to 3000 ms. A count of zero or less leaves the result
+                    // at 1000, and any positive count is reported as success (0), even if only
+                    // part of the data was sent.
+                    int writtenBytesCount2 = await _MPosConnection.writeAsync(DeviceID, sendCmdData, true, true, 3000);
+                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : written bytes = " + writtenBytesCount2);
+
+                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
+
+                    if (writtenBytesCount2 <= 0)
+                    {
+                        resultCode = 1000;
+                    }
+                    else
+                    {
+                        resultCode = 0;
+                    }
+                }
+
+                resizedImageInfo = null;
+            }
+            catch (Exception e)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : Exception Code = 0x" + e.HResult.ToString("X2"));
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : Exception = " + e.ToString());
+
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
+
+                // Only access-denied (0x80070005) and file-not-found (0x80070002) are rethrown to
+                // the caller. Every other failure is logged and swallowed, and the method then
+                // returns the 1000 set at the top.
+                if (e.HResult == unchecked((int)0x80070005))
+                {
+                    throw e;
+                }
+                else if (e.HResult == unchecked((int)0x80070002))
+                {
+                    throw e;
+                }
+            }
+
+            MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
+
+            return resultCode;
+        }
+
+        /// <summary>
+        /// This overload takes the threshold, dithering and compression as separate settings, and
+        /// brightness is always 50. A ditheringType of 0 turns dithering off and any other value
+        /// turns it on. A compressType of 1 selects RLE, 2 selects LZMA, and any other value sends
+        /// uncompressed LD data.
+        /// </summary>
+        public async Task<int> drawImageFile(string filePath, int threshold, int startPosX, int startPosY, int width, int ditheringType, int compressType)
+        {
+            int resultCode = 1000;
+
+            MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : START");
+
+            MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : filePath = " + filePath + ", threshold = " + threshold + ", startPosX = " + startPosX + ", startPosY = " + startPosY);
+
+            if (IsOpen == false)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : MPOS_FAIL_NO_OPEN");
+
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
+
+                return 1002;
+            }
+
+            Guid bitmapDecoderGuid;
+            if (filePath.ToUpper().Contains(".JPG"))
+            {
+                bitmapDecoderGuid = BitmapDecoder.JpegDecoderId;
+            }
+            else if (filePath.ToUpper().Contains(".JPEG"))
+            {
+                bitmapDecoderGuid = BitmapDecoder.JpegDecoderId;
+            }
+            else if (filePath.ToUpper().Contains(".GIF"))
+            {
+                bitmapDecoderGuid = BitmapDecoder.GifDecoderId;
+            }
+            else if (filePath.ToUpper().Contains(".PNG"))
+            {
+                bitmapDecoderGuid = BitmapDecoder.PngDecoderId;
+            }
+            else if (filePath.ToUpper().Contains(".BMP"))
+            {
+                bitmapDecoderGuid = BitmapDecoder.BmpDecoderId;
+            }
+            else
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : MPOS_FAIL_NOT_SUPPORTED_IMAGE_TYPE");
+
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
+
+                throw new Exception("NOT SUPPORTED IMAGE TYPE");
+            }
+
+            if (width == 0)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : MPOS_FAIL_INVALID_PARAMETER");
+
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
+
+                return 1004;
+            }
+
+            try
+            {
+                StorageFile watermarkFile;
+                if (filePath.Contains("ms-appx:///") || filePath.Contains("ms-appdata:///") || filePath.Contains("ms-appx-web:///"))
+                {
+                    watermarkFile = await StorageFile.GetFileFromApplicationUriAsync(new Uri(filePath));
+                }
+                else
+                {
+                    watermarkFile = await StorageFile.GetFileFromPathAsync(filePath);
+                }
+                
+                byte[] Results = null;
+                uint[] resizedImageInfo = new uint[2];
+                byte[] pixels =	await MPosImagePrintCommand.getResizedPixelData(watermarkFile, bitmapDecoderGuid, width, resizedImageInfo);
+
+                bool isDithering = true;
+                if (ditheringType == 0)
+                {
+                    isDithering = false;
+                }
+
+                if (compressType == 1)
+                {
+                    // The caller's threshold is passed through as strategy_selfdefine unchanged,
+                    // where the first overload always passes 128.
+                    Results = MPosImagePrintCommand.getLabelRleCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],/*brightness*/ 50, isDithering, strategy_selfdefine: threshold);
+                }
+                else if (compressType == 2)
+                {
+                    Results = MPosImagePrintCommand.getLabelLZMACmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],/*brightness*/ 50, isDithering, strategy_selfdefine: threshold);
+                }
+                else
+                {
+                    Results = MPosImagePrintCommand.getLabelLDCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],/*brightness*/ 50, isDithering, strategy_selfdefine: threshold);
+                }
+
+                if (Results != null)
+                {
+                    byte[] sendCmdData = MPosByteArrayHelper.concat(Results, Encoding.ASCII.GetBytes("\r\n"));
+
+                    int writtenBytesCount2 = await _MPosConnection.writeAsync(DeviceID, sendCmdData, true, true, 3000);
+                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : written bytes = " + writtenBytesCount2);
+
+                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
+
+                    if (writtenBytesCount2 <= 0)
+                    {
+                        resultCode = 1000;
+                    }
+                    else
+                    {
+                        resultCode = 0;
+                    }
+                }
+
+                resizedImageInfo = null;
+            }
+            catch (Exception e)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : Exception Code = 0x" + e.HResult.ToString("X2"));
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : Exception = " + e.ToString());
+
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
+
+                // Only access-denied and file-not-found are rethrown, as in the first overload.
+                // Other errors return 1000.
+                if (e.HResult == unchecked((int)0x80070005))
+                {
+                    throw e;
+                }
+                else if (e.HResult == unchecked((int)0x80070002))
+                {
+                    throw e;
+                }
+            }
+
+            MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
+
+            return resultCode;
+        }
+
+        /// <summary>
+        /// Unlike the file overloads, the base64 image is not resized to width. width is only
+        /// checked for zero, and the decoded image is sent at its own pixel size.
+        /// </summary>
+        public async Task<int> drawImageBase64(string base64String, int brightness, int xPos, int yPos, int width, bool isCompress, bool isDithering)
+        {
+            int resultCode = MPosResultCodeSuccess;
+
+            MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : START");
+
+            MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : base64String = " + base64String + ", brightness = " + brightness + ", xPos = " + xPos + ", yPos = " + yPos);
+
+            if (IsOpen == false)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : MPOS_FAIL_NO_OPEN");
+
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : END");
+
+                return MPosResultCodeFailNoOpen;
+            }
+
+            if (width == 0)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : MPOS_FAIL_INVALID_PARAMETER");
+
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : END");
+
+                return MPosResultCodeFailInvalidParameter;
+            }
+
+            int pngWidth = 0;
+            int pngHeight = 0;
+            byte[] pixels = null;
+            byte[] sendCmdData = null;
+            byte[] Results = null;
+
+            try
+            {
+                InMemoryRandomAccessStream imageStream = new InMemoryRandomAccessStream();
+                DataWriter dataWriter = new DataWriter(imageStream.GetOutputStreamAt(0));
+                // A string that is not valid base64 throws FormatException here. It is then caught
+                // below and the method returns MPosResultCodeSuccess without printing, because
+                // resultCode starts as success.
+                dataWriter.WriteBytes(Convert.FromBase64String(base64String));
+                await dataWriter.StoreAsync();
+
+                // The decoder detects the format from the stream contents, so no extension check
+                // is needed for base64 input.
+                BitmapDecoder bitmapDecoder = await BitmapDecoder.CreateAsync(imageStream);
+                BitmapTransform transform = new BitmapTransform();
+
+                // This bitmap is only checked for null and then disposed. The pixels actually sent
+                // come from GetPixelDataAsync below.
+                SoftwareBitmap softwareBitmap = await bitmapDecoder.GetSoftwareBitmapAsync();
+                if (softwareBitmap == null)
+                {
+                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : softwareBitmap == null");
+                }
+                else
+                {
+                    softwareBitmap.Dispose();
+                }
+
+                // The command builders receive BGRA8 premultiplied pixels with EXIF orientation
+                // ignored, so rotated photos print as they are stored.
+                PixelDataProvider pixelData = await bitmapDecoder.GetPixelDataAsync(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Premultiplied, transform,
+                    ExifOrientationMode.IgnoreExifOrientation, ColorManagementMode.ColorManageToSRgb);
+
+                // The command size comes from the decoder's pixel dimensions. These match the
+                // detached pixel buffer because the transform is left at its defaults.
+                pngWidth = (int)bitmapDecoder.PixelWidth;
+                pngHeight = (int)bitmapDecoder.PixelHeight;
+                pixels = pixelData.DetachPixelData();
+
+                if (isCompress == false)
+                {
+                    Results = MPosImagePrintCommand.getLabelLDCmd(pixels, (uint)xPos, (uint)yPos, (uint)pngWidth, (uint)pngHeight,
+                        (UInt32)(brightness > 0 ? brightness : 50),
+                        isDithering, strategy_selfdefine: 128);
+                }
+                else
+                {
+                    Results = MPosImagePrintCommand.getLabelRleCmd(pixels, (uint)xPos, (uint)yPos, (uint)pngWidth, (uint)pngHeight,
+                        (UInt32)(brightness > 0 ? brightness : 50),
+                        isDithering, strategy_selfdefine: 128);
+                }
+
+                // If no command bytes were built, resultCode stays MPosResultCodeSuccess even
+                // though nothing was sent.
+                if (Results != null)
+                {
+                    sendCmdData = MPosByteArrayHelper.concat(Results, Encoding.ASCII.GetBytes("\r\n"));
+
+                    int writtenBytesCount2 = await _MPosConnection.writeAsync(DeviceID, sendCmdData, true, true, 3000);
+                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : written bytes = " + writtenBytesCount2);
+
+                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : END");
+
+                    if (writtenBytesCount2 <= 0)
+                    {
+                        resultCode = MPosResultCodeFailWriteOrRead;
+                    }
+                    else
+                    {
+                        resultCode = MPosResultCodeSuccess;
+                    }
+                }
+
+                pixels = null;
+                sendCmdData = null;
+            }
+            catch (Exception e)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : Exception Code = 0x" + e.HResult.ToString("X2"));
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : Exception = " + e.ToString());
+
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : END");
+
+                // Only access-denied and file-not-found propagate to the caller. All other
+                // exceptions, including a bad base64 string or an undecodable image, leave
+                // resultCode as it was.
+                if (e.HResult == unchecked((int)0x80070005))
+                {
+                    throw e;
+                }
+                else if (e.HResult == unchecked((int)0x80070002))
+                {
+                    throw e;
+                }
+            }
+
+            MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : END");
+
+            return resultCode;
+        }
+    }
+}

@@ -1,0 +1,382 @@
+using System;
+using System.Text;
+using System.Threading.Tasks;
+using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions;
+
+// UWP
+using Windows.Storage.Streams;
+using Windows.Graphics.Imaging;
+
+namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
+{
+    /// <summary>
+    /// Label printer implementation of Plugin.CyroviaMpXamarinSDK
+    /// </summary>
+    internal partial class MPosDeviceLabelPrinterImplementation : MPosControllerLabelPrinter, MPosControllerDevices
+    {
+        /**
+         * DrawImageWithBase64
+         * @param base64String Base64 code
+         * @param brightness brightness
+         * @param xPos X position
+         * @param yPos Y position
+         * @param width image width
+         * @param isCompress use compress
+         * @param isDithering use dithering
+         * @return success: 0, otherwise error code
+         */
+        public async Task<int> drawImageWithBase64(string base64String, int brightness, int xPos, int yPos, int width, bool isCompress, bool isDithering)
+        {
+            int posPrinterValue = 1000;
+
+            MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : START");
+            MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : brightness = " + brightness + ", xPos = " + xPos + ", yPos = " + yPos + ", width = " + width);
+            MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : isCompress = " + isCompress + ", base64String.Length = " + base64String.Length + ", isDithering = " + isDithering);
+
+            if (!this.IsOpen)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : END");
+
+                return 1002;
+            }
+
+            {
+                ///@note Part of API that depends on .NET 4.0 or higher
+#if !NET40
+
+                try
+                {
+                    // Printing data
+                    InMemoryRandomAccessStream imageRAStream = new InMemoryRandomAccessStream();
+                    Windows.Storage.Streams.DataWriter writer = new Windows.Storage.Streams.DataWriter(imageRAStream);
+
+                    try
+                    {
+                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : FromBase64String");
+                        writer.WriteBytes(Convert.FromBase64String(base64String));
+
+                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : StoreAsync");
+                        await writer.StoreAsync();
+
+                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : CreateAsync");
+                        BitmapDecoder imageDecoder = await BitmapDecoder.CreateAsync(imageRAStream);
+
+                        // Make stream start position
+                        imageRAStream.Seek(0);
+
+                        SoftwareBitmap sb = await imageDecoder.GetSoftwareBitmapAsync();
+                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : PixelHeight = " + sb.PixelHeight + ", PixelWidth = " + sb.PixelWidth);
+
+                        byte[] commandData = null;
+
+                        // Number of horizontal pixels of resizied image
+                        uint resizeWidth = 0;
+
+                        // Number of vertical pixels of resized image
+                        uint resizeHeight = 0;
+
+                        // Check that final resized size
+                        if (width == -2 || width < 0)
+                        {
+                            // Use original size
+                            resizeWidth = imageDecoder.PixelWidth;
+                            resizeHeight = imageDecoder.PixelHeight;
+                        }
+                        else
+                        {
+                            // Horizontal number of pixels at the time of resizing = width specifying number of pixels
+                            resizeWidth = (uint)width;
+
+                            // Vertical number of pixels when resizing = original vertical * resized horizontal / original horizontal (Aspect ratio is maintained)
+                            resizeHeight = (imageDecoder.PixelHeight * resizeWidth) / imageDecoder.PixelWidth;
+                        }
+
+                        // For resizing
+                        var transform = new BitmapTransform();
+
+                        transform.ScaledWidth = resizeWidth;
+                        transform.ScaledHeight = resizeHeight;
+
+                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : PixelWidth = " + imageDecoder.PixelWidth + ", PixelHeight = " + imageDecoder.PixelHeight);
+                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : resizeWidth = " + resizeWidth + ", resizeHeight = " + resizeHeight);
+
+                        // Get resized image
+                        var pixel = await imageDecoder.GetPixelDataAsync(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Straight, transform, ExifOrientationMode.IgnoreExifOrientation, ColorManagementMode.DoNotColorManage);
+
+                        if(pixel != null)
+                        {
+                            if (isCompress)
+                            {
+                                commandData = MPosImagePrintCommand.getLabelRleCmd(
+                                                                                   pixel.DetachPixelData(),
+                                                                                   (uint)xPos,                                                 // x
+                                                                                   (uint)yPos,                                                 // y
+                                                                                   transform.ScaledWidth,
+                                                                                   transform.ScaledHeight,
+                                                                                   (uint)((brightness > 0) ? brightness : 50),   // brightness
+                                                                                   isDithering,
+                                                                                   128);                                               // threshold
+                            }
+                            else
+                            {
+                                commandData = MPosImagePrintCommand.getLabelLDCmd(pixel.DetachPixelData(),
+                                                                                  (uint)xPos,                                                 // x
+                                                                                  (uint)yPos,                                                 // y
+                                                                                  transform.ScaledWidth,
+                                                                                  transform.ScaledHeight,
+                                                                                  (uint)((brightness > 0) ? brightness : 50),   // brightness
+                                                                                  isDithering,
+                                                                                  128);                                               // threshold
+                            }
+
+                            if (commandData != null)
+                            {
+                                // Add line feed
+                                byte[] dataToSend = MPosByteArrayHelper.concat(commandData, System.Text.Encoding.ASCII.GetBytes("\r\n"));
+
+                                int ret = await this._MPosConnection.writeAsync(this.DeviceID, dataToSend, true, true, 3000);
+                                MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : written bytes = " + ret + ", dataToSend = " + dataToSend.Length);
+
+                                if (ret == dataToSend.Length)
+                                {
+                                    posPrinterValue = 0;
+                                }
+
+                                dataToSend = null;
+                            }
+                        }
+
+                        imageDecoder = null;
+                        transform = null;
+                    }
+                    finally
+                    {
+                        writer?.Dispose();
+                    }
+
+                    writer = null;
+                    imageRAStream = null;
+                }
+                catch (Exception e)
+                {
+                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : ex = " + e.Message);
+                }
+
+#endif
+            }
+
+            return posPrinterValue;
+        }
+
+        /**
+         * @brief DrawImageWithBase64
+         * @param base64String Base64 code
+         * @param threshold threshold
+         * @param xPos X position
+         * @param yPos Y position
+         * @param width image width
+         * @param compressType compressType
+         * @param ditheringType ditheringType
+         * @return success: 0, otherwise error code
+         */
+        public async Task<int> drawImageWithBase64(string base64String, int threshold, int xPos, int yPos, int width, int compressType, int ditheringType)
+        {
+            int posPrinterValue = 1000;
+
+            MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : START");
+            MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : threshold = " + threshold + ", xPos = " + xPos + ", yPos = " + yPos + ", width = " + width);
+            MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : compressType = " + compressType + ", base64String.Length = " + base64String.Length + ", ditheringType = " + ditheringType);
+
+            if (!this.IsOpen)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : END");
+
+                return 1002;
+            }
+
+            {
+                ///@note Part of API that depends on .NET 4.0 or higher
+#if !NET40
+
+                try
+                {
+                    // Printing data
+                    InMemoryRandomAccessStream imageRAStream = new InMemoryRandomAccessStream();
+                    Windows.Storage.Streams.DataWriter writer = new Windows.Storage.Streams.DataWriter(imageRAStream);
+
+                    try
+                    {
+                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : FromBase64String");
+                        writer.WriteBytes(Convert.FromBase64String(base64String));
+
+                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : StoreAsync");
+                        await writer.StoreAsync();
+
+                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : CreateAsync");
+                        BitmapDecoder imageDecoder = await BitmapDecoder.CreateAsync(imageRAStream);
+
+                        // Make stream start position
+                        imageRAStream.Seek(0);
+
+                        SoftwareBitmap sb = await imageDecoder.GetSoftwareBitmapAsync();
+                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : PixelHeight = " + sb.PixelHeight + ", PixelWidth = " + sb.PixelWidth);
+
+                        byte[] commandData = null;
+
+                        // Number of horizontal pixels of resizied image
+                        uint resizeWidth = 0;
+
+                        // Number of vertical pixels of resized image
+                        uint resizeHeight = 0;
+
+                        // Check that final resized size
+                        if (width == -2 || width < 0)
+                        {
+                            // Use original size
+                            resizeWidth = imageDecoder.PixelWidth;
+                            resizeHeight = imageDecoder.PixelHeight;
+                        }
+                        else
+                        {
+                            // Horizontal number of pixels at the time of resizing = width specifying number of pixels
+                            resizeWidth = (uint)width;
+
+                            // Vertical number of pixels when resizing = original vertical * resized horizontal / original horizontal (Aspect ratio is maintained)
+                            resizeHeight = (imageDecoder.PixelHeight * resizeWidth) / imageDecoder.PixelWidth;
+                        }
+
+                        // For resizing
+                        var transform = new BitmapTransform();
+
+                        transform.ScaledWidth = resizeWidth;
+                        transform.ScaledHeight = resizeHeight;
+
+                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : PixelWidth = " + imageDecoder.PixelWidth + ", PixelHeight = " + imageDecoder.PixelHeight);
+                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : resizeWidth = " + resizeWidth + ", resizeHeight = " + resizeHeight);
+
+                        // Get resized image
+                        var pixel = await imageDecoder.GetPixelDataAsync(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Straight, transform, ExifOrientationMode.IgnoreExifOrientation, ColorManagementMode.DoNotColorManage);
+
+                        if (pixel != null)
+                        {
+                            // Dithering is used unless the dithering type is NONE
+                            bool        _drawingditheringType = true;
+                            if (ditheringType == (int)Model.MPosImagePrintCommandFactoryDitheringType.NONE)
+                            {
+                                _drawingditheringType = false;
+                            }
+
+                            if (compressType == (int)Model.MPosImagePrintCommandFactoryCompressType.RLE)
+                            {
+                                commandData = MPosImagePrintCommand.getLabelRleCmd(
+                                                                                   pixel.DetachPixelData(),
+                                                                                   (uint)xPos,                                                 // x
+                                                                                   (uint)yPos,                                                 // y
+                                                                                   transform.ScaledWidth,
+                                                                                   transform.ScaledHeight,
+                                                                                   (uint)(50),                                         // brightness
+                                                                                   _drawingditheringType,
+                                                                                   threshold);                                         // threshold
+                            }
+                            else if (compressType == (int)Model.MPosImagePrintCommandFactoryCompressType.LZMA)
+                            {
+                                commandData = MPosImagePrintCommand.getLabelLZMACmd(pixel.DetachPixelData(),
+                                                                                  (uint)xPos,                                                 // x
+                                                                                  (uint)yPos,                                                 // y
+                                                                                  transform.ScaledWidth,
+                                                                                  transform.ScaledHeight,
+                                                                                  (uint)(50),                                         // brightness
+                                                                                  _drawingditheringType,
+                                                                                  threshold);                                         // threshold
+                            }
+                            else
+                            {
+                                commandData = MPosImagePrintCommand.getLabelLDCmd(pixel.DetachPixelData(),
+                                                                                  (uint)xPos,                                                 // x
+                                                                                  (uint)yPos,                                                 // y
+                                                                                  transform.ScaledWidth,
+                                                                                  transform.ScaledHeight,
+                                                                                  (uint)(50),                                         // brightness
+                                                                                  _drawingditheringType,
+                                                                                  threshold);                                         // threshold
+                            }
+
+                            if (commandData != null)
+                            {
+                                // Add line feed
+                                byte[] dataToSend = MPosByteArrayHelper.concat(commandData, System.Text.Encoding.ASCII.GetBytes("\r\n"));
+
+                                int ret = await this._MPosConnection.writeAsync(this.DeviceID, dataToSend, true, true, 3000);
+                                MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : written bytes = " + ret + ", dataToSend = " + dataToSend.Length);
+
+                                if (ret == dataToSend.Length)
+                                {
+                                    posPrinterValue = 0;
+                                }
+
+                                dataToSend = null;
+                            }
+                        }
+
+                        imageDecoder = null;
+                        transform = null;
+                    }
+                    finally
+                    {
+                        writer?.Dispose();
+                    }
+
+                    writer = null;
+                    imageRAStream = null;
+                }
+                catch (Exception e)
+                {
+                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : ex = " + e.Message);
+                }
+
+#endif
+            }
+
+            return posPrinterValue;
+        }
+
+        /**
+    * DrawLine
+    * @param option line direction
+    * @param startPosX horizontal start position
+    * @param startPosY vertical start position
+    * @param endPosX horizontal end position
+    * @param endPosY vertical end position
+    * @param thickness line thickness
+    * @return success: >0, error: <0
+    */
+        public async Task<int> drawLine(char option, int startPosX, int startPosY, int endPosX, int endPosY, int thickness)
+        {
+            int posPrinterValue = MPosError.MPOS_FAIL_COMMAND;
+
+            MPosDebug.WriteLine("LabelPrinterImplementation drawLine : START");
+
+            if (!this.IsOpen)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation drawLine : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawLine : END");
+
+                return MPosError.MPOS_FAIL_NO_OPEN;
+            }
+
+            if (option.Equals(MPosPrintCommand.MPOS_LINE_OPTION_ENABLE))
+            {
+                posPrinterValue = await this.setUserSpecifiedPage(startPosX, startPosY, endPosX, endPosY, thickness);
+            }
+            else if (option.Equals(MPosPrintCommand.MPOS_LINE_OPTION_DISABLE))
+            {
+                posPrinterValue = MPosError.MPOS_SUCCESS;
+            }
+
+            MPosDebug.WriteLine("LabelPrinterImplementation drawLine : END");
+            return posPrinterValue;
+        }
+    }
+}

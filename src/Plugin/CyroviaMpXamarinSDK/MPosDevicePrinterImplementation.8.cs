@@ -1,0 +1,249 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions;
+using Windows.Storage;
+using System.IO;
+using System.Net.Http;
+using Windows.Graphics.Imaging;
+using Windows.Storage.Streams;
+using System.Runtime.InteropServices.WindowsRuntime;
+using Windows.UI.Xaml.Media.Imaging;
+using Windows.Data.Pdf;
+using Windows.UI.Xaml.Media;
+using Windows.Graphics.Printing;
+
+namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
+{
+    internal partial class MPosDevicePrinterImplementation : MPosControllerPrinter, MPosControllerDevices
+    {
+        public async Task<int> printBitmapFile(string filePath, int width, int alignment
+                                        , int brightness, bool isDithering, bool isCompress)
+        {
+            // 1000 is the general failure code, returned unless a later step sets something else.
+            int result = 1000;
+
+            MPosDebug.WriteLine("PrinterImplementation printBitmap : START");
+            if (!IsOpen || _MPosConnection == null)
+            {
+                MPosDebug.WriteLine("PrinterImplementation printBitmapFile : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("PrinterImplementation printBitmapFile : END");
+                // 1002 means the connection is not open. The method returns before the path is
+                // touched.
+                return 1002;
+            }
+
+            MPosDebug.WriteLine("PrinterImplementation printBitmapFile : filePath = " + filePath);
+            MPosDebug.WriteLine("PrinterImplementation printBitmapFile : width = " + width
+                                                                + ", alignment = " + alignment
+                                                                + ", brightness = " + brightness);
+            MPosDebug.WriteLine("PrinterImplementation printBitmapFile : isDithering = " + isDithering
+                                            + ", isCompress = " + isCompress);
+
+            string imageType = filePath.ToUpper();
+            Guid decoderId;
+
+            // The extension is matched anywhere in the upper-cased path, not only at its end. For
+            // example, "photo.png.bak" is decoded as PNG. ".JPG" is tested first, but ".JPEG" does
+            // not contain it, so both spellings reach the JPEG decoder.
+            if (imageType.Contains(".JPG") == true)
+            {
+                decoderId = BitmapDecoder.JpegDecoderId;
+            }
+            else if (imageType.Contains(".JPEG") == true)
+            {
+                decoderId = BitmapDecoder.JpegDecoderId;
+            }
+            else if (imageType.Contains(".GIF") == true)
+            {
+                decoderId = BitmapDecoder.GifDecoderId;
+            }
+            else if (imageType.Contains(".PNG") == true)
+            {
+                decoderId = BitmapDecoder.PngDecoderId;
+            }
+            else if (imageType.Contains(".BMP") == true)
+            {
+                decoderId = BitmapDecoder.BmpDecoderId;
+            }
+            else
+            {
+                MPosDebug.WriteLine("PrinterImplementation printBitmapFile : MPOS_FAIL_NOT_SUPPORTED_IMAGE_TYPE");
+                MPosDebug.WriteLine("PrinterImplementation printBitmapFile : END");
+                // An unknown extension throws instead of returning a code. This happens before the
+                // try block, so the caller receives the exception.
+                throw new System.Exception("NOT SUPPORTED IMAGE TYPE");
+            }
+
+            // The width check comes after the type check. A zero width with an unsupported type
+            // therefore throws rather than returning 1004.
+            if (width == 0)
+            {
+                MPosDebug.WriteLine("PrinterImplementation printBitmapFile : MPOS_FAIL_INVALID_PARAMETER");
+                MPosDebug.WriteLine("PrinterImplementation printBitmapFile : END");
+                return 1004;
+            }
+
+            int writtenSize = 0;
+            byte[] printData = null;
+
+            try
+            {
+                StorageFile sf = null;
+                // Application URIs must go through GetFileFromApplicationUriAsync. Any other
+                // string is treated as a file-system path.
+                if (filePath.Contains("ms-appx:///") || filePath.Contains("ms-appdata:///") || filePath.Contains("ms-appx-web:///"))
+                {
+                    Uri uri = new Uri(filePath);
+                    sf = await StorageFile.GetFileFromApplicationUriAsync(uri);
+                }
+                else
+                {
+                    sf = await StorageFile.GetFileFromPathAsync(filePath);
+                }
+                // The stream stays open until the write finishes, because the decoder reads from
+                // it while getPrintImageData runs.
+                using (Windows.Storage.Streams.IRandomAccessStream stream = await sf.OpenAsync(FileAccessMode.Read))
+                {
+                    BitmapDecoder decoder = await BitmapDecoder.CreateAsync(decoderId, stream);
+                    printData = await getPrintImageData(decoder, width, alignment, brightness, isDithering, isCompress);
+
+                    if (printData != null)
+                    {
+                        // The write uses a 3000 ms timeout.
+                        writtenSize = await _MPosConnection.writeAsync(DeviceID, printData
+                                                                     , true, true, 3000u);
+                    }
+                }
+                MPosDebug.WriteLine("PrinterImplementation printBitmapFile : written bytes = " + writtenSize);
+
+                result = 0;
+                // Success needs every converted byte to be written. A null conversion or a short
+                // write both give 1000.
+                if ( (printData == null) || (writtenSize != printData.Length) )
+                {
+                    result = 1000;
+                }
+            }
+            catch (Exception e)
+            {
+                MPosDebug.WriteLine("PrinterImplementation printBitmapFile : Exception Code = 0x" + e.HResult.ToString("X2"));
+                MPosDebug.WriteLine("PrinterImplementation printBitmapFile : Exception = " + e.ToString());
+                MPosDebug.WriteLine("PrinterImplementation printBitmapFile : END");
+                // 0x80070005 E_ACCESSDENIED General access denied error
+                if (e.HResult == unchecked((int)0x80070005))
+                {
+                    result = 5001;
+                    MPosDebug.WriteLine("PrinterImplementation printBitmapFile : UnauthorizedAccessException");
+                }
+                // 0x80070002 ERROR_FILE_NOT_FOUND : The system cannot find the file specified
+                if (e.HResult == unchecked((int)0x80070002)) {
+                    MPosDebug.WriteLine("PrinterImplementation printBitmapFile : FileNotFoundException");
+                    result = 1008;
+                }
+            }
+            MPosDebug.WriteLine("PrinterImplementation printBitmapFile : END");
+            return result;
+        }
+
+        public async Task<int> printPDFFile(string filePath, int width, int alignment
+                                            , int brightness, bool isDithering, bool isCompress, int startPage, int endPage)
+        {
+            int result = 1000;
+
+            MPosDebug.WriteLine("PrinterImplementation printPDFfile : START");
+            if (!IsOpen || _MPosConnection == null)
+            {
+                MPosDebug.WriteLine("PrinterImplementation printPDFfile : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("PrinterImplementation printPDFfile : END");
+                return 1002;
+            }
+
+            MPosDebug.WriteLine("PrinterImplementation printPDFfile : filePath = " + filePath);
+            MPosDebug.WriteLine("PrinterImplementation printPDFfile : width = " + width
+                                                                + ", alignment = " + alignment
+                                                                + ", brightness = " + brightness);
+            MPosDebug.WriteLine("PrinterImplementation printPDFfile : isDithering = " + isDithering
+                                            + ", isCompress = " + isCompress);
+
+            try
+            {
+                // Unlike printBitmapFile, only file-system paths are accepted here. Application
+                // URIs are not resolved.
+                var file = await StorageFile.GetFileFromPathAsync(filePath);
+                PdfDocument document = await PdfDocument.LoadFromFileAsync(file);
+                // Page numbers are zero-based. Both ends are clamped into the document: a negative
+                // endPage means "through the last page", and a start past the end is pulled back.
+                // For example, with PageCount 5, startPage 7 and endPage -1, both become 4 and
+                // only the last page prints.
+                if (startPage <= 0)
+                {
+                    startPage = 0;
+                }
+                if (startPage >= document.PageCount)
+                {
+                    startPage = (int)document.PageCount - 1;
+                }
+                if (endPage < 0)
+                {
+                    endPage = (int)document.PageCount - 1;
+                }
+                if (endPage >= document.PageCount)
+                {
+                    endPage = (int)document.PageCount - 1;
+                }
+                // A reversed range is not an error. It collapses to the single page at endPage, so
+                // at least one page is always attempted.
+                if (startPage > endPage)
+                {
+                    startPage = endPage;
+                }
+                // Pages print in order and the loop stops at the first page whose result is not 0,
+                // so earlier pages stay printed and that page's code is returned. After a full run
+                // the result is the last page's code.
+                for (uint i = (uint)startPage; i <= endPage; i++)
+                {
+                    PdfPage page = document.GetPage((uint)i);
+                    // The bitmap takes the page's size in rendered units, truncated to int. The
+                    // printer width is applied later by printBitmap.
+                    WriteableBitmap wb = new WriteableBitmap((int)page.Size.Width, (int)page.Size.Height);
+                    using (InMemoryRandomAccessStream stream = new InMemoryRandomAccessStream())
+                    {
+                        await page.RenderToStreamAsync(stream);
+                        await wb.SetSourceAsync(stream);
+                        result = await printBitmap(wb, width, alignment, brightness, isDithering, isCompress);
+                    }
+                    // The bitmap and document references are cleared after each use so each page
+                    // can be released before the next one renders.
+                    wb = null;
+                    if (result != 0)
+                    {
+                        MPosDebug.WriteLine("PrinterImplementation printPDFfile : printBitmap failed, break the loop");
+                        break;
+                    }
+                }
+                document = null;
+            }
+            catch (Exception e)
+            {
+                MPosDebug.WriteLine("PrinterImplementation printPDFfile : Exception Code = 0x" + e.HResult.ToString("X2"));
+                MPosDebug.WriteLine("PrinterImplementation printPDFfile : Exception = " + e.ToString());
+                MPosDebug.WriteLine("PrinterImplementation printPDFfile : END");
+                // 0x80070005 E_ACCESSDENIED General access denied error
+                if (e.HResult == unchecked((int)0x80070005))
+                {
+                    result = 5001;
+                    MPosDebug.WriteLine("PrinterImplementation printPDFfile : UnauthorizedAccessException");
+                }
+                // 0x80070002 ERROR_FILE_NOT_FOUND : The system cannot find the file specified
+                if (e.HResult == unchecked((int)0x80070002))
+                {
+                    MPosDebug.WriteLine("PrinterImplementation printPDFfile : FileNotFoundException");
+                    result = 1008;
+                }
+            }
+            MPosDebug.WriteLine("PrinterImplementation printPDFfile : END");
+            return result;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace WinRT.EltaTix.UwpWrapper
+{
+    /// <summary>
+    /// Agile, both-threaded runtime class with a public default constructor so Windows Runtime
+    /// callers can create it from any apartment.
+    /// </summary>
+    [global::Windows.Foundation.Metadata.MarshalingBehaviorAttribute(global::Windows.Foundation.Metadata.MarshalingType.Agile)]
+    [global::Windows.Foundation.Metadata.ThreadingAttribute(global::Windows.Foundation.Metadata.ThreadingModel.Both)]
+    [global::Windows.Foundation.Metadata.VersionAttribute(65540)]
+    [global::Windows.Foundation.Metadata.ActivatableAttribute(65540)]
+    [global::System.Runtime.CompilerServices.SpecialName]
+    internal sealed class MposWrapper : global::WinRT.EltaTix.UwpWrapper.IMPosWrapperConstantClass
+    {
+        public MposWrapper()
+        {
+        }
+    }
+}

@@ -1,0 +1,25 @@
+namespace WinRT.EltaTix.UwpWrapper
+{
+    /// <summary>
+    /// Agile runtime class carrying one discovered device; the address getter derives its text from
+    /// the interface type.
+    /// </summary>
+    [global::Windows.Foundation.Metadata.MarshalingBehaviorAttribute(global::Windows.Foundation.Metadata.MarshalingType.Agile)]
+    [global::Windows.Foundation.Metadata.ThreadingAttribute(global::Windows.Foundation.Metadata.ThreadingModel.Both)]
+    [global::Windows.Foundation.Metadata.VersionAttribute(65540)]
+    [global::Windows.Foundation.Metadata.ActivatableAttribute(65540)]
+    [global::System.Runtime.CompilerServices.SpecialName]
+    internal sealed class MposConnectionInfo : global::WinRT.EltaTix.UwpWrapper.IMposConnectionInformationClass
+    {
+        [global::System.Runtime.CompilerServices.SpecialName]
+        public string get_Address()
+        {
+            if (IntefaceType == 4) return MacAddress;
+            return IpAddress + ":" + PortNumber;
+        }
+
+        public MposConnectionInfo()
+        {
+        }
+    }
+}
