@@ -26,7 +26,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             add
             {
-                return _statusUpdateEvent.AddEventHandler(value);
+                _statusUpdateEvent.AddEventHandler(value);
             }
             remove
             {
@@ -38,7 +38,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             add
             {
-                return this._dataEvent.AddEventHandler(value);
+                this._dataEvent.AddEventHandler(value);
             }
             remove
             {

@@ -73,7 +73,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 				{
 					subArray = MPosByteArrayHelper.getSubDataArray(buffer, positions[n], buffer.Length);
 
-					if (subArray.Length <= 6)
+					if (subArray.Length < 6)
 					{
 						MPosDebug.WriteLine($"MPosBgateDataParser dataEnqueue : NEED MORE DATA-1");
 						_MemStream.Write(subArray, 0, subArray.Length);

@@ -99,7 +99,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // and reads and queue callbacks would fail on it.
             switch ((MPosCommandMode)commandMode)
             {
-                case MPosCommandMode.MPOS_COMMAND_MODE_MULTI_CONNECT:
+                case MPosCommandMode.MPOS_COMMAND_MODE_BGATE:
                     // In multi-connect mode the Bgate parser splits incoming data by the device id
                     // behind the hub.
                     _DataParser = new MPosBgateDataParser(onStatusDataQueueUpdateEvent, onNormalDataQueueUpdateEvent);
@@ -371,7 +371,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // Closes the shared link unless other devices behind the hub still use it.
             MPosDebug.WriteLine("ConnectionImplementation closeAsync : START");
 
-            if (_CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_MULTI_CONNECT)
+            if (_CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 // In multi-connect mode the socket stays open while the builder still counts any
                 // device, and the call reports success without closing.
@@ -667,7 +667,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 // Device ids of 255 and up never get a header, and the raw bytes are sent.
                 if ((addHeader == true) && (deviceId < 255))
                 {
-                    if (_CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_MULTI_CONNECT)
+                    if (_CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
                     {
                         // Multi-connect wraps each chunk as a page start command, the payload with
                         // its MPos header, and a page end command, all for the target device id.
@@ -681,9 +681,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     }
                     else
                     {
-                        // Here the header length counts the whole data array, not just this chunk,
-                        // and the whole array is appended after it.
-                        int length = data.Length;
+                        // The header carries the length of this chunk, which follows it.
+                        int length = wVal.Length;
 
                         // The length is split into 4 bytes, lowest byte first. 70000 gives
                         // len3=112, len2=17, len1=1, len0=0, because 70000 = 1*65536 + 17*256 +
@@ -712,9 +711,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                         wVal = MPosByteArrayHelper.concat(new byte[][] { // header
                             header,
                             // payload
-                            data
+                            wVal
                         });
                     }
+                    mPosHeaderLength = wVal.Length - nWriteLen;
                 }
 
                 using (DataWriter dataWriter = new DataWriter(_Streamsocket.OutputStream))
@@ -733,15 +733,15 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                             MPosDebug.WriteLine("ConnectionImplementation writeSocketAsync : writtenBytes = " + writtenBytes, _DebugId);
 
-                            // When a wrapped multi-connect chunk is fully stored, 22 bytes are
-                            // taken off the count. The count then advances index and restCount by
-                            // the payload instead of the framed length. A partial store is counted
-                            // as is.
-                            if ((addHeader == true) && (_CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_MULTI_CONNECT))
+                            // When a framed chunk is fully stored, its header bytes (22 in hub mode,
+                            // 8 in direct mode) are taken off the count. The count then advances
+                            // index and restCount by the payload instead of the framed length. A
+                            // partial store is counted as is.
+                            if ((addHeader == true) && (deviceId < 255))
                             {
                                 if (writtenBytes == wVal.Length)
                                 {
-                                    writtenBytes -= 22;
+                                    writtenBytes -= mPosHeaderLength;
                                 }
                             }
                         }
@@ -1186,7 +1186,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             byte[] sendCmdBuilder = null;
             switch (this._CommandMode)
             {
-                case MPosCommandMode.MPOS_COMMAND_MODE_MULTI_CONNECT:
+                case MPosCommandMode.MPOS_COMMAND_MODE_BGATE:
                     // Multi-connect enables PNP on the hub, so the hub reports its device ids as
                     // PNP_COMMAND data.
                     sendCmdBuilder = MPosBgateCmdBuilder.getPnpEnableDisableCmd(true);

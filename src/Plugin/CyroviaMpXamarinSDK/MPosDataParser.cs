@@ -161,6 +161,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 				}
 
 				readByteArray = readByteArray.Skip(ind).ToArray();
+				ind = 0;
 			}
 
 			//-----------------------------------------------------

@@ -141,10 +141,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 }
                 
             }
-            // This replaces the stream that was just refilled, so the bytes after the marker are
-            // lost and the next call starts from an empty buffer.
-            initDataStream();
-            
             MPosDebug.WriteLine("MPosDeviceDataProcessor getDataFromMemoryStream : _DataStream.Length-2 = " + (_DataStream?.Length ?? 0));
             return bytesToProcess;
         }
@@ -215,9 +211,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // when nothing arrived.
             readEvent?.Invoke(bytesToProcess);
             
-            // As in the marker overload, this drops any bytes put back above.
-            initDataStream();
-
             MPosDebug.WriteLine("MPosDeviceDataProcessor getDataFromMemoryStream : _DataStream.Length-2 = " + (_DataStream?.Length ?? 0));
             return bytesToProcess;
         }

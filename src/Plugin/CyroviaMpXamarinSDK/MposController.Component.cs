@@ -270,9 +270,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         return MPOS_FAIL_NO_OPEN;
       }
 
-      // This returns MPOS_FAIL_INVALID_PARAMETER when devID is among the ids listed by the
-      // connection. The read command is sent only for an id that is not in that list.
-      if (_MPosConnection.getAllDeviceId().Any(x => x == devID))
+      // This returns MPOS_FAIL_INVALID_PARAMETER when devID is not among the ids listed by the
+      // connection. The read command is sent only for an id that is in that list.
+      if (!_MPosConnection.getAllDeviceId().Any(x => x == devID))
       {
         MPosDebug.WriteLine("ConfigurationImplementation getSerialConfig : END");
         return MPOS_FAIL_INVALID_PARAMETER;

@@ -1,0 +1,66 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
+using WinRT.EltaTix.UwpWrapper;
+using Xunit;
+
+namespace WinRT.EltaTix.Tests
+{
+    public class ConfigTests
+    {
+        static async Task<MposConfigWrapper> Open(int interfaceType, string address)
+        {
+            TestHub.NewLink();
+            var config = new MposConfigWrapper();
+            Assert.Equal(0, config.selectInterface(interfaceType, address));
+            Assert.Equal(0, await config.openService(0, 3));
+            return config;
+        }
+
+        [Fact]
+        public async Task ConfigDeviceOverEthernetReadsAndWritesTheHub()
+        {
+            var config = await Open(2, TestHub.Address);
+            Assert.True(config.isOpen());
+            Assert.Equal(TestHub.Hub.Devices, (await config.searchDevices()).ToArray());
+            Assert.Equal(TestHub.Hub.SerialNumber, await config.getBgateSerialNumber());
+            Assert.Equal(0, await config.setSerialConfig(120, 3, 1, 0, 2, 1));
+            Assert.Equal(new[] { 3, 1, 0, 2, 1 }, (await config.getSerialConfig(120)).ToArray());
+            Assert.Equal(0, await config.closeService(3));
+            Assert.False(config.isOpen());
+        }
+
+        [Fact]
+        public async Task ConfigDeviceOverBluetoothReachesTheSameHub()
+        {
+            var config = await Open(4, TestHub.Mac);
+            Assert.Equal(TestHub.Hub.SerialNumber, await config.getBgateSerialNumber());
+            await config.closeService(3);
+        }
+
+        [Fact]
+        public async Task ConfigDeviceRejectsWhatTheCodeChecks()
+        {
+            var config = await Open(2, TestHub.Address);
+            Assert.Equal(1004, await config.setSerialConfig(120, 8, 0, 0, 0, 0));
+            Assert.Equal(1004, await config.setSerialConfig(120, 0, 0, 0, 3, 0));
+            // A port the hub does not report has no serial settings to read.
+            Assert.Null(await config.getSerialConfig(121));
+            await config.closeService(3);
+            Assert.Null(await config.getBgateSerialNumber());
+        }
+
+        [Fact]
+        public async Task OpenWithNoHubListeningFailsPromptly()
+        {
+            TestHub.NewLink();
+            var config = new MposConfigWrapper();
+            config.selectInterface(2, "127.0.0.1:1");
+            var watch = Stopwatch.StartNew();
+            Assert.Equal(1006, await config.openService(0, 3));
+            Assert.True(watch.ElapsedMilliseconds < 5000);
+            Assert.False(config.isOpen());
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using Hub;
+using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WinRT.EltaTix.Tests
+{
+    /// <summary>
+    /// The hub stand-in, started once in this process on a free port, as every test's device.
+    /// </summary>
+    internal static class TestHub
+    {
+        public static readonly HubServer Hub = new HubServer(0, new[] { 10, 40, 120 }).Start();
+        public static string Address => "127.0.0.1:" + Hub.Port;
+        public static string Mac => "02:00:00:00:" + (Hub.Port >> 8).ToString("X2") + ":" + (Hub.Port & 0xFF).ToString("X2");
+
+        /// <summary>
+        /// Drops the hub link that the builder keeps for the whole process, so that the next open
+        /// connects anew to the address it is given.
+        /// </summary>
+        public static void NewLink()
+        {
+            MPosConnectionBuilderImplementation.RemoveDevice(0);
+            Environment.SetEnvironmentVariable("MPOS_BLUETOOTH_DEVICES", "Hub=" + Mac + "@" + Address);
+        }
+    }
+}
