@@ -100,11 +100,13 @@ namespace Example
             if (type == typeof(char)) return text[0];
             if (type.IsEnum) return Enum.Parse(type, text);
             if (type.IsPrimitive) return Convert.ChangeType(text.StartsWith("0x") ? Convert.ToInt64(text, 16) : (object)text, type, CultureInfo.InvariantCulture);
+            if (text == "null") return null;
             object obj = Activator.CreateInstance(type, true);
             foreach (string pair in text.Split(',', StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] kv = pair.Split('=', 2);
-                PropertyInfo p = type.GetProperty(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase);
+                PropertyInfo p = type.GetProperty(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase)
+                    ?? throw new ArgumentException(type.Name + " has no property " + kv[0]);
                 p.SetValue(obj, Parse(kv[1], p.PropertyType));
             }
             return obj;

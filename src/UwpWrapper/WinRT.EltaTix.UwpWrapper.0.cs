@@ -14,5 +14,18 @@ namespace WinRT.EltaTix.UwpWrapper
         public MposWrapper()
         {
         }
+
+        /// <summary>
+        /// The text style that printText reads; each number is cast to its printer enum.
+        /// </summary>
+        public int FontType { get; set; }
+        public int Width { get; set; }
+        public int Height { get; set; }
+        public int Underline { get; set; }
+        public int Alignment { get; set; }
+        public bool Bold { get; set; }
+        public bool Reverse { get; set; }
+        public int Color { get; set; }
+        public int CodePage { get; set; }
     }
 }

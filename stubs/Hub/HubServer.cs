@@ -238,6 +238,42 @@ namespace Hub
         void OnDeviceData(Client client, int deviceId, byte[] payload)
         {
             Record(deviceId, payload);
+            if (deviceId >= 10 && deviceId < 20) AnswerPrinter(client, deviceId, payload);
+        }
+
+        // The receipt printer's answers; none holds a run of bytes that reads as a status block.
+        public string PrinterModelName = "BGT STAND-IN";
+        public string PrinterFirmware = "V1.01";
+        public string PrinterCodePageName = "PC437";
+        /// <summary>The battery level byte (30 to 33) and the 4-byte status block the printer reports.</summary>
+        public byte PrinterBatteryLevel = 0x31;
+        public byte[] PrinterStatus = { 0x10, 0x00, 0x00, 0x0F };
+
+        void AnswerPrinter(Client client, int deviceId, byte[] p)
+        {
+            for (int i = 0; i + 2 < p.Length; i++)
+            {
+                if (p[i] == 0x1D && p[i + 1] == 0x49)
+                {
+                    switch (p[i + 2])
+                    {
+                        case 0x43: Send(client, deviceId, Encoding.ASCII.GetBytes(PrinterModelName + "\0")); break;
+                        case 0x41: Send(client, deviceId, Encoding.ASCII.GetBytes(PrinterFirmware + "\0")); break;
+                        case 0x45: Send(client, deviceId, Encoding.ASCII.GetBytes(PrinterCodePageName + "\0")); break;
+                        case 0x62: Send(client, deviceId, new byte[] { 0x37, 0x45, PrinterBatteryLevel, 0x00 }); break;
+                    }
+                }
+                else if (p[i] == 0x1D && p[i + 1] == 0x61 && p[i + 2] != 0)
+                {
+                    // Automatic status back on: the printer reports its status at once.
+                    Send(client, deviceId, PrinterStatus);
+                }
+                else if (p[i] == 0x10 && p[i + 1] == 0x04)
+                {
+                    // Real-time status: fixed bits only, all well.
+                    Send(client, deviceId, new byte[] { 0x12 });
+                }
+            }
         }
 
         void Record(int deviceId, byte[] payload)

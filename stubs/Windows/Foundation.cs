@@ -116,6 +116,9 @@ namespace System
 
 namespace System.Runtime.InteropServices.WindowsRuntime
 {
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+    public sealed class ReadOnlyArrayAttribute : Attribute { }
+
     public struct EventRegistrationToken
     {
         internal long Value;

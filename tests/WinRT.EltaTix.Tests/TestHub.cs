@@ -13,6 +13,8 @@ namespace WinRT.EltaTix.Tests
     internal static class TestHub
     {
         public static readonly HubServer Hub = new HubServer(0, new[] { 10, 40, 120 }).Start();
+        /// <summary>A hub stand-in playing a printer reached directly.</summary>
+        public static readonly HubServer DirectPrinter = new HubServer(0, new[] { 10 }, "printer").Start();
         public static string Address => "127.0.0.1:" + Hub.Port;
         public static string Mac => "02:00:00:00:" + (Hub.Port >> 8).ToString("X2") + ":" + (Hub.Port & 0xFF).ToString("X2");
 
@@ -24,6 +26,13 @@ namespace WinRT.EltaTix.Tests
         {
             MPosConnectionBuilderImplementation.RemoveDevice(0);
             Environment.SetEnvironmentVariable("MPOS_BLUETOOTH_DEVICES", "Hub=" + Mac + "@" + Address);
+        }
+
+        /// <summary>Waits up to two seconds for what the hub has received to meet the condition.</summary>
+        public static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++) System.Threading.Thread.Sleep(10);
+            return condition();
         }
     }
 }

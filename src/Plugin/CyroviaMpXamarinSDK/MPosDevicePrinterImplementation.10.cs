@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Windows.Devices.Bluetooth;
@@ -13,13 +13,19 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 {
     internal partial class MPosDevicePrinterImplementation : MPosControllerPrinter, MPosControllerDevices
     {
+        // Image compression codes of the raster commands, and the write timeout of an image.
+        const int GSV0_COMPRESS_NO = 0;
+        const int GSV0_COMPRESS_RLE = 1;
+        const int GSV0_COMPRESS_LZMA = 2;
+        const uint RECEIVE_TIMEOUT_3_SECONDS = 3000;
+
         /// <summary>
         /// Decodes a base64-encoded image, scales it, converts it to raster print commands and
         /// writes them to the open connection. Returns an MPOS status code: success only when every
         /// command byte was written; any exception, including invalid base64, maps to
         /// MPOS_FAIL_SDK_EXCEPTION.
         /// </summary>
-        private async Task<int> printBitmapWithBase64(int width, int alignment, int threshold, int ditheringType, int compressType, string base64String)
+        public async Task<int> PrintBitmapWithBase64(string base64String, int width, int alignment, int threshold, int ditheringType, int compressType)
         {
             var ret = (int)MPOS.MPOS_FAIL;
             byte[]? imgPrintCmd = null;
@@ -134,7 +140,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// BitmapImage are accepted; a zero width is rejected before any decoding. Returns
         /// MPOS_SUCCESS only when the whole command buffer was written.
         /// </summary>
-        private async Task<int> printBitmap(int width, int alignment, int brightness, Boolean isDithering, Boolean isCompress, Object platformImage)
+        public async Task<int> printBitmap(Object platformImage, int width, int alignment, int brightness, Boolean isDithering, Boolean isCompress)
         {
             MPosDebug.WriteLine("PrinterImplementation printBitmap : START");
             MPosDebug.WriteLine("PrinterImplementation printBitmap : width = " + width + ", alignment = " + alignment + ", brightness = " + brightness);

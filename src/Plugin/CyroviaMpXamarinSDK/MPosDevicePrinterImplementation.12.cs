@@ -1,4 +1,5 @@
-using System;
+﻿using System;
+using System.Text;
 using System.Threading.Tasks;
 using System.Linq;
 using Windows.Networking.Sockets;
@@ -18,7 +19,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// <summary>
         /// WINDOWS ONLY : print pdf file.
         /// </summary>
-        public async Task<int> printPdfFile(string filePath, int startPage, int endPage, int width, int alignment, int brightness, bool isDithering, bool isCompress)
+        public async Task<int> printPDFfile(string filePath, int startPage, int endPage, int width, int alignment, int brightness, bool isDithering, bool isCompress)
         {
             // Starts as FAILURE so an exception before any page prints reports failure.
             var result = (int)MPosFunctionResult.FAILURE;
@@ -135,12 +136,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// <summary>
         /// WINDOWS ONLY : print pdf file.
         /// </summary>
-        public async Task<int> printPdfFile(string filePath, int startPage, int endPage, int width, int alignment, int ditheringType, int compressType)
+        public async Task<int> printPDFfile(string filePath, int startPage, int endPage, int width, int alignment, int ditheringType, int compressType)
         {
             // Brightness is fixed at 50 here. Dithering is on for any value other than
             // DITHERING_DEFAULT, and compression is on for any value other than
             // COMPRESS_MONOCHROME.
-            return await printPdfFile(filePath, startPage, endPage, width, alignment, 50, (ditheringType == (int)MPosPrinterDithering.DITHERING_DEFAULT) ? false : true, (compressType == (int)MPosPrinterCompress.COMPRESS_MONOCHROME) ? false : true);
+            return await printPDFfile(filePath, startPage, endPage, width, alignment, 50, (ditheringType == (int)MPosPrinterDithering.DITHERING_DEFAULT) ? false : true, (compressType == (int)MPosPrinterCompress.COMPRESS_MONOCHROME) ? false : true);
         }
 
         #region Public Methods
@@ -322,7 +323,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                 // Entering only queues the command in the stored buffer. Nothing is sent until
                 // page mode is exited.
-                _MPosConnection.setBufferStored(bufferStored, addEnd: true);
+                _MPosConnection.setBufferStored(bufferStored, true);
                 MPosDebug.WriteLine("PrinterImplementation setPagemode : END");
 
                 return (int)MPosFunctionResult.SUCCESS;
@@ -335,7 +336,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // still flushes whatever is buffered.
             bufferStoredEnd[0] = 0x0C;
 
-            _MPosConnection.setBufferStored(bufferStoredEnd, addEnd: true);
+            _MPosConnection.setBufferStored(bufferStoredEnd, true);
             int result = await _MPosConnection.clearBufferStored(DeviceID);
 
             MPosDebug.WriteLine("PrinterImplementation setPagemode : END");
@@ -345,62 +346,81 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         #endregion
 
         #region Public Methods
+
         /// <summary>
-        /// Enable or disable the application scope.
-        /// Enter：transaction starts.
-        ///Exit：Send and process data accumulated during transaction.
+        /// Set the code page that text is encoded in. No command is sent.
         /// </summary>
-        /// <param name="transactionMode">
-        /// MPOS_TM_IN or MPOS_TM_OUT
-        /// other: error
-        /// </param>
-        /// <returns>
-        /// MPOS_SUCCESS,
-        /// MPOS_FAIL_NO_OPEN, MPOS_FAIL_INVALID_PARAMETER, MPOS_FAIL_DEVICE_COMMUNICATION (Details ResultCode)
-        /// </returns>
-        public async Task<int> setTransactionMode(int transactionMode)
+        public int setTextEncoding(int textEncoding)
         {
-            MPosDebug.WriteLine("PrinterImplementation setTransactionMode : START", _DebugId);
+            MPosDebug.WriteLine("PrinterImplementation setTextEncoding : textEncoding = " + textEncoding, _DebugId);
 
-            if ((this._MPosConnection == null) || (this.IsOpen == false))
+            if ((this.IsOpen == false) || (_MPosConnection == null))
             {
-                MPosDebug.WriteLine("PrinterImplementation setTransactionMode : MPOS_FAIL_NO_OPEN", _DebugId);
-                MPosDebug.WriteLine("PrinterImplementation setTransactionMode : END", _DebugId);
-
                 return (int)MPosFunctionResult.FAILURE_NO_OPEN;
             }
 
-            MPosDebug.WriteLine("PrinterImplementation setTransactionMode : setTransactionMode = " + transactionMode, _DebugId);
+            this._TextEncoding = textEncoding;
 
-            //Checking Arguments
-            if ((Enum.GetValues(typeof(MPosTM))).Cast<int>().Any(x => x == transactionMode) == false)
-            {
-                MPosDebug.WriteLine("PrinterImplementation setTransactionMode : MPOS_FAIL_INVALID_PARAMETER", _DebugId);
-                MPosDebug.WriteLine("PrinterImplementation setTransactionMode : END", _DebugId);
-
-                return (int)MPosFunctionResult.FAILURE_INVALID_PARAMETER;
-            }
-
-            //Checking Transaction status
-            if ((transactionMode == (int)MPosTM.TM_IN) && (_MPosConnection._TransactionModeInOut == true))
-            {
-                return (int)MPosFunctionResult.FAILURE_INVALID_FLOW;
-            }
-            if ((transactionMode == (int)MPosTM.TM_OUT) && (_MPosConnection._TransactionModeInOut == false))
-            {
-                return (int)MPosFunctionResult.FAILURE_INVALID_FLOW;
-            }
-
-            //Execute
-            _MPosConnection._TransactionModeInOut = Convert.ToBoolean(transactionMode);
-
-            int res = await _MPosConnection.writeExecuteTransaction(transactionMode, true);
-
-            MPosDebug.WriteLine("PrinterImplementation setTransactionMode : END", _DebugId);
-
-            return res;
+            return (int)MPosFunctionResult.SUCCESS;
         }
 
+        /// <summary>
+        /// Set the print area of page mode (ESC W), in dots.
+        /// </summary>
+        public int setPagemodePrintArea(int x, int y, int width, int height)
+        {
+            return setPagemodeCommand(new byte[] { 0x1B, 0x57, (byte)x, (byte)(x >> 8), (byte)y, (byte)(y >> 8), (byte)width, (byte)(width >> 8), (byte)height, (byte)(height >> 8) });
+        }
+
+        /// <summary>
+        /// Set the print direction of page mode (ESC T).
+        /// </summary>
+        public int setPagemodeDirection(int direction)
+        {
+            return setPagemodeCommand(new byte[] { 0x1B, 0x54, (byte)direction });
+        }
+
+        /// <summary>
+        /// Set the print position of page mode, in dots: horizontal (ESC $) and vertical (GS $).
+        /// -1 leaves that axis as it is.
+        /// </summary>
+        public int setPagemodePosition(int x, int y)
+        {
+            byte[] horizontal = x < 0 ? null : new byte[] { 0x1B, 0x24, (byte)x, (byte)(x >> 8) };
+            byte[] vertical = y < 0 ? null : new byte[] { 0x1D, 0x24, (byte)y, (byte)(y >> 8) };
+            return setPagemodeCommand(MPosByteArrayHelper.concat(horizontal, vertical));
+        }
+
+        /// <summary>
+        /// Page mode commands are queued in the stored buffer, as setPagemode queues its own, and
+        /// sent when page mode is exited.
+        /// </summary>
+        private int setPagemodeCommand(byte[] command)
+        {
+            if ((this._MPosConnection == null) || (this.IsOpen == false))
+            {
+                return (int)MPosFunctionResult.FAILURE_NO_OPEN;
+            }
+
+            _MPosConnection.setBufferStored(command, true);
+
+            return (int)MPosFunctionResult.SUCCESS;
+        }
+
+        /// <summary>
+        /// Encodes text in the code page set by setCharacterset or setTextEncoding, or in the
+        /// attribute's own code page where it gives one.
+        /// </summary>
+        private byte[] getEncodedTextData(string data, MPosFontAttribute attribute = null)
+        {
+            // Legacy code pages such as 437 or 1252 are only available once this provider is
+            // registered.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
+            int codepage = (attribute != null && attribute.CodePage > 0) ? attribute.CodePage : _TextEncoding;
+
+            return Encoding.GetEncoding(codepage).GetBytes(data);
+        }
         #endregion
 
     }

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -126,67 +126,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         // Image
         //
 
-        private async Task<byte[]> getPrintImageData(WriteableBitmap wb, int width, int alignment, int threshold, bool isDithering = true, int compressType = 1)
-        {
-            // The App instance does the bitmap-to-print-data conversion; a new one is created on
-            // each call.
-            App page = new App();
-
-
-            MPosDebug.WriteLine("PrinterImplementation getPrintImageData : START", _DebugId);
-
-            byte[] buffer = await page.ConvertTo2ndPrintData(wb, width, alignment, threshold, isDithering, compressType);
-
-            MPosDebug.WriteLine("PrinterImplementation getPrintImageData : END", _DebugId);
-            return buffer;
-        }
-
-        /// <summary>
-        /// This overload takes brightness and an on/off compression flag instead of a threshold and
-        /// a compression type.
-        /// </summary>
-        private async Task<byte[]> getPrintImageData(WriteableBitmap wb, int width, int alignment, int brightness, bool isDithering = true, bool isCompress = true)
-        {
-            App page = new App();
-
-
-            MPosDebug.WriteLine("PrinterImplementation getPrintImageData : START", _DebugId);
-
-            byte[] buffer = await page.ConvertTo2ndPrintData(wb, width, alignment, brightness, isDithering, isCompress);
-
-            MPosDebug.WriteLine("PrinterImplementation getPrintImageData : END", _DebugId);
-            return buffer;
-        }
-
-        /// <summary>
-        /// Same conversion as the bitmap overloads, but reads the pixels from a decoder.
-        /// </summary>
-        private async Task<byte[]> getPrintImageData(BitmapDecoder decoder, int width, int alignment, int threshold, bool isDithering = true, int compressType = 1)
-        {
-            App page = new App();
-
-
-            MPosDebug.WriteLine("PrinterImplementation getPrintImageData_Decoder : START", _DebugId);
-
-            byte[] buffer = await page.ConvertTo2ndPrintData(decoder, width, alignment, threshold, isDithering, compressType);
-
-            MPosDebug.WriteLine("PrinterImplementation getPrintImageData_Decoder : END", _DebugId);
-            return buffer;
-        }
-
-        private async Task<byte[]> getPrintImageData(BitmapDecoder decoder, int width, int alignment, int brightness, bool isDithering = true, bool isCompress = true)
-        {
-            App page = new App();
-
-
-            MPosDebug.WriteLine("PrinterImplementation getPrintImageData_Decoder : START", _DebugId);
-
-            byte[] buffer = await page.ConvertTo2ndPrintData(decoder, width, alignment, brightness, isDithering, isCompress);
-
-            MPosDebug.WriteLine("PrinterImplementation getPrintImageData_Decoder : END", _DebugId);
-            return buffer;
-        }
-
         //
         // Event Handler
         //
@@ -195,7 +134,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             add
             {
-                return System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<Action<byte[]>>.GetOrCreateEventRegistrationTokenTable(ref dataReceivedTokens).AddEventHandler(value);
+                System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<Action<byte[]>>.GetOrCreateEventRegistrationTokenTable(ref dataReceivedTokens).AddEventHandler(value);
             }
             remove
             {
@@ -207,13 +146,19 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             add
             {
-                // The token returned here is what the runtime uses to remove this handler later.
-                return System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<Action<uint>>.GetOrCreateEventRegistrationTokenTable(ref statusEventTokens).AddEventHandler(value);
+                System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<Action<uint>>.GetOrCreateEventRegistrationTokenTable(ref statusEventTokens).AddEventHandler(value);
             }
             remove
             {
                 System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<Action<uint>>.GetOrCreateEventRegistrationTokenTable(ref statusEventTokens).RemoveEventHandler(value);
             }
+        }
+        /// <summary>
+        /// Raises dataEvent with data the printer sent back.
+        /// </summary>
+        private void RaiseDataReceived(byte[] data)
+        {
+            dataReceivedTokens?.InvocationList?.Invoke(data);
         }
         //////////////////////////////////////////////////////////////////////////
         //////////////////////////////////////////////////////////////////////////
@@ -327,34 +272,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             statusEventTokens?.InvocationList?.Invoke(_lastStatus);
         }
 
-        /// <summary>
-        /// Handles unsolicited status data from the device.
-        /// </summary>
-        private async void onStatusUpdateEvent(int deviceId, byte[] data) {
-
-            if (data == null) {
-                return;
-            }
-            // While a status query is running, waits up to 10 × 200 ms = 2 s for it to finish, so
-            // that the query's own result is reported first. The task is never completed, so each
-            // Wait is just a 200 ms timed block.
-            if(_GetStatus) {
-                var     tcs = new TaskCompletionSource<bool>();
-                int     waitCount = 10;
-
-                while( _GetStatus && waitCount > 0) {
-                    _ = tcs.Task.Wait(200); // msec
-                    waitCount -= 1;
-                }
-            }
-            fireStatusUpdateEvent( interpreteStatusData(data) );
-        }
-
-        private async void onConnectedEvent() {
-            // Forced, so a connection is reported even when ASB is off.
-            fireStatusUpdateEvent(MPosDefine.MPOS_PRINTER_STATUS_OK_CONNECTION, true);
-        }
-
         private void onDisconnectedEvent()
         {
             MPosDebug.WriteLine("PrinterImplementation onDisconnectedEvent");
@@ -371,144 +288,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // In command mode, data from any other device id is ignored; in other modes all data
             // is passed on.
-            if(CommandMode == MPosControllerPrinter.COMMAND_MODE && deviceId != DeviceID) {
+            if(CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && deviceId != DeviceID) {
                 return;
             }
 
             _DeviceDataProcessor.writeData(data);
         }
 
-        //////////////////////////////////////////////////////////////////////
-        /// PUBLIC METHOD
-        //////////////////////////////////////////////////////////////////////
-        public async Task<int> cutPaper(bool feed, bool fullCut)
-        {
-            MPosDebug.WriteLine("PrinterImplementation cutPaper Async : CutPaper start");
-
-            // Cut type depening on parameters passed
-            byte cutType = MPosDefine.MPOS_CUT_PARTIAL;
-            if (fullCut) {
-                cutType = MPosDefine.MPOS_CUT_FULL;
-                // Full cut with feed is the full-cut code plus 2.
-                if (feed) {
-                    cutType += 2;
-                }
-            } else
-                if (feed) {
-                cutType = MPosDefine.MPOS_CUT_PARTIAL_FEED;
-            }
-
-            MPosDebug.WriteLine("PrinterImplementation cutPaper Async : End");
-            return await outputCommand("1B 69 " + cutType.ToString( "X2"));
-        }
-
-        /// <summary>
-        /// Only sets the flag that fireStatusUpdateEvent checks; nothing is sent to the printer.
-        /// </summary>
-        public async Task<int> asbEnable(bool enable)
-        {
-            MPosDebug.WriteLine("PrinterImplementation asbEnable start");
-            _AsbEnable = enable;
-            MPosDebug.WriteLine("PrinterImplementation asbEnable end");
-            return MPosDefine.MPOS_SUCCESS;
-        }
-
-        public async Task<uint> checkBattStatus()
-        {
-            uint        status = MPosDefine.MPOS_SUCCESS;
-            byte[]      rbuffer;
-
-            MPosDebug.WriteLine("PrinterImplementation CheckBattStatus start");
-            // _GetStatus makes onStatusUpdateEvent wait while this query is running. It is cleared
-            // right after the reply, and on failure too, because the status check comes after it.
-            _GetStatus = true;
-            status = await getStatusData(MPosDefine.MPOS_PRINTER_STATUS_BATT, out rbuffer);
-            _GetStatus = false;
-            if (status != MPosDefine.MPOS_SUCCESS) {
-                return status;
-            }
-            // The returned value is the result code with the low-battery bit added. It is not the
-            // interpreted status mask.
-            if ((rbuffer[0] & MPosDefine.MPOS_PRINTER_STATUS_0_BATTERY) != 0) {
-                status |= MPosDefine.MPOS_PRINTER_STATUS_LOWBATT_BIT;
-            }
-            // The event receives the fully interpreted mask, and follows the usual ASB rule.
-            fireStatusUpdateEvent( interpreteStatusData(rbuffer));
-            return status;
-        }
-
-        /// <summary>
-        /// Unlike checkBattStatus, this returns the interpreted mask directly and fires no event.
-        /// </summary>
-        public async Task<uint> checkPrinterStatus() {
-            uint        status = MPosDefine.MPOS_SUCCESS;
-            byte[]      rbuffer;
-
-            MPosDebug.WriteLine("PrinterImplementation checkPrinterStatus start");
-            _GetStatus = true;
-            status = await getStatusData(MPosDefine.MPOS_PRINTER_STATUS_PAPER, out rbuffer);
-            _GetStatus = false;
-            if (status != MPosDefine.MPOS_SUCCESS) {
-                return status;
-            }
-            return interpreteStatusData(rbuffer);
-       }
-
-        public async Task<int> openDrawer(int pinNumber, int onTimePulse, int offTimePulse)
-        {
-            // ESC p m t1 t2: pin select, then on time and off time pulses.
-            byte[] scmd = { 0x1B, 0x70, 0x00, 0x00, 0x00 };
-
-            MPosDebug.WriteLine("PrinterImplementation OpenDrawer");
-            List<byte> sendbytes = new List<byte>();
-            sendbytes.AddRange(scmd);
-
-            // Any pin value other than 2-pin falls back to the 5-pin byte 0x00.
-            switch (pinNumber) {
-                case MPosDefine.MPOS_CD_5PIN:   sendbytes[2] = 0x00;    break;
-                case MPosDefine.MPOS_CD_2PIN:   sendbytes[2] = 0x01;    break;
-                default:                        sendbytes[2] = 0x00;    break;
-            }
-            // A pulse of 0 is raised to 1 and values above 255 are capped at 255, so each fits in
-            // one command byte.
-            if (onTimePulse == 0) {
-                onTimePulse = 1;
-            } else if (onTimePulse > 0xFF) {
-                onTimePulse = 0xFF;
-            }
-            sendbytes[3] = (byte)onTimePulse;
-
-            if (offTimePulse == 0) {
-                offTimePulse = 1;
-            } else if (offTimePulse > 0xFF) {
-                offTimePulse = 0xFF;
-            }
-
-            sendbytes[4] = (byte)offTimePulse;
-            return await outputCommand(sendbytes.ToArray());
-        }
-
-        public async Task<int> getModelName( Action<string> modelDelegate )
-        {
-            uint        status = MPosDefine.MPOS_SUCCESS;
-
-            MPosDebug.WriteLine("PrinterImplementation getModelName Async : start");
-            // The result is passed to modelDelegate; the return value is only the status code.
-            status = await getDeviceInformation(MPosDefine.MPOS_DEVICE_INFO_MODEL_NAME, modelDelegate);
-            MPosDebug.WriteLine("PrinterImplementation getModelName Async : End");
-            return (int)status;
-        }
-
-
-        public async Task<int> getFirmwareVersion(Action<string> versionDelegate)
-        {
-            uint        status = MPosDefine.MPOS_SUCCESS;
-
-            MPosDebug.WriteLine("PrinterImplementation getFirmwareVersion Async : start");
-            status = await getDeviceInformation(MPosDefine.MPOS_DEVICE_INFO_FIRM_VERSION, versionDelegate);
-            MPosDebug.WriteLine("PrinterImplementation getFirmwareVersion Async : end");
-            return (int)status;
-        }
 
         public async Task<int> getPrintBufferSize(Action<int> bufferSizeDelegate)
         {
@@ -528,91 +314,5 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             return (int)status;
         }
 
-        public async Task<int> getCodePageName(Action<string> cpNameDelegate)
-        {
-            uint        status = MPosDefine.MPOS_SUCCESS;
-
-            MPosDebug.WriteLine("PrinterImplementation getCodePageName Async : start");
-            status = await getDeviceInformation(MPosDefine.MPOS_DEVICE_INFO_CODEPAGE_NAME, cpNameDelegate);
-            MPosDebug.WriteLine("PrinterImplementation getCodePageName Async : end");
-            return (int)status;
-        }
-
-        //
-        // Barcode & 2D Code
-        //
-        public async Task<int> printDataMatrix(string data, int alignment, int moduleSize)
-        {
-            MPosDebug.WriteLine("PrinterImplementation printDataMatrix : Start");
-            byte[] sendData =
-            {
-                (byte) '<',
-                (byte) 'c',
-                (byte) '>',
-            };
-
-            List<byte> sd = new List<byte>();
-            sd.AddRange(sendData);
-            sd.AddRange(Encoding.UTF8.GetBytes(data));
-
-            MPosDebug.WriteLine("PrinterImplementation printDataMatrix : End");
-            // The length passed counts the 3 prefix bytes plus the string's character count. This
-            // equals the byte count only when the data is ASCII.
-            return await outputBarcode(MPosDefine.MPOS_BARCODE_DATAMATRIX, sd.ToArray(), sendData.Length + data.Length, alignment, moduleSize, 0);
-        }
-
-        public async Task<int> printGS1Databar(string data, int symbology, int alignment, int moduleSize)
-        {
-            MPosDebug.WriteLine("PrinterImplementation printGS1Databar : Start");
-            int     type = 0;
-
-            // The type byte is the ASCII digit '0' to '6'. An unlisted symbology leaves the type
-            // byte as 0.
-            switch (symbology) {
-                case MPosDefine.MPOS_GS1DATABAR_OMNIDIRECTONAL:             type = 0x30;    break;
-                case MPosDefine.MPOS_GS1DATABAR_TRUNCATED:                  type = 0x31;    break;
-                case MPosDefine.MPOS_GS1DATABAR_STACKED:                    type = 0x32;    break;
-                case MPosDefine.MPOS_GS1DATABAR_STACKED_OMNIDIRECTIONAL:    type = 0x33;    break;
-                case MPosDefine.MPOS_GS1DATABAR_LIMITED:                    type = 0x34;    break;
-                case MPosDefine.MPOS_GS1DATABAR_EXPANDED:                   type = 0x35;    break;
-                case MPosDefine.MPOS_GS1DATABAR_EXPANDED_STACKED:           type = 0x36;    break;
-            }
-            // Header is "<00" + type + ">", e.g. "<000>" for omnidirectional.
-            byte[] sendData =
-            {
-                (byte) '<',
-                (byte) '0',
-                (byte) '0',
-                (byte) type,
-                (byte) '>',
-            };
-
-            List<byte> sd = new List<byte>();
-            sd.AddRange(sendData);
-            sd.AddRange(Encoding.UTF8.GetBytes(data));
-
-            MPosDebug.WriteLine("PrinterImplementation printGS1Databar : End");
-            return await outputBarcode(MPosDefine.MPOS_BARCODE_GS1DATABAR, sd.ToArray(), sendData.Length + data.Length, alignment, moduleSize, 0);
-        }
-
-        public async Task<int> printQRCode(string data, int model, int alignment, int moduleSize, int eccLevel)
-        {
-            MPosDebug.WriteLine("PrinterImplementation printQRCode : Start");
-            // Same "<c>" prefix as Data Matrix. Model is not used here; only the ECC level goes to
-            // outputBarcode.
-            byte[] sendData =
-            {
-                (byte) '<',
-                (byte) 'c',
-                (byte) '>',
-            };
-
-            List<byte> sd = new List<byte>();
-            sd.AddRange(sendData);
-            sd.AddRange(Encoding.UTF8.GetBytes(data));
-
-            MPosDebug.WriteLine("PrinterImplementation printQRCode : End");
-            return await outputBarcode(MPosDefine.MPOS_BARCODE_QRCODE, sd.ToArray(), sendData.Length + data.Length, alignment, moduleSize, eccLevel);
-        }
     }
 }

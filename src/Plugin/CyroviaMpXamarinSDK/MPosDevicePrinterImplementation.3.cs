@@ -27,7 +27,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// "MPOS_SUCCESS"=0 : Success
         /// "MPOS_ALREADY_OPEN"=1 : Indicates openService function was executed in the past. It has not executed closeService function yet.
         /// "MPOS_ERR_OTHER"=1006 : Other unexpected failure was occurred.</returns>
-        public async Task<int> openService(uint deviceId, uint timeout)
+        public async Task<int> openService(uint deviceId = 0, uint timeout = 3)
         {
             Abstractions.MPosDebug.WriteLine("PrinterImplementation openService : START");
             Abstractions.MPosDebug.WriteLine("PrinterImplementation openService : deviceId = " + deviceId + ", timeout = " + timeout);
@@ -63,13 +63,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 _MPosConnection.addStatusUpdateEvent(onStatusUpdateEvent);
 
                 //open connection
-                if (await _MPosConnection.openAsync((uint)DeviceType, timeout) == true)
+                if (await _MPosConnection.openAsync(DeviceType, timeout) == true)
                 {
                     IsOpen = true;
 
                     // In ESC/POS T88 classic mode the device ID must be negotiated on the shared
                     // link; other modes take the passed ID as is.
-                    if (CommandMode == Defines.MPosCommandMode.MPOS_MODE_ESTAR_T88_CLASSIC)
+                    if (CommandMode == Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
                     {
                         // 0 asks for automatic assignment, and anything above 254 is treated the
                         // same way, so the lowest free ID is queried from the link with a 1500 ms
@@ -144,7 +144,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
 
             //Set Device ID
-            if (CommandMode == Defines.MPosCommandMode.MPOS_MODE_ESTAR_T88_CLASSIC)
+            if (CommandMode == Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 // The ID is registered with the builder only after a successful open, so failed
                 // attempts never hold an ID; closeService removes it again.
@@ -164,7 +164,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// </summary>
         /// <param name="timeout">Specifies the time in milliseconds to wait until we get the response from Printer.</param>
         /// <returns> Value of errorcode</returns>
-        public async Task<int> openIfClosed(uint timeout)
+        public async Task<int> openService(uint timeout = 3)
         {
             // Checked here too so a repeated call reports already open without logging
             // openService's start lines.
@@ -185,7 +185,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// </summary>
         /// <param name="closeTimeout">Specifies the time in number of milliseconds to wait until we get the response from Printer. TIME_NO_LIMIT(0xFFFFFFFF) : Waits until it gets completion. </param>
         /// <returns> Value of errorcode</returns>
-        public async Task<int> closeService(uint closeTimeout)
+        public async Task<int> closeService(uint closeTimeout = 0)
         {
             Abstractions.MPosDebug.WriteLine("PrinterImplementation closeService : START", _DebugId);
 
@@ -197,8 +197,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             _AsbEnable = false;
             // Subscribers are dropped so a reopened service does not deliver to handlers from the
             // previous session.
-            statusUpdateEvent = null;
-            dataEvent = null;
+            dataReceivedTokens = null;
+            statusEventTokens = null;
 
             _DeviceDataProcessor.clearDataStream();
             if (null != _MPosConnection)
@@ -244,7 +244,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                 Abstractions.MPosDebug.WriteLine("PrinterImplementation directIO : written bytes = " + ret, _DebugId);
 
-                Hashtable wNVmem = new Hashtable();
+                var wNVmem = new System.Collections.Generic.List<int>();
                 int wMMemorySearchResult = 0;
                 // Replies only come back for commands that ask the printer for data; searching for
                 // these two byte sequences decides whether to wait up to 1500 ms for a response.
@@ -283,7 +283,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// <param name="isDithering">Indicates whether or not to dithering</param>
         /// <param name="threshold">Threshold for value of getGrayscale interval</param>
         /// <returns></returns>
-        internal new async Task<byte[]> getPrintImageData(WriteableBitmap wb, int width, int compressType, int alignment, bool isDithering, int threshold)
+        private async Task<byte[]> getPrintImageData(WriteableBitmap wb, int width, int alignment, int threshold, bool isDithering = true, int compressType = 1)
         {
             Abstractions.MPosDebug.WriteLine("PrinterImplementation getPrintImageData : START");
             Abstractions.MPosDebug.WriteLine("PrinterImplementation getPrintImageData : WriteableBitmap");

@@ -128,8 +128,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// This turns a WriteableBitmap into print command bytes, scaled to the given width. It
         /// returns null for a null bitmap, or when no codec could round-trip the image.
         /// </summary>
-        private async Task<byte[]> getPrintImageData(WriteableBitmap wb, int width, bool isCompress, int brightness,
-            int alignment, bool isDithering)
+        private async Task<byte[]> getPrintImageData(WriteableBitmap wb, int width, int alignment, int brightness,
+            bool isDithering = true, bool isCompress = true)
         {
             MPosDebug.WriteLine("PrinterImplementation getPrintImageData : START");
             MPosDebug.WriteLine("PrinterImplementation getPrintImageData : WriteableBitmap");
@@ -230,8 +230,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// This builds image print bytes from an already opened decoder. The caller chooses the
         /// compression mode (RLE, LZMA or none) and the threshold.
         /// </summary>
-        private async Task<byte[]> getPrintBinImageData(int width, BitmapDecoder decoder, int compressType,
-            int alignment, bool isDithering, int threshold)
+        private async Task<byte[]> getPrintImageData(BitmapDecoder decoder, int width, int alignment,
+            int threshold, bool isDithering = true, int compressType = 1)
         {
             MPosDebug.WriteLine("PrinterImplementation getPrintImageData : START");
             byte[] osCmdBuffer = null;
@@ -308,8 +308,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// This builds image print bytes from a decoder with RLE compression or none. The caller
         /// chooses the brightness, and the threshold is fixed at 128.
         /// </summary>
-        private async Task<byte[]> getPrintBinImageData(int width, BitmapDecoder decoder, bool isCompress,
-            int brightness, int alignment, bool isDithering)
+        private async Task<byte[]> getPrintImageData(BitmapDecoder decoder, int width, int alignment,
+            int brightness, bool isDithering = true, bool isCompress = true)
         {
             MPosDebug.WriteLine("PrinterImplementation getPrintImageData : START");
             byte[] osCmdBuffer = null;
@@ -387,7 +387,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 // The device ID is checked only in BGATE command mode. In every other mode,
                 // reports are accepted whatever deviceId they carry.
-                if (CommandMode == MPosControllerDevices.MPosCommandMode.MPOS_COMMAND_BGATE_CMD)
+                if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
                 {
                     // Check DeviceID
                     if (deviceId != DeviceID)
@@ -420,7 +420,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // The read-mode command must be sent again after each connect, before the
             // status-report state is restored below.
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_BGATE_CMD)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 // Set Read mode
                 buf = MPosBgateCmdBuilder.getReadModeCmd((uint) DeviceID,

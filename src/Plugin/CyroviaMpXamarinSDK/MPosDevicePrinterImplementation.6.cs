@@ -15,7 +15,7 @@ namespace  WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// Sends DataMatrix settings, then the data store, then the print request in one write.
         /// Returns 0, 1000 or 1002.
         /// </summary>
-        public async Task<int> printDataMatrix ( string data, int moduleSize, int alignment )
+        public async Task<int> printDataMatrix ( string data, int alignment, int moduleSize )
         {
             MPosDebug.WriteLine( "PrinterImplementation printDataMatrix : START" );
             MPosDebug.WriteLine("PrinterImplementation printDataMatrix : data = " + data + ", moduleSize = " + moduleSize);
@@ -95,7 +95,7 @@ namespace  WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 Buffer.BlockCopy(beforeCommandBuffer, 0, setCommandBuffer, paraCommand.Length, beforeCommandBuffer.Length);
 
                 // Write Data
-                writeBytes = await _MPosConnection.writeAsync( DeviceID, setCommandBuffer, boolResultReturn: true, boolByteCount: true, timeoutMilliseconds: 3000 );
+                writeBytes = await _MPosConnection.writeAsync( DeviceID, setCommandBuffer, true, true, 3000 );
             }
             catch ( Exception ex ) {
                 MPosDebug.WriteLine( "PrinterImplementation printDataMatrix : Exception = " + ex );
@@ -118,7 +118,7 @@ namespace  WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// Sends GS1 DataBar settings, data store and print request in one write. Returns 0, 1000,
         /// 1002, or 1004 for an unknown symbology.
         /// </summary>
-        public async Task<int> printGS1Databar ( int symbology, int alignment, int moduleSize, string data )
+        public async Task<int> printGS1Databar ( string data, int symbology, int alignment, int moduleSize )
         {
             MPosDebug.WriteLine("PrinterImplementation printGS1Databar : START");
             MPosDebug.WriteLine("PrinterImplementation printGS1Databar : symbology = " + symbology + ", alignment = " + alignment);
@@ -203,7 +203,7 @@ namespace  WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 Buffer.BlockCopy(beforeCommandBuffer, 0, setCommandBuffer, paraCommand.Length, beforeCommandBuffer.Length);
 
                 // Write Data
-                writeBytes = await _MPosConnection.writeAsync( DeviceID, setCommandBuffer, boolResultReturn: true, boolByteCount: true, timeoutMilliseconds: 3000 );
+                writeBytes = await _MPosConnection.writeAsync( DeviceID, setCommandBuffer, true, true, 3000 );
             }
             catch ( Exception ex ) {
                 MPosDebug.WriteLine("PrinterImplementation printGS1Databar : Exception = " + ex.Message);
@@ -337,7 +337,7 @@ namespace  WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 Buffer.BlockCopy(functionCommand, 0, setCommandBuffer, 0, functionCommand.Length);
                 Buffer.BlockCopy(commandBuffer, 0, setCommandBuffer, functionCommand.Length, commandBuffer.Length);
 
-                writeBytes = await _MPosConnection.writeAsync( DeviceID, setCommandBuffer, boolResultReturn: true, boolByteCount: true, timeoutMilliseconds: 3000 );
+                writeBytes = await _MPosConnection.writeAsync( DeviceID, setCommandBuffer, true, true, 3000 );
             }
             catch ( Exception ex )
             {

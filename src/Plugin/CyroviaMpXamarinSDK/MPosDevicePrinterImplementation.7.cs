@@ -28,7 +28,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// <param name="moduleHeight">The number of module height.</param>
         /// <param name="alignment"><see cref="MPosAlignment"/>.</param>
         /// <returns><see cref="T:Task<int>"/></returns>
-        public async Task<int> printPDF417(string data, int symbology, int eccLevel, int columnNumber, int rowNumber, int moduleWidth, int moduleHeight, int alignment)
+        public async Task<int> printPDF417(string data, int symbology, int alignment, int columnNumber, int rowNumber, int moduleWidth, int moduleHeight, int eccLevel)
         {
             MPosDebug.WriteLine("PrinterImplementation printPDF417 : START");
             MPosDebug.WriteLine("PrinterImplementation printPDF417 : symbology = " + symbology + ", alignment = " + eccLevel);
@@ -365,7 +365,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                         {
                             // Splitting on ESC yields an empty string for a leading ESC and for
                             // two ESC characters in a row. Those empty parts are skipped below.
-                            // Text before the first ESC is handled like any other segment.
+                            // Text before the first ESC is plain text and carries no style codes.
+                            bool isStyleSegment = data[0] == (char)0x1b;
                             foreach (string part in data.Split((char)0x1b))
                             {
                                 MPosDebug.WriteLine("PrinterImplementation printText : part = " + part + " , length = " + part.Length, _DebugId);
@@ -373,12 +374,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                                 {
                                     // A "|" right after ESC is dropped before the escape codes are
                                     // parsed, so both "ESC|" and a bare ESC start a segment.
-                                    string encodedData = part.Substring(0, 1).CompareTo("|") == 0 ? part.Substring(1, part.Length - 1) : part;
+                                    string encodedData = isStyleSegment && part.Substring(0, 1).CompareTo("|") == 0 ? part.Substring(1, part.Length - 1) : part;
 
                                     // The string is passed by ref, so this call can remove the
                                     // style codes it reads. The text encoded on the next line is
                                     // what remains.
-                                    fontAttribCmds = getEscapeCharCmd(ref encodedData);
+                                    fontAttribCmds = isStyleSegment ? getEscapeCharCmd(ref encodedData) : null;
                                     cmds = getEncodedTextData(encodedData);
 
                                     // Each segment's style bytes come before its text bytes, and
@@ -412,6 +413,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                                         lastData = newLastData;
                                     }
                                 }
+                                isStyleSegment = true;
                             }
                             // All segments are sent in one write once the loop ends. If every part
                             // was empty, lastData is still null when it is passed here.
@@ -429,7 +431,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                         // that the style applies to it. The text is encoded with the same
                         // attribute.
                         dataArray = getEncodedTextData(data, attribute);
-                        fontAttribCmds = getFontAttributeCommand(attribute);
+                        fontAttribCmds = MPosEscPosCmdBuilder.getFontAttributeCommand(attribute);
                         byte[] cmdArray = new byte[fontAttribCmds.Length + dataArray.Length];
 
                         System.Buffer.BlockCopy(fontAttribCmds, 0, cmdArray, 0, fontAttribCmds.Length);

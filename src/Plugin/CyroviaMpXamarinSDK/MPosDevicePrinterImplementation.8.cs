@@ -11,7 +11,6 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using Windows.UI.Xaml.Media.Imaging;
 using Windows.Data.Pdf;
 using Windows.UI.Xaml.Media;
-using Windows.Graphics.Printing;
 
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 {
@@ -146,104 +145,5 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             return result;
         }
 
-        public async Task<int> printPDFFile(string filePath, int width, int alignment
-                                            , int brightness, bool isDithering, bool isCompress, int startPage, int endPage)
-        {
-            int result = 1000;
-
-            MPosDebug.WriteLine("PrinterImplementation printPDFfile : START");
-            if (!IsOpen || _MPosConnection == null)
-            {
-                MPosDebug.WriteLine("PrinterImplementation printPDFfile : MPOS_FAIL_NO_OPEN");
-                MPosDebug.WriteLine("PrinterImplementation printPDFfile : END");
-                return 1002;
-            }
-
-            MPosDebug.WriteLine("PrinterImplementation printPDFfile : filePath = " + filePath);
-            MPosDebug.WriteLine("PrinterImplementation printPDFfile : width = " + width
-                                                                + ", alignment = " + alignment
-                                                                + ", brightness = " + brightness);
-            MPosDebug.WriteLine("PrinterImplementation printPDFfile : isDithering = " + isDithering
-                                            + ", isCompress = " + isCompress);
-
-            try
-            {
-                // Unlike printBitmapFile, only file-system paths are accepted here. Application
-                // URIs are not resolved.
-                var file = await StorageFile.GetFileFromPathAsync(filePath);
-                PdfDocument document = await PdfDocument.LoadFromFileAsync(file);
-                // Page numbers are zero-based. Both ends are clamped into the document: a negative
-                // endPage means "through the last page", and a start past the end is pulled back.
-                // For example, with PageCount 5, startPage 7 and endPage -1, both become 4 and
-                // only the last page prints.
-                if (startPage <= 0)
-                {
-                    startPage = 0;
-                }
-                if (startPage >= document.PageCount)
-                {
-                    startPage = (int)document.PageCount - 1;
-                }
-                if (endPage < 0)
-                {
-                    endPage = (int)document.PageCount - 1;
-                }
-                if (endPage >= document.PageCount)
-                {
-                    endPage = (int)document.PageCount - 1;
-                }
-                // A reversed range is not an error. It collapses to the single page at endPage, so
-                // at least one page is always attempted.
-                if (startPage > endPage)
-                {
-                    startPage = endPage;
-                }
-                // Pages print in order and the loop stops at the first page whose result is not 0,
-                // so earlier pages stay printed and that page's code is returned. After a full run
-                // the result is the last page's code.
-                for (uint i = (uint)startPage; i <= endPage; i++)
-                {
-                    PdfPage page = document.GetPage((uint)i);
-                    // The bitmap takes the page's size in rendered units, truncated to int. The
-                    // printer width is applied later by printBitmap.
-                    WriteableBitmap wb = new WriteableBitmap((int)page.Size.Width, (int)page.Size.Height);
-                    using (InMemoryRandomAccessStream stream = new InMemoryRandomAccessStream())
-                    {
-                        await page.RenderToStreamAsync(stream);
-                        await wb.SetSourceAsync(stream);
-                        result = await printBitmap(wb, width, alignment, brightness, isDithering, isCompress);
-                    }
-                    // The bitmap and document references are cleared after each use so each page
-                    // can be released before the next one renders.
-                    wb = null;
-                    if (result != 0)
-                    {
-                        MPosDebug.WriteLine("PrinterImplementation printPDFfile : printBitmap failed, break the loop");
-                        break;
-                    }
-                }
-                document = null;
-            }
-            catch (Exception e)
-            {
-                MPosDebug.WriteLine("PrinterImplementation printPDFfile : Exception Code = 0x" + e.HResult.ToString("X2"));
-                MPosDebug.WriteLine("PrinterImplementation printPDFfile : Exception = " + e.ToString());
-                MPosDebug.WriteLine("PrinterImplementation printPDFfile : END");
-                // 0x80070005 E_ACCESSDENIED General access denied error
-                if (e.HResult == unchecked((int)0x80070005))
-                {
-                    result = 5001;
-                    MPosDebug.WriteLine("PrinterImplementation printPDFfile : UnauthorizedAccessException");
-                }
-                // 0x80070002 ERROR_FILE_NOT_FOUND : The system cannot find the file specified
-                if (e.HResult == unchecked((int)0x80070002))
-                {
-                    MPosDebug.WriteLine("PrinterImplementation printPDFfile : FileNotFoundException");
-                    result = 1008;
-                }
-            }
-            MPosDebug.WriteLine("PrinterImplementation printPDFfile : END");
-            return result;
-        }
     }
 }

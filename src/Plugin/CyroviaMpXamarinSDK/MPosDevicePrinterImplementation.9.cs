@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Windows.Devices.Enumeration;
-using Windows.Devices.PointOfService;
 using Windows.Foundation;
 using Windows.Storage.Streams;
 using Windows.Storage;
@@ -17,7 +16,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// Returns 0 on success, 1002 when not open, 1004 for zero width, 1000 for a failed build,
         /// write or other error, 5001 for access denied and 1008 for a missing file.
         /// </summary>
-        private async Task<int> printBitmap(string filePath, int width, int alignment, int threshold, int ditheringType, int compressType)
+        public async Task<int> printBitmapFile(string filePath, int width, int alignment, int threshold, int ditheringType, int compressType)
         {
             int result = 1000;
 
@@ -150,7 +149,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// Returns 0 on success, 1002 when not open, 5003 for any exception (including bad base64),
         /// and 1000 when the write is short or no pixel data comes back.
         /// </summary>
-        private async Task<int> printBitmapWithBase64(int width, int alignment, int brightness, bool isDithering, bool isCompress, string base64String)
+        public async Task<int> PrintBitmapWithBase64(string base64String, int width, int alignment, int brightness, bool isDithering, bool isCompress)
         {
             int result = 1000;
             InMemoryRandomAccessStream bitmapSource = null;

@@ -142,9 +142,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 // string, never as an exception.
                 return tempFileName;
             }
-            // The returned path is built by hand from the folder path and the derived name, so it
-            // matches the file created above only when that name is a valid file name.
-            tempFileName = ApplicationData.Current.TemporaryFolder.Path + "\\" + fileName;
+            // The returned path joins the folder path and the derived name, so it matches the file
+            // created above only when that name is a valid file name.
+            tempFileName = Path.Combine(ApplicationData.Current.TemporaryFolder.Path, fileName);
 
             return tempFileName;
         }
@@ -1381,6 +1381,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 inLocation += bandHeight;
             }
 
+            // Each band's header is shorter than the room reserved for it, so the unused end is cut off.
+            Array.Resize(ref outBuffer, (int)destIndex);
             MPosDebug.WriteLine("getEscICmd : outBuffer length = " + outBuffer.Length);
             MPosDebug.WriteLine("getEscICmd : END");
 

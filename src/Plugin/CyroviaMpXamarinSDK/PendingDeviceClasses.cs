@@ -3,7 +3,6 @@
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 {
     internal partial class MPosDeviceLabelPrinterImplementation { }
-    internal partial class MPosDevicePrinterImplementation { }
     internal class MPosControllerScannerImplementation { }
     internal class MPosControllerBCDImplementation { }
     internal class MPosControllerUSBSerialImplementation { }

@@ -1,0 +1,8 @@
+namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
+{
+    internal static class MPosResult
+    {
+        public const int MPOS_SUCCESS = 0;
+        public const int MPOS_FAIL_NO_OPEN = 1002;
+    }
+}
