@@ -11,11 +11,20 @@ namespace WinRT.EltaTix.UwpWrapper
     [global::System.Runtime.CompilerServices.SpecialName]
     internal sealed class MposConnectionInfo : global::WinRT.EltaTix.UwpWrapper.IMposConnectionInformationClass
     {
-        [global::System.Runtime.CompilerServices.SpecialName]
-        public string get_Address()
+        public int IntefaceType { get; set; }
+        public string Name { get; set; }
+        public string MacAddress { get; set; }
+        public string IpAddress { get; set; }
+        public string PortNumber { get; set; }
+        public string BluetoohDeviceId { get; set; }
+
+        public string Address
         {
-            if (IntefaceType == 4) return MacAddress;
-            return IpAddress + ":" + PortNumber;
+            get
+            {
+                if (IntefaceType == 4) return MacAddress;
+                return IpAddress + ":" + PortNumber;
+            }
         }
 
         public MposConnectionInfo()

@@ -20,6 +20,7 @@ namespace Hub
         readonly List<Client> _clients = new List<Client>();
         readonly Dictionary<int, byte[]> _serialConfig = new Dictionary<int, byte[]>();
         readonly List<(int deviceId, byte[] data)> _received = new List<(int, byte[])>();
+        readonly List<UdpClient> _discovery = new List<UdpClient>();
         readonly CancellationTokenSource _cts = new CancellationTokenSource();
 
         /// <param name="direct">null for hub mode; "printer" or "label" to play that device reached directly.</param>
@@ -34,6 +35,10 @@ namespace Hub
         public string Direct { get; }
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
         public string SerialNumber => "HUB" + Port.ToString("D5");
+        /// <summary>The name a Wi-Fi discovery reply carries.</summary>
+        public string SystemName => "HUB" + Port;
+        /// <summary>The hardware address discovery replies carry, made from the TCP port.</summary>
+        public byte[] MacAddress => new byte[] { 0x02, 0x00, 0x00, 0x00, (byte)(Port >> 8), (byte)Port };
         /// <summary>The device a directly reached hub plays.</summary>
         public int DirectDeviceId => Direct == "label" ? 1 : 10;
         public event Action<string> Log;
@@ -59,6 +64,8 @@ namespace Hub
         {
             _listener.Start();
             Task.Run(AcceptLoop);
+            StartDiscovery(48781);
+            StartDiscovery(3337);
             return this;
         }
 
@@ -317,6 +324,49 @@ namespace Hub
             Write("hub -> " + Hex(bytes));
         }
 
+        // ---------------------------------------------------------------- discovery
+
+        /// <summary>Answers discovery requests on a UDP port; a port another hub holds is left to it.</summary>
+        void StartDiscovery(int udpPort)
+        {
+            UdpClient udp;
+            try { udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, udpPort)); }
+            catch (SocketException ex)
+            {
+                Write("discovery on UDP port " + udpPort + " not answered: " + ex.Message);
+                return;
+            }
+            lock (_discovery) _discovery.Add(udp);
+            Task.Run(() => DiscoveryLoop(udp));
+        }
+
+        async Task DiscoveryLoop(UdpClient udp)
+        {
+            while (!_cts.IsCancellationRequested)
+            {
+                UdpReceiveResult request;
+                try { request = await udp.ReceiveAsync(_cts.Token); }
+                catch (SocketException) { continue; }
+                catch (Exception) { return; }
+                string text = Encoding.ASCII.GetString(request.Buffer);
+                Write("discovery <- " + Hex(request.Buffer) + " | " + text + " from " + request.RemoteEndPoint);
+                byte[] ip = IPAddress.Loopback.GetAddressBytes();
+                byte[] port = { (byte)(Port >> 8), (byte)Port };
+                byte[] reply;
+                if (text == "FIND")
+                    // Ethernet reply (30 bytes): marker, MAC, IP, port high byte first, zeros.
+                    reply = new byte[] { 0x49, 0x4D, 0x49, 0x4E }.Concat(MacAddress).Concat(ip).Concat(port).Concat(new byte[14]).ToArray();
+                else if (text == "__[I_F]__[PRT_REG]")
+                    // Wi-Fi reply (47 bytes): marker, IP, MAC, port high byte first, system name padded with zeros.
+                    reply = Encoding.ASCII.GetBytes("__[I_F]__[REG_RSP]").Concat(ip).Concat(MacAddress).Concat(port).Concat(Encoding.ASCII.GetBytes(SystemName.PadRight(17, '\0'))).ToArray();
+                else
+                    continue;
+                try { await udp.SendAsync(reply, reply.Length, request.RemoteEndPoint); }
+                catch (Exception) { }
+                Write("discovery -> " + Hex(reply));
+            }
+        }
+
         // ---------------------------------------------------------------- helpers
 
         void Write(string line)
@@ -354,6 +404,7 @@ namespace Hub
         {
             _cts.Cancel();
             _listener.Stop();
+            lock (_discovery) foreach (var u in _discovery) u.Dispose();
             lock (_clients) foreach (var c in _clients) c.Tcp.Dispose();
         }
 

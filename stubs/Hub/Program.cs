@@ -25,7 +25,8 @@ namespace Hub
             hub.Log += line => Console.WriteLine(line);
             hub.Start();
             Console.WriteLine("hub listening on 127.0.0.1:" + hub.Port + (direct == null ? " (hub mode)" : " (direct " + direct + ")")
-                + ", devices " + string.Join(",", devices) + ", serial number " + hub.SerialNumber);
+                + ", devices " + string.Join(",", devices) + ", serial number " + hub.SerialNumber
+                + ", discovery name " + hub.SystemName + " MAC " + HubServer.Hex(hub.MacAddress).Replace(' ', ':'));
             string line;
             while ((line = Console.ReadLine()) != null)
             {

@@ -22,6 +22,8 @@ namespace Windows.Foundation
         Task<TResult> Task { get; }
     }
 
+    public delegate void TypedEventHandler<TSender, TResult>(TSender sender, TResult args);
+
     public interface IStringable
     {
         string ToString();

@@ -29,7 +29,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         public MPosInterfaceType InterfaceType { get; set; }
 
         /// <summary>
-        /// time is the per-adapter wait in seconds, compared against whole elapsed seconds.
+        /// time is the per-adapter wait in seconds, compared against the whole elapsed time.
         /// </summary>
         public MPosNetworkDeviceDiscovery(MPosInterfaceType type, int time = 2)
         {
@@ -160,9 +160,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                         // a new device.
                         int currentCount = networkDeviceCollection.Count;
 
-                        // Seconds is the whole-second part of the elapsed time, so with the
-                        // default of 2 the loop ends once 2 s have passed.
-                        if (sw.Elapsed.Seconds >= SearchTime)
+                        // TotalSeconds is the whole elapsed time, so with the default of 2 the
+                        // loop ends once 2 s have passed.
+                        if (sw.Elapsed.TotalSeconds >= SearchTime)
                         {
                             break;
                         }
