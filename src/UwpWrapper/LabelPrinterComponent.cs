@@ -182,10 +182,11 @@ namespace WinRT.EltaTix.UwpWrapper
                 }
 
                 int status = await _printerDev.openService(deviceId, timeout);
-                // The data callback is attached only when the open returns status 0, so a failed
-                // open never forwards device data.
+                // The callbacks are attached only when the open returns status 0, so a failed
+                // open never forwards device data or status.
                 if (status == 0)
                 {
+                    _printerDev.statusUpdateEvent += onStatusUpdateEvent;
                     _printerDev.dataEvent += onDataEvent;
                 }
                 return status;
@@ -196,9 +197,10 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                // The data callback is detached before the close starts, so no data event is
-                // forwarded while the device shuts down. This happens whatever status the close
+                // The callbacks are detached before the close starts, so no data or status event
+                // is forwarded while the device shuts down. This happens whatever status the close
                 // returns.
+                _printerDev.statusUpdateEvent -= onStatusUpdateEvent;
                 _printerDev.dataEvent -= onDataEvent;
                 int status = await _printerDev.closeService(closeTimeout);
                 return status;

@@ -246,6 +246,7 @@ namespace Hub
         {
             Record(deviceId, payload);
             if (deviceId >= 10 && deviceId < 20) AnswerPrinter(client, deviceId, payload);
+            if (deviceId >= 1 && deviceId <= 9) AnswerLabelPrinter(client, deviceId, payload);
         }
 
         // The receipt printer's answers; none holds a run of bytes that reads as a status block.
@@ -280,6 +281,32 @@ namespace Hub
                     // Real-time status: fixed bits only, all well.
                     Send(client, deviceId, new byte[] { 0x12 });
                 }
+            }
+        }
+
+        /// <summary>The label printer's model name, one its code accepts.</summary>
+        public string LabelModelName { get; set; } = "XD5-STAND-IN";
+
+        /// <summary>The label printer's two status bytes; 00 00 is ready.</summary>
+        public byte[] LabelStatus { get; set; } = { 0x00, 0x00 };
+
+        /// <summary>
+        /// A label printer (ids 1 to 9) answers the first "^PI0" line of a write (after any "CB@"
+        /// prefix) with its model name ending CR LF, and "^cp" with its two status bytes.
+        /// </summary>
+        void AnswerLabelPrinter(Client client, int deviceId, byte[] payload)
+        {
+            string text = Encoding.ASCII.GetString(payload);
+            string query = text.Split(new[] { "\r\n" }, StringSplitOptions.None).FirstOrDefault(l => l.Contains("^PI"));
+            if (query != null && query.Substring(query.IndexOf("^PI")) == "^PI0")
+            {
+                Write("label printer <- model name query");
+                Send(client, deviceId, Encoding.ASCII.GetBytes(LabelModelName + "\r\n"));
+            }
+            if (text.Contains("^cp"))
+            {
+                Write("label printer <- status query");
+                Send(client, deviceId, LabelStatus);
             }
         }
 

@@ -44,6 +44,11 @@ namespace Windows.Data.Pdf
             return Task.Run(() => new PdfDocument(((RandomAccessStream)inputStream).ToArray())).AsAsyncOperation();
         }
 
+        public static IAsyncOperation<PdfDocument> LoadFromFileAsync(global::Windows.Storage.StorageFile file)
+        {
+            return Task.Run(() => new PdfDocument(File.ReadAllBytes(file.Path))).AsAsyncOperation();
+        }
+
         public PdfPage GetPage(uint pageIndex)
         {
             return new PdfPage(_pdf, (int)pageIndex);

@@ -11,9 +11,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
         /// Draws a line or box by sending one "BD" text command. Returns a MPosControllerResult
         /// code: not open, invalid option, write failure or success.
         /// </summary>
-        public async Task<Int32> drawBlock(char option,
+        public async Task<Int32> drawBlock(
             Int32 startPosX, Int32 startPosY, Int32 endPosX, Int32 endPosY,
-            Int32 thickness) {
+            char option = 'B', Int32 thickness = 2) {
             MPosDebug.WriteLine("LabelPrinterImplementation drawBlock : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawBlock : startPosX = " + startPosX.ToString()
                 + ", startPosY = " + startPosY.ToString());
@@ -114,10 +114,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
         /// defined MPosLabelMaxicodeMode value; positions are clamped to zero or more.
         /// </summary>
         public async Task<Int32> drawBarcodeMaxiCode(
-            Int32 mode,
             string data,
             Int32 xPos,
-            Int32 yPos) {
+            Int32 yPos,
+            Int32 mode) {
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxiCode : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMaxiCode : data = " + data
                 + ", xPos = " + xPos
@@ -179,12 +179,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
         /// position, size, reverse flag, rotation, data.
         /// </summary>
         public async Task<Int32> drawBarcodeDataMatrix(
-            Int32 rotation,
             string data,
             Int32 xPos,
             Int32 yPos,
             Int32 size,
-            Boolean reverse) {
+            Boolean reverse,
+            Int32 rotation) {
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeDataMatrix : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeDataMatrix : data = " + data
                 + ", xPos = " + xPos.ToString()
@@ -265,7 +265,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
         /// symbols, optional ID, rotation, data.
         /// </summary>
         public async Task<Int32> drawBarcodeAztec(
-            Int32 rotation,
             string data,
             Int32 xPos,
             Int32 yPos,
@@ -274,7 +273,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
             Int32 errorCorrectionLevel,
             Boolean menuSymbol,
             Int32 numberOfSymbols,
-            string optionalID) {
+            string optionalID,
+            Int32 rotation) {
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeAztec : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeAztec : data = " + data
                 + ", xPos = " + xPos.ToString()
@@ -379,24 +379,24 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
 
 
         /// <summary>
-        /// Sends a Codabar barcode as a "B2" command with symbology letter "K". Starting mode,
+        /// Sends a Code49 barcode as a "B2" command with symbology letter "K". Starting mode,
         /// rotation and HRI must each be defined values of their enums, checked in that order, and
         /// any failure returns the same invalid-parameter code.
         /// </summary>
-        public async Task<Int32> drawBarcodeCodabar(
-            Int32 startingMode,
-            Int32 rotation,
-            Int32 hri,
+        public async Task<Int32> drawBarcodeCode49(
             string data,
             Int32 xPos,
             Int32 yPos,
             Int32 widthNarrow,
             Int32 widthWide,
-            Int32 height) {
-            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodabar : START");
+            Int32 height,
+            Int32 hri,
+            Int32 startingMode,
+            Int32 rotation) {
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : START");
             // data.ToString() throws on null data here, before the open check, unlike the other
             // barcode methods which concatenate data directly.
-            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodabar : data = " + data.ToString()
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : data = " + data.ToString()
                 + ", xPos = " + xPos.ToString()
                 + ", yPos = " + yPos.ToString()
             + ", widthNarrow = " + widthNarrow.ToString()
@@ -408,27 +408,27 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
 
             if (!this.IsOpen) {
                 // The device has not been opened yet.
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodabar : MPOS_FAIL_NO_OPEN");
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodabar : END");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : END");
                 return (Int32)MPosControllerResult.MPOS_FAIL_NO_OPEN;
             }
 
             if (!Enum.GetValues(typeof(MPosLabelCodabarStartingMode)).Cast<Int32>().Any(x => x == startingMode)) {
                 // Parameter error
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodabar : MPOS_FAIL_INVALID_PARAMETER");
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodabar : END");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : MPOS_FAIL_INVALID_PARAMETER");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : END");
                 return (Int32)MPosControllerResult.MPOS_FAIL_INVALID_PARAMETER;
             }
             if (!Enum.GetValues(typeof(MPosLabelRotation)).Cast<Int32>().Any(x => x == rotation)) {
                 // Parameter error
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodabar : MPOS_FAIL_INVALID_PARAMETER");
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodabar : END");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : MPOS_FAIL_INVALID_PARAMETER");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : END");
                 return (Int32)MPosControllerResult.MPOS_FAIL_INVALID_PARAMETER;
             }
             if (!Enum.GetValues(typeof(MPosLabelHRI)).Cast<Int32>().Any(x => x == hri)) {
                 // Parameter error
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodabar : MPOS_FAIL_INVALID_PARAMETER");
-                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodabar : END");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : MPOS_FAIL_INVALID_PARAMETER");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : END");
                 return (Int32)MPosControllerResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
@@ -466,7 +466,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
             printCommand += (hri.ToString() + ",");
             printCommand += ("'" + data + "'\r\n");
 
-            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodabar : printCommand = " + printCommand);
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCode49 : printCommand = " + printCommand);
 
             printCommandData = Encoding.UTF8.GetBytes(printCommand);
 

@@ -16,7 +16,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// unknown mode, 1000 when the write reports no bytes, and 0 otherwise. Out-of-range sizes
         /// are clamped rather than rejected.
         /// </summary>
-        public async Task<int> drawBarcodeCodaBlock(char mode, String data, int xPos, int yPos, int widthNarrow, int widthWide, int height, bool securityLevel, int numberOfCharactersPerRow, int numberOfRowToEncode)
+        public async Task<int> drawBarcodeCodaBlock(String data, int xPos, int yPos, int widthNarrow, int widthWide, int height, bool securityLevel, int numberOfCharactersPerRow, char mode, int numberOfRowToEncode)
         {
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodaBlock : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeCodaBlock : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos);
@@ -151,7 +151,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// clamped to 2..8, module height to 1..99 and mode to 0..33, so an out-of-range value
         /// still prints, using the nearest limit.
         /// </summary>
-        public async Task<int> drawBarcodeMicroPDF(int rotation, String data, int xPos, int yPos, int moduleWidth, int moduleHeight, int mode)
+        public async Task<int> drawBarcodeMicroPDF(String data, int xPos, int yPos, int moduleWidth, int moduleHeight, int mode, int rotation)
         {
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPDF : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPDF : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos);
@@ -231,7 +231,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// Draws an IMB barcode. Only rotation is validated, and the coordinates are clamped to
         /// zero. The data string is sent as given, with no length or content check here.
         /// </summary>
-        public async Task<int> drawBarcodeIMB(int rotation, String data, int xPos, int yPos, bool hri)
+        public async Task<int> drawBarcodeIMB(String data, int xPos, int yPos, bool hri, int rotation)
         {
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeIMB : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeIMB : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos);
@@ -290,7 +290,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// Draws a Plessey barcode. Both rotation and hri must match their enum values, otherwise
         /// 1004 is returned. Sizes below 1 are raised to 1 and have no upper limit.
         /// </summary>
-        public async Task<int> drawBarcodePlessey(int rotation, int hri, String data, int xPos, int yPos, int narrowWidth, int wideWidth, int height, bool printCheckDigit)
+        public async Task<int> drawBarcodePlessey(String data, int xPos, int yPos, int narrowWidth, int wideWidth, int height, bool printCheckDigit, int hri, int rotation)
         {
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePlessey : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePlessey : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos);

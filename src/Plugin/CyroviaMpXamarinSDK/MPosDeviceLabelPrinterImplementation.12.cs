@@ -15,15 +15,15 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// Data is inserted between single quotes without escaping.
         /// </summary>
         public async Task<int> drawBarcodeTLC39(
-            int rotation,
             string data, 
             int xPos,
             int yPos,
             int narrowWidth,
             int wideWidth,
             int height,
+            int rowHeightOfMicroPDF417,
             int narrowWidthOfMicroPDF417,
-            int rowHeightOfMicroPDF417
+            int rotation
             )
         {
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : START");
@@ -89,8 +89,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 }    
 
                 // Field order is fixed by the command: x, y, T, narrow, wide, height, row height,
-                // MicroPDF417 narrow width, rotation, then the quoted data. Note that row height
-                // precedes the narrow width here, the reverse of the parameter order.
+                // MicroPDF417 narrow width, rotation, then the quoted data.
                 printCommand = "B3";
                 printCommand += xPos.ToString() + "," + yPos.ToString() +",";
                 printCommand += "T" +",";
@@ -123,28 +122,28 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// <summary>
         ///     Print RSS in the standard label.
         /// </summary>
-        /// <param name="barcodeType"> Barcode type. See MPosLabelRSSType.</param>
-        /// <param name="rotation">Barcode rotation. See MPosLabelRotation. </param>
         /// <param name="data"> Data. </param>
         /// <param name="xPos">The x coordinate. Unit: dot. </param>
         /// <param name="yPos">The y coordinate. Unit: dot. </param>
+        /// <param name="barcodeType"> Barcode type. See MPosLabelRSSType.</param>
         /// <param name="magnification">Magnification. Unit: number of magnifications. 1 - 10. </param>
         /// <param name="separatorHeight">Height of separator for composite barcode. Unit: Dot. 1 - 2. </param>
         /// <param name="barcodeHeight">Height of barcode. Unit: Dot. </param>
         /// <param name="segmentWidth">Length of Segment: in expand stack or stack. 1 - 22.</param>
+        /// <param name="rotation">Barcode rotation. See MPosLabelRotation. </param>
         /// <returns> 0 : Successful.
         ///           other : Failed.  Please check return code.
         /// </returns>
         public async Task<int> drawBarcodeRSS(
-            int barcodeType,
-            int rotation,
             string data, 
             int xPos,
             int yPos,
+            int barcodeType,
             int magnification,
             int separatorHeight,
             int barcodeHeight,
-            int segmentWidth
+            int segmentWidth,
+            int rotation
             )
         {
             MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : START");
@@ -252,19 +251,19 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// MPOS_SUCCESS is still returned.
         /// </summary>
         public async Task<int> drawTextVectorFont(
-            char fontSelection,
-            int rotation,
-            int alignment,
             string data,
             int xPos,
             int yPos,
+            char fontSelection,
             int fontWidth,
             int fontHeight,
             int rightSpace,
+            int rotation,
             bool reverse,
             bool bold,
             bool italic,
-            bool rightToLeft
+            bool rightToLeft,
+            int alignment
         )
         {
             MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : START");

@@ -6,22 +6,9 @@ using System.Collections;
 using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions;
 using System.Threading.Tasks;
 
-using Windows.Foundation;
-using Windows.UI.Notifications;
-using Windows.Data.Xml.Dom;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using Windows.Security.Authentication.OnlineId;
-using Windows.Storage;
-using Windows.System.Display;
-using Windows.System;
 using System.Runtime.InteropServices.WindowsRuntime;
-using Windows.Graphics.Imaging;
-using Windows.Devices.Input;
-using Windows.System.Profile;
-using Windows.ApplicationModel.SocialInfo;
-
-using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Enum;
 
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 {

@@ -1,4 +1,7 @@
 using System;
+using System.Collections;
+using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions;
 
@@ -7,473 +10,417 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
     internal partial class MPosDeviceLabelPrinterImplementation : MPosControllerLabelPrinter, MPosControllerDevices
     {
         /// <summary>
-        /// Every member awaits the ILabelPrinterHelper method of the same name, passes its
-        /// arguments unchanged and returns that int result code. An exception from the helper
-        /// reaches the caller instead of a result code.
-        /// </summary>
-        public async Task<int> setWidth(int labelWidth)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.setWidth(labelWidth);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-
-        }
-
-        public async Task<int> setBufferMode(bool doubleBufferEnable)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.setBufferMode(doubleBufferEnable);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        public async Task<int> setSpeed(int speed)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.setSpeed(speed);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        public async Task<int> setDensity(int density)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.setDensity(density);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        public async Task<int> setOrientation(char orientation)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.setOrientation(orientation);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        public async Task<int> setOffset(int offset)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.setOffset(offset);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        public async Task<int> setCuttingPosition(int cuttingPosition)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.setCuttingPosition(cuttingPosition);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        /// <summary>
-        /// The period argument is forwarded even when enable is false. When a caller omits it, the
-        /// helper receives 1.
-        /// </summary>
-        public async Task<int> setAutoCutter(bool enable, int period = 1)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.setAutoCutter(enable, period);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        public async Task<int> drawCircle(int startPosX, int startPosY, int sizeSelection, int multiplier)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.drawCircle(startPosX, startPosY, sizeSelection, multiplier);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        /// <summary>
-        /// Both drawImage overloads share the first four parameters, and their fifth parameter is
-        /// an int in each. A call with only four or five positional arguments matches both and does
-        /// not compile. This overload is chosen by a bool sixth argument or by naming brightness,
-        /// isDithering or isCompress.
-        /// </summary>
-        public async Task<int> drawImage(object bitmapSrc, int startPosX, int startPosY, int width, int brightness = 50, bool isDithering = true, bool isCompress = true)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.drawImage(bitmapSrc, startPosX, startPosY, width, brightness, isDithering, isCompress);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        /// <summary>
-        /// This overload is chosen by an int sixth argument or by naming threshold, ditheringType
-        /// or compressType. With only four or five positional arguments the call does not compile,
-        /// because it also matches the brightness overload.
-        /// </summary>
-        public async Task<int> drawImage(object bitmapSrc, int startPosX, int startPosY, int width, int threshold = 128, int ditheringType = 1, int compressType = 1)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.drawImage(bitmapSrc, startPosX, startPosY, width, threshold, ditheringType, compressType);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        /// <summary>
-        /// Overload choice follows the drawImage rule: pass a bool sixth argument or name
-        /// brightness, isDithering or isCompress. Otherwise four or five positional arguments match
-        /// both overloads.
-        /// </summary>
-        public async Task<int> drawImageFile(string filePath, int startPosX, int startPosY, int width, int brightness = 50, bool isDithering = true, bool isCompress = true)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.drawImageFile(filePath, startPosX, startPosY, width, brightness, isDithering, isCompress);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        /// <summary>
-        /// Overload choice follows the drawImage rule: pass an int sixth argument or name
-        /// threshold, ditheringType or compressType.
-        /// </summary>
-        public async Task<int> drawImageFile(string filePath, int startPosX, int startPosY, int width, int threshold = 128, int ditheringType = 1, int compressType = 1)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.drawImageFile(filePath, startPosX, startPosY, width, threshold, ditheringType, compressType);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        /// <summary>
-        /// Overload choice follows the drawImage rule: pass a bool sixth argument or name
-        /// brightness, isDithering or isCompress. Otherwise the call also matches the threshold
-        /// overload.
-        /// </summary>
-        public async Task<int> drawImageWithBase64(string base64String, int xPos, int yPos, int width, int brightness = 50, bool isDithering = true, bool isCompress = true)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.drawImageWithBase64(base64String, xPos, yPos, width, brightness, isDithering, isCompress);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        /// <summary>
-        /// Overload choice follows the drawImage rule: pass an int sixth argument or name
-        /// threshold, ditheringType or compressType.
-        /// </summary>
-        public async Task<int> drawImageWithBase64(string base64String, int xPos, int yPos, int width, int threshold = 128, int ditheringType = 1, int compressType = 1)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.drawImageWithBase64(base64String, xPos, yPos, width, threshold, ditheringType, compressType);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        /// <summary>
-        /// When both are omitted, the helper receives 'B' for option and 2 for thickness. The start
-        /// and end coordinates go through unchanged and in the order given.
-        /// </summary>
-        public async Task<int> drawBlock(int startPosX, int startPosY, int endPosX, int endPosY, char option = 'B', int thickness = 2)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.drawBlock(startPosX, startPosY, endPosX, endPosY, option, thickness );
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        /// <summary>
         /// Here hri is an int, while drawBarcodePDF417 and drawBarcodeIMB take hri as a bool.
-        /// Callers cannot reuse one hri value across these methods.
+        /// Callers cannot reuse one hri value across these methods. Sends
+        /// "B1&lt;x&gt;,&lt;y&gt;,&lt;type&gt;,&lt;narrow&gt;,&lt;wide&gt;,&lt;height&gt;,&lt;rotation&gt;,&lt;hri&gt;,&lt;quiet zone&gt;,'&lt;data&gt;'\r\n".
         /// </summary>
         public async Task<int> drawBarcode1D(string data, int xPos, int yPos, int barcodeType, int widthNarrow, int widthWide, int height, int hri, int quietZoneWidth, int rotation)
         {
-            try
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : START");
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos + ", barcodeType = " + barcodeType);
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : widthNarrow = " + widthNarrow + ", widthWide = " + widthWide + ", height = " + height);
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : hri = " + hri + ", quietZoneWidth = " + quietZoneWidth + ", rotation = " + rotation);
+            if (IsOpen == false)
             {
-                return await ILabelPrinterHelper.drawBarcode1D(data, xPos, yPos, barcodeType, widthNarrow, widthWide, height, hri, quietZoneWidth, rotation);
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : END");
+                return 1002;
             }
-            catch (Exception Ex)
+            bool[] isParameterCheck = new bool[] { true, true };
+            isParameterCheck[0] = (Enum.GetValues(typeof(MPosLabelRotation))).Cast<int>().Any(x => x == rotation);
+            isParameterCheck[1] = (Enum.GetValues(typeof(MPosLabelHRI))).Cast<int>().Any(x => x == hri);
+            if (isParameterCheck.All(x => x == true) == false)
             {
-                throw Ex;
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : MPOS_FAIL_INVALID_PARAMETER");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : END");
+                return 1004;
             }
-        }
-
-        public async Task<int> drawBarcodeMaxiCode(string data, int xPos, int yPos, int mode)
-        {
-            try
+            if (xPos < 0)
             {
-                return await ILabelPrinterHelper.drawBarcodeMaxiCode(data, xPos, yPos, mode);
+                xPos = 0;
             }
-            catch (Exception Ex)
+            if (yPos < 0)
             {
-                throw Ex;
+                yPos = 0;
+            }
+            if (widthNarrow < 1)
+            {
+                widthNarrow = 1;
+            }
+            if (widthWide < 1)
+            {
+                widthWide = 1;
+            }
+            if (height < 1)
+            {
+                height = 1;
+            }
+            if (quietZoneWidth < 0)
+            {
+                quietZoneWidth = 0;
+            }
+            string printCommand = "B1";
+            printCommand += xPos.ToString() + "," + yPos.ToString() + ",";
+            printCommand += barcodeType.ToString() + ",";
+            printCommand += widthNarrow.ToString() + ",";
+            printCommand += widthWide.ToString() + ",";
+            printCommand += height.ToString() + ",";
+            printCommand += rotation.ToString() + ",";
+            printCommand += hri.ToString() + ",";
+            printCommand += quietZoneWidth.ToString() + ",";
+            printCommand += "'" + data + "'\r\n";
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : printCommand = " + printCommand);
+            var writeBytes = Encoding.UTF8.GetBytes(printCommand);
+            var result = await _MPosConnection.writeAsync(DeviceID, writeBytes, true, true, 3000u);
+            MPosDebug.WriteLine("PrinterImplementation drawBarcode1D : written bytes = " + result);
+            MPosDebug.WriteLine("PrinterImplementation drawBarcode1D : END");
+            if (result <= 0)
+            {
+                return 1000;
+            }
+            else
+            {
+                return 0;
             }
         }
 
         /// <summary>
-        /// This hri is a bool, unlike the int hri of drawBarcode1D, Code49, MSI and Plessey. The
-        /// call to the helper spans two lines but keeps the declared parameter order.
+        /// This hri is a bool, unlike the int hri of drawBarcode1D, Code49, MSI and Plessey. Sends
+        /// "B2&lt;x&gt;,&lt;y&gt;,P,&lt;rows&gt;,&lt;columns&gt;,&lt;error correction&gt;,&lt;compression&gt;,&lt;0/1&gt;,&lt;origin&gt;,&lt;module width&gt;,&lt;bar height&gt;,&lt;rotation&gt;,'&lt;data&gt;'\r\n".
         /// </summary>
         public async Task<int> drawBarcodePDF417(string data, int xPos, int yPos, int maximumRowCount, int maximumColumnCount, int errorCorrectionLevel, int dataCompressionMethod, bool hri, int barcodeOriginPoint, int moduleWidth, int barHeight, int rotation)
         {
-            try
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePDF417 : START");
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePDF417 : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos);
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePDF417 : maximumRowCount = " + maximumRowCount + ", maximumColumnCount = " + maximumColumnCount + ", errorCorrectionLevel = " + errorCorrectionLevel);
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePDF417 : dataCompressionMethod = " + dataCompressionMethod + ", hri = " + hri + ", barcodeOriginPoint = " + barcodeOriginPoint);
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePDF417 : moduleWidth = " + moduleWidth + ", barHeight = " + barHeight + ", rotation = " + rotation);
+            if (IsOpen == false)
             {
-                return await ILabelPrinterHelper.drawBarcodePDF417(data, xPos, yPos, maximumRowCount, maximumColumnCount, errorCorrectionLevel, dataCompressionMethod,
-                 hri, barcodeOriginPoint, moduleWidth, barHeight, rotation);
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePDF417 : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePDF417 : END");
+                return 1002;
             }
-            catch (Exception Ex)
+            if ((Enum.GetValues(typeof(MPosLabelRotation))).Cast<int>().Any(x => x == rotation) == false)
             {
-                throw Ex;
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePDF417 : MPOS_FAIL_INVALID_PARAMETER");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePDF417 : END");
+                return 1004;
+            }
+            if (xPos < 0)
+            {
+                xPos = 0;
+            }
+            if (yPos < 0)
+            {
+                yPos = 0;
+            }
+            if (moduleWidth < 1)
+            {
+                moduleWidth = 1;
+            }
+            if (barHeight < 1)
+            {
+                barHeight = 1;
+            }
+            string printCommand = "B2";
+            printCommand += xPos.ToString() + "," + yPos.ToString() + ",";
+            printCommand += "P,";
+            printCommand += maximumRowCount.ToString() + ",";
+            printCommand += maximumColumnCount.ToString() + ",";
+            printCommand += errorCorrectionLevel.ToString() + ",";
+            printCommand += dataCompressionMethod.ToString() + ",";
+            if (hri == true)
+            {
+                printCommand += "1,";
+            }
+            else
+            {
+                printCommand += "0,";
+            }
+            printCommand += barcodeOriginPoint.ToString() + ",";
+            printCommand += moduleWidth.ToString() + ",";
+            printCommand += barHeight.ToString() + ",";
+            printCommand += rotation.ToString() + ",";
+            printCommand += "'" + data + "'\r\n";
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePDF417 : printCommand = " + printCommand);
+            var writeBytes = Encoding.UTF8.GetBytes(printCommand);
+            var result = await _MPosConnection.writeAsync(DeviceID, writeBytes, true, true, 3000u);
+            MPosDebug.WriteLine("PrinterImplementation drawBarcodePDF417 : written bytes = " + result);
+            MPosDebug.WriteLine("PrinterImplementation drawBarcodePDF417 : END");
+            if (result <= 0)
+            {
+                return 1000;
+            }
+            else
+            {
+                return 0;
             }
         }
 
+        /// <summary>
+        /// Sends "B2&lt;x&gt;,&lt;y&gt;,Q,&lt;model&gt;,&lt;error correction&gt;,&lt;size&gt;,&lt;rotation&gt;,'&lt;data&gt;'\r\n".
+        /// </summary>
         public async Task<int> drawBarcodeQRCode(string data, int xPos, int yPos, int size, int model, int errorCorrectionLevel, int rotation)
         {
-            try
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQRCode : START");
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQRCode : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos);
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQRCode : size = " + size + ", model = " + model + ", errorCorrectionLevel = " + errorCorrectionLevel + ", rotation = " + rotation);
+            if (IsOpen == false)
             {
-                return await ILabelPrinterHelper.drawBarcodeQRCode(data, xPos, yPos, size, model, errorCorrectionLevel, rotation);
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQRCode : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQRCode : END");
+                return 1002;
             }
-            catch (Exception Ex)
+            if ((Enum.GetValues(typeof(MPosLabelRotation))).Cast<int>().Any(x => x == rotation) == false)
             {
-                throw Ex;
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQRCode : MPOS_FAIL_INVALID_PARAMETER");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQRCode : END");
+                return 1004;
             }
-        }
-
-        public async Task<int> drawBarcodeDataMatrix(string data, int xPos, int yPos, int size, bool reverse, int rotation)
-        {
-            try
+            if (xPos < 0)
             {
-                return await ILabelPrinterHelper.drawBarcodeDataMatrix(data, xPos, yPos, size, reverse, rotation);
+                xPos = 0;
             }
-            catch (Exception Ex)
+            if (yPos < 0)
             {
-                throw Ex;
+                yPos = 0;
             }
-        }
-
-        public async Task<int> drawBarcodeAztec(string data, int xPos, int yPos, int size, bool extendedChannel, int errorCorrectionLevel, bool menuSymbol, int numberOfSymbols, string optionalID, int rotation)
-        {
-            try
+            if (size < 1)
             {
-                return await ILabelPrinterHelper.drawBarcodeAztec(data, xPos, yPos, size, extendedChannel, errorCorrectionLevel, menuSymbol, numberOfSymbols, optionalID, rotation);
+                size = 1;
             }
-            catch (Exception Ex)
+            string printCommand = "B2";
+            printCommand += xPos.ToString() + "," + yPos.ToString() + ",";
+            printCommand += "Q,";
+            printCommand += model.ToString() + ",";
+            printCommand += errorCorrectionLevel.ToString() + ",";
+            printCommand += size.ToString() + ",";
+            printCommand += rotation.ToString() + ",";
+            printCommand += "'" + data + "'\r\n";
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQRCode : printCommand = " + printCommand);
+            var writeBytes = Encoding.UTF8.GetBytes(printCommand);
+            var result = await _MPosConnection.writeAsync(DeviceID, writeBytes, true, true, 3000u);
+            MPosDebug.WriteLine("PrinterImplementation drawBarcodeQRCode : written bytes = " + result);
+            MPosDebug.WriteLine("PrinterImplementation drawBarcodeQRCode : END");
+            if (result <= 0)
             {
-                throw Ex;
+                return 1000;
             }
-        }
-
-        public async Task<int> drawBarcodeCode49(string data, int xPos, int yPos, int widthNarrow, int widthWide, int height, int hri, int startingMode, int rotation)
-        {
-            try
+            else
             {
-                return await ILabelPrinterHelper.drawBarcodeCode49(data, xPos, yPos, widthNarrow, widthWide, height, hri, startingMode, rotation);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        /// <summary>
-        /// Here securityLevel is a bool and mode is a char, unlike most barcode methods, which take
-        /// ints.
-        /// </summary>
-        public async Task<int> drawBarcodeCodaBlock(string data, int xPos, int yPos, int widthNarrow, int widthWide, int height, bool securityLevel, int numberOfCharactersPerRow, char mode, int numberOfRowToEncode)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.drawBarcodeCodaBlock(data, xPos, yPos, widthNarrow, widthWide, height, securityLevel, numberOfCharactersPerRow, mode, numberOfRowToEncode);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        public async Task<int> drawBarcodeMicroPDF(string data, int xPos, int yPos, int moduleWidth, int moduleHeight, int mode, int rotation)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.drawBarcodeMicroPDF(data, xPos, yPos, moduleWidth, moduleHeight, mode, rotation);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
-
-        public async Task<int> drawBarcodeIMB(string data, int xPos, int yPos, bool hri, int rotation)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.drawBarcodeIMB(data, xPos, yPos, hri, rotation);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
+                return 0;
             }
         }
 
         /// <summary>
-        /// checkDigitSelection and printCheckDigit are separate arguments, and both are forwarded
-        /// as given.
+        /// checkDigitSelection and printCheckDigit are separate arguments, and both are sent as
+        /// given. The HRI field is coded as in drawBarcodePlessey. Sends
+        /// "B3&lt;x&gt;,&lt;y&gt;,M,&lt;narrow&gt;,&lt;wide&gt;,&lt;height&gt;,&lt;check digit selection&gt;,&lt;0/1&gt;,&lt;rotation&gt;,&lt;0/1/2&gt;,'&lt;data&gt;'\r\n".
         /// </summary>
         public async Task<int> drawBarcodeMSI(string data, int xPos, int yPos, int narrowWidth, int wideWidth, int height, int checkDigitSelection, bool printCheckDigit, int hri, int rotation)
         {
-            try
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : START");
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos);
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : narrowWidth = " + narrowWidth + ", wideWidth = " + wideWidth + ", height = " + height);
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : checkDigitSelection = " + checkDigitSelection + ", printCheckDigit = " + printCheckDigit + ", hri = " + hri + ", rotation = " + rotation);
+            if (IsOpen == false)
             {
-                return await ILabelPrinterHelper.drawBarcodeMSI(data, xPos, yPos, narrowWidth, wideWidth, height, checkDigitSelection, printCheckDigit, hri, rotation);
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : END");
+                return 1002;
             }
-            catch (Exception Ex)
+            bool[] isParameterCheck = new bool[] { true, true };
+            isParameterCheck[0] = (Enum.GetValues(typeof(MPosLabelRotation))).Cast<int>().Any(x => x == rotation);
+            isParameterCheck[1] = (Enum.GetValues(typeof(MPosLabelHRI))).Cast<int>().Any(x => x == hri);
+            if (isParameterCheck.All(x => x == true) == false)
             {
-                throw Ex;
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : MPOS_FAIL_INVALID_PARAMETER");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : END");
+                return 1004;
             }
-        }
-
-        public async Task<int> drawBarcodePlessey(string data, int xPos, int yPos, int narrowWidth, int wideWidth, int height, bool printCheckDigit, int hri, int rotation)
-        {
-            try
+            if (xPos < 0)
             {
-                return await ILabelPrinterHelper.drawBarcodePlessey(data, xPos, yPos, narrowWidth, wideWidth, height, printCheckDigit, hri, rotation);
+                xPos = 0;
             }
-            catch (Exception Ex)
+            if (yPos < 0)
             {
-                throw Ex;
+                yPos = 0;
             }
-        }
-
-        public async Task<int> drawBarcodeTLC39(string data, int xPos, int yPos, int narrowWidth, int wideWidth, int height, int rowHeightOfMicroPDF417, int narrowWidthOfMicroPDF417, int rotation)
-        {
-            try
+            if (narrowWidth < 1)
             {
-                return await ILabelPrinterHelper.drawBarcodeTLC39(data, xPos, yPos, narrowWidth, wideWidth, height, rowHeightOfMicroPDF417, narrowWidthOfMicroPDF417, rotation);
+                narrowWidth = 1;
             }
-            catch (Exception Ex)
+            if (wideWidth < 1)
             {
-                throw Ex;
+                wideWidth = 1;
             }
-        }
-
-        public async Task<int> drawBarcodeRSS(string data, int xPos, int yPos, int barcodeType, int magnification, int separatorHeight, int barcodeHeight, int segmentWidth, int rotation)
-        {
-            try
+            if (height < 1)
             {
-                return await ILabelPrinterHelper.drawBarcodeRSS(data, xPos, yPos, barcodeType, magnification, separatorHeight, barcodeHeight, segmentWidth, rotation);
+                height = 1;
             }
-            catch (Exception Ex)
+            string printCommand = "B3";
+            printCommand += xPos.ToString() + "," + yPos.ToString() + ",";
+            printCommand += "M,";
+            printCommand += narrowWidth.ToString() + ",";
+            printCommand += wideWidth.ToString() + ",";
+            printCommand += height.ToString() + ",";
+            printCommand += checkDigitSelection.ToString() + ",";
+            if (printCheckDigit == true)
             {
-                throw Ex;
+                printCommand += "1,";
             }
-        }
-
-        /// <summary>
-        /// italic sits between bold and rightToLeft. Positional calls must keep this order, because
-        /// the three neighbouring bools would otherwise swap without a compile error.
-        /// </summary>
-        public async Task<int> drawTextVectorFont(string data, int xPos, int yPos, char fontSelection, int fontWidth, int fontHeight, int rightSpace, int rotation, bool reverse, bool bold, bool italic, bool rightToLeft, int alignment)
-        {
-            try
+            else
             {
-                return await ILabelPrinterHelper.drawTextVectorFont(data, xPos, yPos, fontSelection, fontWidth, fontHeight, rightSpace, rotation, reverse,
-                bold, italic, rightToLeft, alignment);
+                printCommand += "0,";
             }
-            catch (Exception Ex)
+            printCommand += rotation.ToString() + ",";
+            switch ((MPosLabelHRI)hri)
             {
-                throw Ex;
+                case MPosLabelHRI.MPOS_BARCODE_TEXTBELOW:
+                case MPosLabelHRI.MPOS_BARCODE_TEXTBELOW_FONTSIZE2:
+                case MPosLabelHRI.MPOS_BARCODE_TEXTBELOW_FONTSIZE3:
+                case MPosLabelHRI.MPOS_BARCODE_TEXTBELOW_FONTSIZE4:
+                    printCommand += "1,";
+                    break;
+                case MPosLabelHRI.MPOS_BARCODE_TEXTABOVE:
+                case MPosLabelHRI.MPOS_BARCODE_TEXTABOVE_FONTSIZE2:
+                case MPosLabelHRI.MPOS_BARCODE_TEXTABOVE_FONTSIZE3:
+                case MPosLabelHRI.MPOS_BARCODE_TEXTABOVE_FONTSIZE4:
+                    printCommand += "2,";
+                    break;
+                default:
+                    printCommand += "0,";
+                    break;
+            }
+            printCommand += "'" + data + "'\r\n";
+            MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : printCommand = " + printCommand);
+            var writeBytes = Encoding.UTF8.GetBytes(printCommand);
+            var result = await _MPosConnection.writeAsync(DeviceID, writeBytes, true, true, 3000u);
+            MPosDebug.WriteLine("PrinterImplementation drawBarcodeMSI : written bytes = " + result);
+            MPosDebug.WriteLine("PrinterImplementation drawBarcodeMSI : END");
+            if (result <= 0)
+            {
+                return 1000;
+            }
+            else
+            {
+                return 0;
             }
         }
 
         /// <summary>
         /// This has no italic parameter, so rightToLeft is the eleventh argument here and the
         /// twelfth in drawTextVectorFont. A positional call copied from the vector variant does not
-        /// compile, because it has one argument too many.
+        /// compile, because it has one argument too many. Like drawTextVectorFont, the command
+        /// starts with the character-set selection and the text is encoded with the current
+        /// CodePage: "T&lt;x&gt;,&lt;y&gt;,&lt;font&gt;,&lt;w&gt;,&lt;h&gt;,&lt;±rs&gt;,&lt;B/N&gt;,&lt;R/N&gt;,&lt;rot&gt;,[&lt;L/R/C&gt;,]&lt;0/1&gt;,'&lt;text&gt;'\r\n".
         /// </summary>
         public async Task<int> drawTextDeviceFont(string data, int xPos, int yPos, char fontSelection, int fontWidth, int fontHeight, int rightSpace, int rotation, bool reverse, bool bold, bool rightToLeft, int alignment)
         {
-            try
-            {
-                return await ILabelPrinterHelper.drawTextDeviceFont(data, xPos, yPos, fontSelection, fontWidth, fontHeight, rightSpace, rotation, reverse, bold, rightToLeft, alignment);
-            }
-            catch (Exception Ex)
-            {
-                throw Ex;
-            }
-        }
+            MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : START");
+            MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : data = " + data + ", xPos = " + xPos + ", yPos = " + yPos);
+            MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : fontSelection = " + fontSelection + ", fontWidth = " + fontWidth + ", fontHeight = " + fontHeight);
+            MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : rightSpace = " + rightSpace + ", rotation = " + rotation + ", reverse = " + reverse);
+            MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : bold = " + bold + ", rightToLeft = " + rightToLeft + ", alignment = " + alignment);
 
-        /// <summary>
-        /// All four RFID values are forwarded as ints in the declared order. rfidType comes first
-        /// and radioPower last.
-        /// </summary>
-        public async Task<int> setupRFID(int rfidType, int numberOfRetries, int numberOfLabel, int radioPower)
-        {
-            try
-            {
-                return await ILabelPrinterHelper.setupRFID(rfidType, numberOfRetries, numberOfLabel, radioPower);
+            if (false == this.IsOpen) {
+                MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : MPOS_FAIL_NO_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : END");
+                return (int)MPosResult.MPOS_FAIL_NO_OPEN;
             }
-            catch (Exception Ex)
+            bool[] checkArray = { true, true };
+            checkArray[0] = ((IEnumerable)Enum.GetValues(typeof(MPosLabelRotation))).Cast<int>().Any(x => x == rotation);
+            checkArray[1] = ((IEnumerable)Enum.GetValues(typeof(MPosLabelAlignment))).Cast<int>().Any(x => x == alignment);
+            if (checkArray.All(x => x) == false)
             {
-                throw Ex;
+                MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : MPOS_FAIL_INVALID_PARAMETER");
+                MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : END");
+                return (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
+
+            string printCommand;
+
+            if (0 > xPos)
+            {
+                xPos = 0;
+            }
+            if (0 > yPos)
+            {
+                yPos = 0;
+            }
+            if (0 >= fontWidth)
+            {
+                fontWidth = 1;
+            }
+            if (0 >= fontHeight)
+            {
+                fontHeight = 1;
+            }
+
+            printCommand = this.getCharSetSelectCommand((int)this.ICS, (int)this.CodePage) + "T";
+            printCommand += xPos.ToString() + "," + yPos.ToString() + ",";
+            printCommand += fontSelection.ToString() + ",";
+            printCommand += fontWidth.ToString() + ",";
+            printCommand += fontHeight.ToString() + ",";
+            if (0 <= rightSpace) {
+                printCommand += "+" + rightSpace.ToString() + ",";
+            } else {
+                rightSpace *= -1;
+                printCommand += "-" + rightSpace.ToString() + ",";
+            }
+
+            if (true == bold) {
+                printCommand += "B" + ",";
+            } else {
+                printCommand += "N" + ",";
+            }
+
+            if (true == reverse) {
+                printCommand += "R" + ",";
+            } else {
+                printCommand += "N" + ",";
+            }
+
+            printCommand += rotation.ToString() + ",";
+
+            if (false == rightToLeft) {
+                switch ((MPosLabelAlignment) alignment) {
+                    case MPosLabelAlignment.MPOS_LABEL_ALIGNMENT_LEFT :     printCommand += "L" + ","; break;
+                    case MPosLabelAlignment.MPOS_LABEL_ALIGNMENT_RIGHT :    printCommand += "R" + ","; break;
+                    case MPosLabelAlignment.MPOS_LABEL_ALIGNMENT_CENTER :   printCommand += "C" + ","; break;
+                    default: break;
+                }
+            }
+
+            if (true == rightToLeft)
+            {
+                printCommand += "1" + ",";
+            }
+            else
+            {
+                printCommand += "0" + ",";
+            }
+
+            printCommand += "'";
+
+            byte[] text = getEncodedTextData(data, -1);
+
+            int ret = (int)MPosResult.MPOS_SUCCESS;
+            if (null != text)
+            {
+                var byteData = MPosByteArrayHelper.concat(
+                    Encoding.ASCII.GetBytes(printCommand),
+                    text,
+                    Encoding.ASCII.GetBytes("'\r\n")
+                );
+                var wroteSize = await _MPosConnection.writeAsync(DeviceID, byteData, true, true, 3000);
+                MPosDebug.WriteLine("PrinterImplementation drawTextDeviceFont : written bytes = " + wroteSize);
+                if (0 >= wroteSize) { ret = (int)MPosResult.MPOS_FAIL_WRITE; }
+            }
+            MPosDebug.WriteLine("PrinterImplementation drawTextDeviceFont : END");
+
+            return ret;
         }
     }
 }

@@ -17,10 +17,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// <summary>
         /// This function is to open the service.
         /// </summary>
-        /// <param name="timeout">timeout</param>
         /// <param name="deviceId">device id</param>
+        /// <param name="timeout">timeout</param>
         /// <returns>0 : success, 1006 : MPOS_FAIL_PORT_OPEN</returns>
-        public async Task<int> openService(UInt32 timeout, UInt32 deviceId)
+        public async Task<int> openService(UInt32 deviceId, UInt32 timeout)
         {
             int returnValue;
 
@@ -120,7 +120,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // Only a successful open in SPP mode registers the device ID with the connection
             // builder; closeService removes it again for SPP mode, so the two must stay paired.
-            if ((this.CommandMode == MPosCommandMode.SPP) && (returnValue == MPosApiErrorCodeProvider.MPOS_SUCCESS))
+            if ((this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE) && (returnValue == MPosApiErrorCodeProvider.MPOS_SUCCESS))
             {
                 MPosConnectionBuilderImplementation.AddDevice(this.DeviceID);
             }
@@ -164,7 +164,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // The device ID is removed before the connection is torn down, and whether or not the
             // connection is still present, so a failed or partial open never leaves a stale
             // registration.
-            if (this.CommandMode == MPosCommandMode.SPP)
+            if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(this.DeviceID);
             }
@@ -173,9 +173,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // Both handlers are cleared before the connection is closed so that data or status
             // arriving during the close is not raised to the caller.
-            this.statusUpdateEvent = null;
+            this.statusUpdateEventTokens = null;
 
-            this.dataEvent = null;
+            this.DataEventTokens = null;
 
             this._DeviceDataProcessor.clearDataStream();
 
@@ -230,9 +230,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation directIO : data.Length = " + data.Length.ToString());
 
-                // isDuplicated is true only on this path; the RFID command methods below write
-                // with it false.
-                writtenBytes = await this._MPosConnection.writeAsync(this.DeviceID, data, isUnicode:true, isDuplicated:true);
+                // addBgtHeader is true on this path; the read-mode command below is written
+                // without a header.
+                writtenBytes = await this._MPosConnection.writeAsync(this.DeviceID, data, storeData:true, addBgtHeader:true);
 
                 MPosDebug.WriteLine("LabelPrinterImplementation directIO : written bytes = " + writtenBytes.ToString());
 
@@ -298,7 +298,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // In SPP mode the read-mode command comes from the command builder. Otherwise a fixed
             // five-byte command carries the device ID in one byte, which is why IDs of 255 and
             // above get no command.
-            if (this.CommandMode == MPosCommandMode.SPP)
+            if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 setBasicMode = MPosBgateCmdBuilder.getReadModeCmd((uint)this.DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
             }
@@ -312,259 +312,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // setBasicMode stays null when the device ID is 255 or more outside SPP mode, and it
             // is still passed to writeAsync.
-            await this._MPosConnection.writeAsync(this.DeviceID, setBasicMode, isUnicode:false, isDuplicated: false);
+            await this._MPosConnection.writeAsync(this.DeviceID, setBasicMode, storeData:false, addBgtHeader: false);
 
         }
 
         #endregion
-
-        /// <summary>
-        /// This function is to set the position for RFID labels.
-        /// </summary>
-        /// <param name="transPosition">position for moving</param>
-        /// <returns>0 : success, 1000 : MPOS_FAIL_WRITE, 1003 : MPOS_FAIL_OUT_OF_PARAM</returns>
-        public async Task<int> setRFIDPosition(int transPosition)
-        {
-            MPosDebug.WriteLine("LabelPrinterImplementation setRFIDPosition : START");
-
-            int returnValue = MPosApiErrorCodeProvider.MPOS_SUCCESS;
-            string sendStr;
-            byte[] sendByte = null;
-
-            if (transPosition < 0)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation setRFIDPosition : MPOS_FAIL_OUT_OF_PARAM");
-                MPosDebug.WriteLine("LabelPrinterImplementation setRFIDPosition : END");
-
-                return MPosApiErrorCodeProvider.MPOS_FAIL_OUT_OF_PARAM;
-            }
-
-            // _WrittenBytes is a shared field reset before every RFID command, so a count left by
-            // an earlier call is not read as this call's result. If conversion returns null,
-            // nothing is sent and the call reports MPOS_FAIL_WRITE.
-            this._WrittenBytes = 0;
-
-            // Example: a position of 12 gives the command "^RS 12". Negative positions are
-            // rejected above; there is no upper bound here.
-            sendStr = "^RS " + transPosition.ToString();
-            sendByte = BgateDataConversion.bgateStringToHexByteArray(sendStr);
-
-            if (sendByte != null)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation setRFIDPosition : sendByte.Length = " + sendByte.Length.ToString());
-
-                // Unlike directIO, this path does not check IsOpen or whether _MPosConnection is
-                // null before writing. The same holds for writeRFID, setRFIDPassword and
-                // setEPCDataStructure.
-                this._WrittenBytes = await this._MPosConnection.writeAsync(this.DeviceID, sendByte, isUnicode: true, isDuplicated: false);
-
-                MPosDebug.WriteLine("LabelPrinterImplementation setRFIDPosition : written bytes = " + this._WrittenBytes.ToString());
-            }
-
-            if (this._WrittenBytes <= 0)
-            {
-                returnValue = MPosApiErrorCodeProvider.MPOS_FAIL_WRITE;
-            }
-
-            MPosDebug.WriteLine("LabelPrinterImplementation setRFIDPosition : END");
-
-            return returnValue;
-        }
-
-        /// <summary>
-        /// This function is to calibrate the RFID position.
-        /// </summary>
-        /// <returns>0 : success, other : error code. please refer to the RECEPTMETA SDK's manual.</returns>
-        public async Task<int> calibrateRFID()
-        {
-            MPosDebug.WriteLine("LabelPrinterImplementation callbrateRFID : START");
-
-            int returnValue;
-
-            // Sent as UTF-8 text with a CRLF through printRawData rather than by converting a
-            // command string, so it gets directIO's open check and write-count result.
-            returnValue = await this.printRawData(Encoding.UTF8.GetBytes("^RC\r\n"));
-
-            MPosDebug.WriteLine("LabelPrinterImplementation callbrateRFID : END");
-
-            return returnValue;
-        }
-
-        /// <summary>
-        /// This function is to write to the RFID tag memory.
-        /// </summary>
-        /// <param name="dataType">kill password: 0, access password: 1, EPC: 2, user data: 3, TID : 4</param>
-        /// <param name="startingBlockNumber">starting block number</param>
-        /// <param name="dataLength">data length</param>
-        /// <param name="data">string to write</param>
-        /// <returns>0 : success, 1000 : MPOS_FAIL_WRITE, 1003 : MPOS_FAIL_OUT_OF_PARAM</returns>
-        public async Task<int> writeRFID(int dataType, int startingBlockNumber, int dataLength, String data)
-        {
-            MPosDebug.WriteLine("LabelPrinterImplementation writeRFID : START");
-
-            int returnValue = MPosApiErrorCodeProvider.MPOS_SUCCESS;
-            String sendStr = "";
-            byte[] sendByte = null;
-
-            // Only the numeric fields are range-checked, and only against negatives.
-            if ((dataType < 0) ||
-                (startingBlockNumber < 0) ||
-                (dataLength < 0))
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation writeRFID : MPOS_FAIL_OUT_OF_PARAM");
-                MPosDebug.WriteLine("LabelPrinterImplementation writeRFID : END");
-
-                return MPosApiErrorCodeProvider.MPOS_FAIL_OUT_OF_PARAM;
-            }
-
-            this._WrittenBytes = 0;
-
-            // Example: dataType 2, block 0, length 6 and data "ABC" give "^RW 2,0,6,ABC". The data
-            // string is appended as given; a null data string becomes an empty field.
-            sendStr = "^RW " + dataType.ToString() + "," + startingBlockNumber.ToString() + "," + dataLength.ToString() + "," + data;
-            sendByte = BgateDataConversion.bgateStringToHexByteArray(sendStr);
-
-            if (sendByte != null)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation writeRFID : sendByte.Length = " + sendByte.Length.ToString());
-
-                this._WrittenBytes = await this._MPosConnection.writeAsync(this.DeviceID, sendByte, isUnicode: true, isDuplicated: false);
-
-                MPosDebug.WriteLine("LabelPrinterImplementation writeRFID : written bytes = " + this._WrittenBytes.ToString());
-            }
-
-            if (this._WrittenBytes <= 0)
-            {
-                returnValue = MPosApiErrorCodeProvider.MPOS_FAIL_WRITE;
-            }
-
-            MPosDebug.WriteLine("LabelPrinterImplementation writeRFID : END");
-
-            return returnValue;
-        }
-
-        /// <summary>
-        /// This function is to set RFID tag password.
-        /// </summary>
-        /// <param name="oldAccessPwd">old access password</param>
-        /// <param name="oldKillPwd">old kill password</param>
-        /// <param name="newAccessPwd">new access password</param>
-        /// <param name="newKillPwd">new kill password</param>
-        /// <returns>0 : success, 1000 : MPOS_FAIL_WRITE, 1003 : MPOS_FAIL_OUT_OF_PARAM</returns>
-        public async Task<int> setRFIDPassword(String oldAccessPwd, String oldKillPwd, String newAccessPwd, String newKillPwd)
-        {
-            MPosDebug.WriteLine("LabelPrinterImplementation setRFIDPassword : START");
-
-            int returnValue = MPosApiErrorCodeProvider.MPOS_SUCCESS;
-            String sendStr;
-            byte[] sendByte = null;
-
-            if ((oldAccessPwd == null) ||
-                (oldKillPwd == null) ||
-                (newAccessPwd == null) ||
-                (newKillPwd == null))
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation setRFIDPassword : MPOS_FAIL_OUT_OF_PARAM");
-                MPosDebug.WriteLine("LabelPrinterImplementation setRFIDPassword : END");
-
-                return MPosApiErrorCodeProvider.MPOS_FAIL_OUT_OF_PARAM;
-            }
-
-            this._WrittenBytes = 0;
-
-            // All four passwords are required. Each is inserted as given and separated by commas,
-            // so a comma inside a password value changes how the command's fields split.
-            sendStr = "^RK " + oldAccessPwd + "," + oldKillPwd + "," + newAccessPwd + "," + newKillPwd;
-            sendByte = BgateDataConversion.bgateStringToHexByteArray(sendStr);
-
-            if (sendByte != null)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation setRFIDPassword : sendByte.Length = " + sendByte.Length.ToString());
-
-                this._WrittenBytes = await this._MPosConnection.writeAsync(this.DeviceID, sendByte, isUnicode: true, isDuplicated: false);
-
-                MPosDebug.WriteLine("LabelPrinterImplementation setRFIDPassword : written bytes = " + this._WrittenBytes.ToString());
-            }
-
-            if (this._WrittenBytes <= 0)
-            {
-                returnValue = MPosApiErrorCodeProvider.MPOS_FAIL_WRITE;
-            }
-
-            MPosDebug.WriteLine("LabelPrinterImplementation setRFIDPassword : END");
-
-            return returnValue;
-        }
-
-        /// <summary>
-        /// This function is to lock RFID tag.
-        /// </summary>
-        /// <returns>0 : success, 1000 : MPOS_FAIL_WRITE, 1002 : MPOS_FAIL_NO_OPEN</returns>
-        public async Task<int> lockRFID()
-        {
-            int returnValue;
-
-            MPosDebug.WriteLine("LabelPrinterImplementation lockRFID : START");
-
-            // Goes through directIO, so unlike the other RFID commands it checks that the device
-            // is open and returns MPOS_FAIL_NO_OPEN when it is not.
-            returnValue = await this.printRawData(Encoding.UTF8.GetBytes("^RL\r\n"));
-
-            MPosDebug.WriteLine("LabelPrinterImplementation lockRFID : END");
-
-            return returnValue;
-        }
-
-        /// <summary>
-        /// This function is to set RFID EPC data structure.
-        /// </summary>
-        /// <param name="totalSize">total data size in bytes</param>
-        /// <param name="fieldSizes">sizes of each field</param>
-        /// <returns>0 : success, 1000 : MPOS_FAIL_WRITE, 1003 : MPOS_FAIL_OUT_OF_PARAM</returns>
-        public async Task<int> setEPCDataStructure(int totalSize, String fieldSizes)
-        {
-            MPosDebug.WriteLine("LabelPrinterImplementation setEPCDataStructure : START");
-
-            int returnValue = MPosApiErrorCodeProvider.MPOS_SUCCESS;
-            String sendStr;
-            byte[] sendByte = null;
-
-            // fieldSizes must be at least six characters; its contents are not validated further.
-            if ((totalSize < 0) ||
-                (fieldSizes == null) ||
-                (fieldSizes.Length < 6))
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation setEPCDataStructure : MPOS_FAIL_OUT_OF_PARAM");
-                MPosDebug.WriteLine("LabelPrinterImplementation setEPCDataStructure : END");
-
-                return MPosApiErrorCodeProvider.MPOS_FAIL_OUT_OF_PARAM;
-            }
-
-            this._WrittenBytes = 0;
-
-            // This command uses the same "^RL" prefix as lockRFID. The two differ only in the size
-            // and field arguments that follow it here.
-            sendStr = "^RL " + totalSize.ToString() + "," + fieldSizes;
-            sendByte = BgateDataConversion.bgateStringToHexByteArray(sendStr);
-
-            if (sendByte != null)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation setEPCDataStructure : sendByte.Length = " + sendByte.Length.ToString());
-
-                this._WrittenBytes = await this._MPosConnection.writeAsync(this.DeviceID, sendByte, isUnicode: true, isDuplicated: false);
-
-                MPosDebug.WriteLine("LabelPrinterImplementation setEPCDataStructure : written bytes = " + this._WrittenBytes.ToString());
-            }
-
-            if (this._WrittenBytes <= 0)
-            {
-                returnValue = MPosApiErrorCodeProvider.MPOS_FAIL_WRITE;
-            }
-
-            MPosDebug.WriteLine("LabelPrinterImplementation setEPCDataStructure : END");
-
-            return returnValue;
-        }
 
         /// <summary>
         /// This function is to set PDF license key.

@@ -92,7 +92,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // In this command mode the request is preceded by a read-mode command that turns on
             // automatic reads and is wrapped in a device header; otherwise the raw ASCII text is
             // sent as is.
-            if (this.CommandMode == MPosDeviceCommandMode.BCA_MODEFIER)
+            if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 byte[] readModeCommandData = MPosBgateCmdBuilder.getReadModeCmd((uint)this.DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
                 byte[] addMPosHeaderCommandData = MPosBgateCmdBuilder.addMPosHeaderData((uint)this.DeviceID, writeCommandData);
@@ -129,20 +129,17 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // Zero means no flag in either status byte matched, and that zero is reported to
             // listeners as well.
             ret = 0;
-            // Each test overwrites ret instead of OR-ing into it, so only one status code comes
-            // back, never a combination. The status is read from the last two bytes received, so a
-            // longer reply is tolerated.
-            if ((readData[readData.Length - 2] & (Byte)0x04) != 0) ret = 0x20;      // No paper
-            if ((readData[readData.Length - 2] & (Byte)0x08) != 0) ret = 0x10;      // Paper eject
-            if ((readData[readData.Length - 2] & (Byte)0x10) != 0) ret = 0x08;      // Paper preparation
-            if ((readData[readData.Length - 2] & (Byte)0x20) != 0) ret = 0x04;      // Head preparation
-            if ((readData[readData.Length - 2] & (Byte)0x40) != 0) ret = 0x02;      // Head un preparation
-            if ((readData[readData.Length - 2] & (Byte)0x80) != 0) ret = 0x01;      // Barcode sequence exception response
-            // Byte 1 bits are tested after byte 0, so they take precedence; when several flags are
-            // set, only the last matching test below decides the single returned code.
-            if ((readData[readData.Length - 1] & (Byte)0x80) != 0) ret = 0x40;      // Head failure
-            if ((readData[readData.Length - 1] & (Byte)0x40) != 0) ret = 0x80;      // RXOFLA
-            if ((readData[readData.Length - 1] & (Byte)0x20) != 0) ret = 0x100;     // Paper detected
+            // Each flag found is OR-ed into ret, so several status codes can come back together.
+            // The status is read from the last two bytes received, so a longer reply is tolerated.
+            if ((readData[readData.Length - 2] & (Byte)0x04) != 0) ret |= 0x20;      // No paper
+            if ((readData[readData.Length - 2] & (Byte)0x08) != 0) ret |= 0x10;      // Paper eject
+            if ((readData[readData.Length - 2] & (Byte)0x10) != 0) ret |= 0x08;      // Paper preparation
+            if ((readData[readData.Length - 2] & (Byte)0x20) != 0) ret |= 0x04;      // Head preparation
+            if ((readData[readData.Length - 2] & (Byte)0x40) != 0) ret |= 0x02;      // Head un preparation
+            if ((readData[readData.Length - 2] & (Byte)0x80) != 0) ret |= 0x01;      // Barcode sequence exception response
+            if ((readData[readData.Length - 1] & (Byte)0x80) != 0) ret |= 0x40;      // Head failure
+            if ((readData[readData.Length - 1] & (Byte)0x40) != 0) ret |= 0x80;      // RXOFLA
+            if ((readData[readData.Length - 1] & (Byte)0x20) != 0) ret |= 0x100;     // Paper detected
 
             // Listeners are told the decoded status only on a successful read; the early failure
             // returns above skip this call.
@@ -278,7 +275,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             byte[] writeCommandData = Encoding.ASCII.GetBytes("CB@^PI2\r\n^PI0\r\n");
 
-            if (this.CommandMode == MPosDeviceCommandMode.BCA_MODEFIER)
+            if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 byte[] readModeCommandData = MPosBgateCmdBuilder.getReadModeCmd((uint)this.DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
                 byte[] addMPosHeaderCommandData = MPosBgateCmdBuilder.addMPosHeaderData((uint)this.DeviceID, writeCommandData);

@@ -16,12 +16,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// <summary>
         /// Set length
         /// </summary>
-        /// <param name="mediaType">media type</param>
         /// <param name="labelLength">label length</param>
         /// <param name="gapLength">gap length</param>
+        /// <param name="mediaType">media type</param>
         /// <param name="offsetLength">offset length</param>
         /// <returns>result</returns>
-        public async Task<int> setLength(char mediaType, int labelLength, int gapLength, int offsetLength)
+        public async Task<int> setLength(int labelLength, int gapLength, char mediaType, int offsetLength)
         {
             // 0 is the success result; the early returns give 1002 when the printer is not open
             // and 1004 for an invalid media type.
@@ -195,41 +195,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             int writtenBytes = await this._MPosConnection.writeAsync(this.DeviceID, Encoding.ASCII.GetBytes(message + "\r\n"), true, true, 3000);
             MPosDebug.WriteLine("PrinterImplementation setSpeed : written bytes = " + writtenBytes);
             MPosDebug.WriteLine("PrinterImplementation setSpeed : END");
-            if (writtenBytes <= 0)
-                ret = 1000;
-
-            return ret;
-        }
-
-        /// <summary>
-        /// Set density
-        /// </summary>
-        /// <param name="density">density</param>
-        /// <returns>result</returns>
-        public async Task<int> setDensity(int density)
-        {
-            int ret = 0;
-
-            MPosDebug.WriteLine("LabelPrinterImplementation setDensity : START");
-            MPosDebug.WriteLine("LabelPrinterImplementation setDensity : density = " + density);
-
-            if (!this.IsOpen)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation setDensity : MPOS_FAIL_NO_OPEN");
-                MPosDebug.WriteLine("LabelPrinterImplementation setDensity : END");
-                return 1002;
-            }
-
-            // Density is clamped at zero only; for example, 14 is sent as "SD14".
-            if (density < 0)
-                density = 0;
-
-            string message = "SD";
-            message += density;
-
-            int writtenBytes = await this._MPosConnection.writeAsync(this.DeviceID, Encoding.ASCII.GetBytes(message + "\r\n"), true, true, 3000);
-            MPosDebug.WriteLine("PrinterImplementation setDensity : written bytes = " + writtenBytes);
-            MPosDebug.WriteLine("PrinterImplementation setDensity : END");
             if (writtenBytes <= 0)
                 ret = 1000;
 

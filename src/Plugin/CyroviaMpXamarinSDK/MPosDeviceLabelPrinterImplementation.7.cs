@@ -8,13 +8,12 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using Windows.Storage;
 using Windows.UI.Xaml.Media.Imaging;
 using System.Runtime.InteropServices;
-using Windows.Graphics.Printing;
 
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 {
     internal partial class MPosDeviceLabelPrinterImplementation : MPosControllerLabelPrinter, MPosControllerDevices
     {
-        public async Task<int> drawImage(object bitmapSrc, int brightness, int startPosX, int startPosY, int width, bool isCompress, bool isDithering)
+        public async Task<int> drawImage(object bitmapSrc, int startPosX, int startPosY, int width, int brightness = 50, bool isDithering = true, bool isCompress = true)
         {
 
             // 1000 is the default result. It is returned whenever the image cannot be converted,
@@ -168,10 +167,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         }
 
         /// <summary>
-        /// Same flow as drawImage, but brightness is fixed at 50 and the caller supplies the
+        /// Same flow as the other drawImage, but brightness is fixed at 50 and the caller supplies the
         /// threshold and the dithering and compression choices.
         /// </summary>
-        public async Task<int> drawImageAndStore(object bitmapSrc, int threshold, int startPosX, int startPosY, int width, int ditheringType, int compressType)
+        public async Task<int> drawImage(object bitmapSrc, int startPosX, int startPosY, int width, int threshold = 128, int ditheringType = 1, int compressType = 1)
         {
             int iReturn = 1000;
 

@@ -6,13 +6,12 @@ using Windows.Graphics.Imaging;
 using Windows.Storage;
 using Windows.Storage.Streams;
 using System.Runtime.InteropServices.WindowsRuntime;
-using Windows.Foundation;
 
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 {
     internal partial class MPosDeviceLabelPrinterImplementation : MPosControllerLabelPrinter, MPosControllerDevices
     {
-        public async Task<int> drawImageFile(string filePath, int brightness, int startPosX, int startPosY, int width, bool isCompress, bool isDithering)
+        public async Task<int> drawImageFile(string filePath, int startPosX, int startPosY, int width, int brightness = 50, bool isDithering = true, bool isCompress = true)
         {
             int resultCode = 1000;
 
@@ -102,13 +101,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     // when isCompress is true, and the threshold strategy is fixed at 128.
                     Results = MPosImagePrintCommand.getLabelRleCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],
                         (UInt32)(brightness > 0 ? brightness : 50),
-                        isDithering, strategy_selfdefine: 128);
+                        isDithering, threshold: 128);
                 }
                 else
                 {
                     Results = MPosImagePrintCommand.getLabelLDCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],
                         (UInt32)(brightness > 0 ? brightness : 50),
-                        isDithering, strategy_selfdefine: 128);
+                        isDithering, threshold: 128);
                 }
 
                 // If no command bytes were built, nothing is sent and the method returns the
@@ -170,7 +169,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// turns it on. A compressType of 1 selects RLE, 2 selects LZMA, and any other value sends
         /// uncompressed LD data.
         /// </summary>
-        public async Task<int> drawImageFile(string filePath, int threshold, int startPosX, int startPosY, int width, int ditheringType, int compressType)
+        public async Task<int> drawImageFile(string filePath, int startPosX, int startPosY, int width, int threshold = 128, int ditheringType = 1, int compressType = 1)
         {
             int resultCode = 1000;
 
@@ -250,17 +249,17 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                 if (compressType == 1)
                 {
-                    // The caller's threshold is passed through as strategy_selfdefine unchanged,
-                    // where the first overload always passes 128.
-                    Results = MPosImagePrintCommand.getLabelRleCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],/*brightness*/ 50, isDithering, strategy_selfdefine: threshold);
+                    // The caller's threshold is passed through unchanged, where the first overload
+                    // always passes 128.
+                    Results = MPosImagePrintCommand.getLabelRleCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],/*brightness*/ 50, isDithering, threshold: threshold);
                 }
                 else if (compressType == 2)
                 {
-                    Results = MPosImagePrintCommand.getLabelLZMACmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],/*brightness*/ 50, isDithering, strategy_selfdefine: threshold);
+                    Results = MPosImagePrintCommand.getLabelLZMACmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],/*brightness*/ 50, isDithering, threshold: threshold);
                 }
                 else
                 {
-                    Results = MPosImagePrintCommand.getLabelLDCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],/*brightness*/ 50, isDithering, strategy_selfdefine: threshold);
+                    Results = MPosImagePrintCommand.getLabelLDCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],/*brightness*/ 50, isDithering, threshold: threshold);
                 }
 
                 if (Results != null)
@@ -304,142 +303,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
 
             MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
-
-            return resultCode;
-        }
-
-        /// <summary>
-        /// Unlike the file overloads, the base64 image is not resized to width. width is only
-        /// checked for zero, and the decoded image is sent at its own pixel size.
-        /// </summary>
-        public async Task<int> drawImageBase64(string base64String, int brightness, int xPos, int yPos, int width, bool isCompress, bool isDithering)
-        {
-            int resultCode = MPosResultCodeSuccess;
-
-            MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : START");
-
-            MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : base64String = " + base64String + ", brightness = " + brightness + ", xPos = " + xPos + ", yPos = " + yPos);
-
-            if (IsOpen == false)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : MPOS_FAIL_NO_OPEN");
-
-                MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : END");
-
-                return MPosResultCodeFailNoOpen;
-            }
-
-            if (width == 0)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : MPOS_FAIL_INVALID_PARAMETER");
-
-                MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : END");
-
-                return MPosResultCodeFailInvalidParameter;
-            }
-
-            int pngWidth = 0;
-            int pngHeight = 0;
-            byte[] pixels = null;
-            byte[] sendCmdData = null;
-            byte[] Results = null;
-
-            try
-            {
-                InMemoryRandomAccessStream imageStream = new InMemoryRandomAccessStream();
-                DataWriter dataWriter = new DataWriter(imageStream.GetOutputStreamAt(0));
-                // A string that is not valid base64 throws FormatException here. It is then caught
-                // below and the method returns MPosResultCodeSuccess without printing, because
-                // resultCode starts as success.
-                dataWriter.WriteBytes(Convert.FromBase64String(base64String));
-                await dataWriter.StoreAsync();
-
-                // The decoder detects the format from the stream contents, so no extension check
-                // is needed for base64 input.
-                BitmapDecoder bitmapDecoder = await BitmapDecoder.CreateAsync(imageStream);
-                BitmapTransform transform = new BitmapTransform();
-
-                // This bitmap is only checked for null and then disposed. The pixels actually sent
-                // come from GetPixelDataAsync below.
-                SoftwareBitmap softwareBitmap = await bitmapDecoder.GetSoftwareBitmapAsync();
-                if (softwareBitmap == null)
-                {
-                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : softwareBitmap == null");
-                }
-                else
-                {
-                    softwareBitmap.Dispose();
-                }
-
-                // The command builders receive BGRA8 premultiplied pixels with EXIF orientation
-                // ignored, so rotated photos print as they are stored.
-                PixelDataProvider pixelData = await bitmapDecoder.GetPixelDataAsync(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Premultiplied, transform,
-                    ExifOrientationMode.IgnoreExifOrientation, ColorManagementMode.ColorManageToSRgb);
-
-                // The command size comes from the decoder's pixel dimensions. These match the
-                // detached pixel buffer because the transform is left at its defaults.
-                pngWidth = (int)bitmapDecoder.PixelWidth;
-                pngHeight = (int)bitmapDecoder.PixelHeight;
-                pixels = pixelData.DetachPixelData();
-
-                if (isCompress == false)
-                {
-                    Results = MPosImagePrintCommand.getLabelLDCmd(pixels, (uint)xPos, (uint)yPos, (uint)pngWidth, (uint)pngHeight,
-                        (UInt32)(brightness > 0 ? brightness : 50),
-                        isDithering, strategy_selfdefine: 128);
-                }
-                else
-                {
-                    Results = MPosImagePrintCommand.getLabelRleCmd(pixels, (uint)xPos, (uint)yPos, (uint)pngWidth, (uint)pngHeight,
-                        (UInt32)(brightness > 0 ? brightness : 50),
-                        isDithering, strategy_selfdefine: 128);
-                }
-
-                // If no command bytes were built, resultCode stays MPosResultCodeSuccess even
-                // though nothing was sent.
-                if (Results != null)
-                {
-                    sendCmdData = MPosByteArrayHelper.concat(Results, Encoding.ASCII.GetBytes("\r\n"));
-
-                    int writtenBytesCount2 = await _MPosConnection.writeAsync(DeviceID, sendCmdData, true, true, 3000);
-                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : written bytes = " + writtenBytesCount2);
-
-                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : END");
-
-                    if (writtenBytesCount2 <= 0)
-                    {
-                        resultCode = MPosResultCodeFailWriteOrRead;
-                    }
-                    else
-                    {
-                        resultCode = MPosResultCodeSuccess;
-                    }
-                }
-
-                pixels = null;
-                sendCmdData = null;
-            }
-            catch (Exception e)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : Exception Code = 0x" + e.HResult.ToString("X2"));
-                MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : Exception = " + e.ToString());
-
-                MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : END");
-
-                // Only access-denied and file-not-found propagate to the caller. All other
-                // exceptions, including a bad base64 string or an undecodable image, leave
-                // resultCode as it was.
-                if (e.HResult == unchecked((int)0x80070005))
-                {
-                    throw e;
-                }
-                else if (e.HResult == unchecked((int)0x80070002))
-                {
-                    throw e;
-                }
-            }
-
-            MPosDebug.WriteLine("LabelPrinterImplementation drawImageBase64 : END");
 
             return resultCode;
         }

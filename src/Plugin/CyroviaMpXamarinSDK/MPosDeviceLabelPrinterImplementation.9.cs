@@ -17,15 +17,15 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /**
          * DrawImageWithBase64
          * @param base64String Base64 code
-         * @param brightness brightness
          * @param xPos X position
          * @param yPos Y position
          * @param width image width
-         * @param isCompress use compress
+         * @param brightness brightness
          * @param isDithering use dithering
+         * @param isCompress use compress
          * @return success: 0, otherwise error code
          */
-        public async Task<int> drawImageWithBase64(string base64String, int brightness, int xPos, int yPos, int width, bool isCompress, bool isDithering)
+        public async Task<int> drawImageWithBase64(string base64String, int xPos, int yPos, int width, int brightness = 50, bool isDithering = true, bool isCompress = true)
         {
             int posPrinterValue = 1000;
 
@@ -172,15 +172,15 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /**
          * @brief DrawImageWithBase64
          * @param base64String Base64 code
-         * @param threshold threshold
          * @param xPos X position
          * @param yPos Y position
          * @param width image width
-         * @param compressType compressType
+         * @param threshold threshold
          * @param ditheringType ditheringType
+         * @param compressType compressType
          * @return success: 0, otherwise error code
          */
-        public async Task<int> drawImageWithBase64(string base64String, int threshold, int xPos, int yPos, int width, int compressType, int ditheringType)
+        public async Task<int> drawImageWithBase64(string base64String, int xPos, int yPos, int width, int threshold = 128, int ditheringType = 1, int compressType = 1)
         {
             int posPrinterValue = 1000;
 
@@ -339,43 +339,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 #endif
             }
 
-            return posPrinterValue;
-        }
-
-        /**
-    * DrawLine
-    * @param option line direction
-    * @param startPosX horizontal start position
-    * @param startPosY vertical start position
-    * @param endPosX horizontal end position
-    * @param endPosY vertical end position
-    * @param thickness line thickness
-    * @return success: >0, error: <0
-    */
-        public async Task<int> drawLine(char option, int startPosX, int startPosY, int endPosX, int endPosY, int thickness)
-        {
-            int posPrinterValue = MPosError.MPOS_FAIL_COMMAND;
-
-            MPosDebug.WriteLine("LabelPrinterImplementation drawLine : START");
-
-            if (!this.IsOpen)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation drawLine : MPOS_FAIL_NO_OPEN");
-                MPosDebug.WriteLine("LabelPrinterImplementation drawLine : END");
-
-                return MPosError.MPOS_FAIL_NO_OPEN;
-            }
-
-            if (option.Equals(MPosPrintCommand.MPOS_LINE_OPTION_ENABLE))
-            {
-                posPrinterValue = await this.setUserSpecifiedPage(startPosX, startPosY, endPosX, endPosY, thickness);
-            }
-            else if (option.Equals(MPosPrintCommand.MPOS_LINE_OPTION_DISABLE))
-            {
-                posPrinterValue = MPosError.MPOS_SUCCESS;
-            }
-
-            MPosDebug.WriteLine("LabelPrinterImplementation drawLine : END");
             return posPrinterValue;
         }
     }

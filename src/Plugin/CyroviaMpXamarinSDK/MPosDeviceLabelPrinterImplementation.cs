@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Text;
 
 using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions;
-using Windows.Foundation;
 using System.Runtime.InteropServices.WindowsRuntime;
 
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
@@ -46,24 +45,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             this._DebugId = DebugHelper.GetId(this);
         }
 
-        /// <summary>
-        /// This overload takes a deviceId but does not use it. It forwards only the timeout.
-        /// </summary>
-        public async Task<int> openService(uint deviceId = 0, uint timeout = 5)
-        {
-            return await openService(timeout);
-        }
-
         public async Task<int> openService(uint timeout = 5)
         {
-            // Opens with the address stored by selectInterface, so selectInterface has to run
-            // first. The timeout argument is not passed on to the connection.
-            return await _MPosConnection.open(_ConnectionString);
-        }
-
-        public async Task<int> closeService(uint closeTimeout = 0)
-        {
-            return await _MPosConnection.close();
+            // Opens with the address stored by selectInterface and the device id already set.
+            return await openService((uint)DeviceID, timeout);
         }
 
         public int selectCommandMode(int commandMode)
@@ -115,67 +100,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             return IsOpen;
         }
 
-        public async Task<int> directIO(byte[] data)
-        {
-            MPosDebug.WriteLine("LabelPrinterImplementation directIO : START");
-            // If data is empty, nothing is written and this starting value, MPOS_FAIL_TIMEOUT, is
-            // what the caller gets back.
-            int returnValue = MPosConst.MPOS_FAIL_TIMEOUT;
-
-            if (IsOpen == false)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation directIO : MPOS_FAIL_NO_OPEN");
-                MPosDebug.WriteLine("LabelPrinterImplementation directIO : END");
-                return MPosConst.MPOS_FAIL_NO_OPEN;
-            }
-
-            if (data == null)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation directIO : MPOS_FAIL_INVALID_PARAMETER");
-                MPosDebug.WriteLine("LabelPrinterImplementation directIO : END");
-                return MPosConst.MPOS_FAIL_INVALID_PARAMETER;
-            }
-
-            // A zero-length array is skipped here rather than rejected. printRawData handles the
-            // same case by returning MPOS_FAIL_INVALID_PARAMETER.
-            if (0 < data.Length)
-            {
-                returnValue = await _MPosConnection.write(data);
-            }
-
-            MPosDebug.WriteLine("LabelPrinterImplementation directIO : returnValue = " + returnValue.ToString());
-            MPosDebug.WriteLine("LabelPrinterImplementation directIO : END");
-
-            return returnValue;
-        }
-
-        public async Task<int> printRawData(byte[] data)
-        {
-            int returnValue;
-
-            if (IsOpen == false)
-            {
-                return MPosConst.MPOS_FAIL_NO_OPEN;
-            }
-
-            if (data == null)
-            {
-                return MPosConst.MPOS_FAIL_INVALID_PARAMETER;
-            }
-
-            // Unlike directIO, an empty array counts as invalid input here.
-            if (0 < data.Length)
-            {
-                returnValue = await _MPosConnection.write(data);
-            }
-            else
-            {
-                returnValue = MPosConst.MPOS_FAIL_INVALID_PARAMETER;
-            }
-
-            return returnValue;
-        }
-
         /// <summary>
         /// These fields start as null. GetOrCreateEventRegistrationTokenTable creates the table on
         /// first use through the ref argument, so add and remove must both go through it.
@@ -185,10 +109,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             add
             {
-                // Under the Windows Runtime event pattern, add returns an EventRegistrationToken.
-                // The token table maps that token back to the delegate when the handler is
-                // removed.
-                return EventRegistrationTokenTable<Action<byte[]>>.GetOrCreateEventRegistrationTokenTable(ref DataEventTokens).AddEventHandler(value);
+                // The token table keeps the delegate until the same delegate is removed.
+                EventRegistrationTokenTable<Action<byte[]>>.GetOrCreateEventRegistrationTokenTable(ref DataEventTokens).AddEventHandler(value);
             }
             remove
             {
@@ -201,30 +123,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             add
             {
-                return EventRegistrationTokenTable<Action<uint>>.GetOrCreateEventRegistrationTokenTable(ref statusUpdateEventTokens).AddEventHandler(value);
+                EventRegistrationTokenTable<Action<uint>>.GetOrCreateEventRegistrationTokenTable(ref statusUpdateEventTokens).AddEventHandler(value);
             }
             remove
             {
                 EventRegistrationTokenTable<Action<uint>>.GetOrCreateEventRegistrationTokenTable(ref statusUpdateEventTokens).RemoveEventHandler(value);
             }
-        }
-
-        /// <summary>
-        /// Because this is async void, an exception thrown by the write cannot be awaited or caught
-        /// by whoever raised the event.
-        /// </summary>
-        private async void onConnectedEvent()
-        {
-            MPosDebug.WriteLine("LabelPrinterImplementation onConnectedEvent : START");
-            if (_MPosConnection != null)
-            {
-                int ret = MPosConst.MPOS_FAIL_TIMEOUT;
-                // The open command is written before IsOpen is set. The result in ret is not
-                // checked, so IsOpen becomes true whatever the write returned.
-                ret = await _MPosConnection.write(System.Text.Encoding.UTF8.GetBytes(MPosConst.DirectIOforOpen));
-                IsOpen = true;
-            }
-            MPosDebug.WriteLine("LabelPrinterImplementation onConnectedEvent : END");
         }
 
         private void onDisconnectedEvent()
@@ -241,9 +145,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 return;
             }
 
-            // Device-id filtering applies only in PJ mode. In every other mode, data from any
+            // Device-id filtering applies only in hub mode. In direct mode, data from any
             // device id is passed to the processor.
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_PJ)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 if (deviceId != DeviceID)
                 {
@@ -252,53 +156,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
 
             _DeviceDataProcessor.writeData(data);
-        }
-
-        public async Task<int> printBuffer(int numberOfCopies)
-        {
-            int returnValue = MPosConst.MPOS_SUCCESS;
-
-            // Each copy sends the command again. The loop stops at the first result that is not
-            // MPOS_SUCCESS. A count of zero or less sends nothing and returns MPOS_SUCCESS.
-            for (int i = 0; i < numberOfCopies; i++)
-            {
-                returnValue = await directIO(MPosConst.EatCommand.ToArray());
-                if (returnValue != MPosConst.MPOS_SUCCESS)
-                {
-                    return returnValue;
-                }
-            }
-            return returnValue;
-        }
-
-        public async Task<uint> checkPrinterStatus()
-        {
-            uint value;
-
-            // In normal command mode the printer is not queried, and a fixed constant is returned
-            // instead of a live status.
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_NORMAL)
-            {
-                value = MPosConst.MPOS_BATT_NORMALMODE;
-                return value;
-            }
-
-            byte[] readData = new byte[MPosConst.MPOS_STATUS_CHECK_READ_DATA_SIZE];
-
-            readData = MPosConst.StatusRequestCommand.ToArray();
-            // The status request has to be written before checkStatus reads, because checkStatus
-            // reads the reply that onDataReadEvent feeds into the processor. The result of
-            // directIO is not checked.
-            await directIO(readData);
-
-            MPosPrinterStatus printerStatus = new MPosPrinterStatus();
-
-            printerStatus = await _DeviceDataProcessor.checkStatus();
-
-            // The parsed status is reduced to a single uint offline factor for the caller.
-            value = await _DeviceDataProcessor.searchOfflineFactor(printerStatus);
-
-            return value;
         }
 
         /// <summary>
@@ -483,79 +340,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             return encodedData;
         }
 
-        public async Task<int> getModelName(Action<string> modelDelegate)
-        {
-            MPosDebug.WriteLine("LabelPrinterImplementation getModelName : START");
-            int ret = MPosConst.MPOS_FAIL_TIMEOUT;
-            byte[] readData = new byte[MPosConst.MPOS_MODEL_NAME_CHECK_READ_DATA_SIZE];
-
-            // In PJ mode the model name is requested with the firmware command. The data processor
-            // is expected to pull the model name out of that reply.
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_PJ)
-            {
-                readData = MPosConst.GetFirmwareCommand.ToArray();
-                MPosDebug.WriteLine("LabelPrinterImplementation getModelName : readData length = " + readData.Length);
-                await directIO(readData);
-            }
-            else
-            {
-                readData = MPosConst.GetModelNameCommand.ToArray();
-
-                await directIO(readData);
-            }
-
-            // The name is stored before the delegate runs because setLength later looks up the
-            // label length limit from _ModelName.
-            _ModelName = await _DeviceDataProcessor.getResponseModelName();
-            MPosDebug.WriteLine("LabelPrinterImplementation getModelName : _ModelName = " + _ModelName);
-            MPosDebug.WriteLine("LabelPrinterImplementation getModelName : END");
-            modelDelegate(_ModelName);
-            // The return value is the initial ret and does not depend on the reply. The model name
-            // is delivered only through the delegate.
-            return ret;
-        }
-
-        public async Task<int> getFirmwareVersion(Action<string> versionDelegate)
-        {
-            int ret = MPosConst.MPOS_FAIL_TIMEOUT;
-
-            byte[] readData = new byte[MPosConst.MPOS_FIRMWARE_VERSION_CHECK_READ_DATA_SIZE];
-
-            // Only PJ mode asks the printer for its firmware. Other modes report "0" without
-            // sending anything.
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_PJ)
-            {
-                readData = MPosConst.GetFirmwareCommand.ToArray();
-
-                await directIO(readData);
-
-                _FirmwareVersion = await _DeviceDataProcessor.getResponseFirmwareVersion();
-            }
-            else
-            {
-                _FirmwareVersion = "0";
-                MPosDebug.WriteLine("LabelPrinterImplementation getModelName : _FirmwareVersion = " + _FirmwareVersion);
-            }
-            versionDelegate(_FirmwareVersion);
-            return ret;
-        }
-
-        public async Task<int> setTransaction(int transactionMode)
-        {
-            MPosDebug.WriteLine("LabelPrinterImplementation setTransaction : START");
-            MPosDebug.WriteLine("LabelPrinterImplementation setTransaction : transactionMode = " + transactionMode.ToString());
-            // Only 0 and 1 are valid. The mode is stored as a bool, where 1 means true.
-            if (transactionMode < 0 || 1 < transactionMode)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation setTransaction : MPOS_FAIL_INVALID_PARAMETER");
-                MPosDebug.WriteLine("LabelPrinterImplementation setTransaction : END");
-                return MPosConst.MPOS_FAIL_INVALID_PARAMETER;
-            }
-            TransactionModeInOut = transactionMode != 0;
-            MPosDebug.WriteLine("LabelPrinterImplementation setTransaction : END");
-            return MPosConst.MPOS_SUCCESS;
-        }
-
         public int setTextEncoding(int textEncoding)
         {
             MPosDebug.WriteLine("LabelPrinterImplementation setTextEncoding : START");
@@ -602,6 +386,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             if (Enumerable.Cast<int>(Enum.GetValues(typeof(MPosLabelCodePage))).Any(x => x == charset))
             {
                 CodePage = (MPosLabelCodePage)charset;
+                ICS = (MPosICS)internationalCharset;
                 String command = getCharSetSelectCommand(internationalCharset, charset);
                 MPosDebug.WriteLine("LabelPrinterImplementation setCharacterset : command = " + command);
                 // The directIO result is ignored, so this method reports success even if the write
@@ -616,78 +401,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 MPosDebug.WriteLine("LabelPrinterImplementation setCharacterset : END");
                 return MPosConst.MPOS_FAIL_INVALID_PARAMETER;
             }
-        }
-
-        public async Task<int> setPrintingType(char printingType)
-        {
-            int ret = MPosConst.MPOS_FAIL_TIMEOUT;
-
-            if (IsOpen == false)
-            {
-                return MPosConst.MPOS_FAIL_NO_OPEN;
-            }
-
-            // Sends the SetOutputMode bytes, then the printingType character, then the NewLine
-            // character, all as one UTF-8 write.
-            List<char> data = new List<char>(Encoding.UTF8.GetChars(MPosConst.SetOutputMode));
-            data.Add(printingType);
-            data.Add(Convert.ToChar(MPosConst.NewLine));
-            ret = await directIO(Encoding.UTF8.GetBytes(data.ToArray()));
-
-            return ret;
-        }
-
-        public async Task<int> setMargin(int horizontalMargin, int verticalMargin)
-        {
-            int ret = MPosConst.MPOS_FAIL_TIMEOUT;
-
-            if (IsOpen == false)
-            {
-                return MPosConst.MPOS_FAIL_NO_OPEN;
-            }
-
-            string data = "";
-            // Only the first two bytes of SetOriginCommand are used. They are followed by the
-            // margins in decimal. For example, 10 and 20 give those two characters, then "10,20",
-            // then NewLine.
-            data = data + Convert.ToChar(MPosConst.SetOriginCommand[0]);
-            data = data + Convert.ToChar(MPosConst.SetOriginCommand[1]);
-            data = data + horizontalMargin;
-            data = data + ",";
-            data = data + verticalMargin;
-            data = data + Convert.ToChar(MPosConst.NewLine);
-            ret = await directIO(Encoding.UTF8.GetBytes(data));
-            return ret;
-        }
-
-        public async Task<int> setBackFeedOption(bool bEnable, int stepQuantity = 0)
-        {
-            MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : START");
-            MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : enable = " + bEnable + ", stepQuantity = " + stepQuantity);
-            int ret = MPosConst.MPOS_FAIL_TIMEOUT;
-
-            if (IsOpen == false)
-            {
-                MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : Not open");
-                MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : END");
-                return MPosConst.MPOS_FAIL_NO_OPEN;
-            }
-            string data = "";
-            // "B" enables the back-feed option and "F" disables it. The step count is appended
-            // only when it is not zero. For example, enabled with 5 steps gives "B5", and disabled
-            // with 0 gives "F".
-            data += bEnable ? "B" : "F";
-            if (0 != stepQuantity)
-            {
-                data += stepQuantity.ToString();
-            }
-            MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : Print Option - " + data);
-
-            ret = await directIO(Encoding.UTF8.GetBytes(data));
-
-            MPosDebug.WriteLine("LabelPrinterImplementation setBackFeedOption : END");
-
-            return ret;
         }
 
         /// <summary>
@@ -898,48 +611,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
 
             return maxLength;
-        }
-
-        public async Task<int> setLength(int labelLength, int gapLength, char mediaType, int offsetLength)
-        {
-            int ret = MPosConst.MPOS_FAIL_TIMEOUT;
-
-            if (IsOpen == false)
-            {
-                return MPosConst.MPOS_FAIL_NO_OPEN;
-            }
-
-            // The limit depends on the cached model name, so it reflects the last getModelName
-            // call.
-            int maxLength = getMaxLength(_ModelName);
-            String command;
-            String stringCommand = Encoding.UTF8.GetString(MPosConst.SetLengthCommand);
-            // The begin position sent in the second parameter line is always 2.
-            int beginPosition = 2;
-
-            // Each bound is exclusive: a value equal to the model's limit is rejected as well.
-            // Lower bounds are not checked here.
-            if (maxLength <= labelLength || maxLength <= gapLength || maxLength <= offsetLength)
-            {
-                return MPosConst.MPOS_FAIL_INVALID_PARAMETER;
-            }
-
-            // With media 'G', label 400, gap 24 and offset 0, the text after the SetLengthCommand
-            // prefix is "G\r\n400,24\r\n2,0\r\n".
-            command = stringCommand +
-                Convert.ToChar(mediaType) + "\r\n" +
-                labelLength + "," +
-                gapLength + "\r\n" +
-                beginPosition + "," +
-                offsetLength + "\r\n";
-            ret = await directIO(Encoding.UTF8.GetBytes(command));
-
-            {
-                // The additional length command always follows the main one. ret holds only the
-                // result of this second write, so a failure of the first write is not reported.
-                ret = await directIO(MPosConst.SetLengthAdditionalCommand.ToArray());
-            }
-            return ret;
         }
     }
 }

@@ -2,7 +2,6 @@
 // join the build. Each issue that brings one in deletes its line here.
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 {
-    internal partial class MPosDeviceLabelPrinterImplementation { }
     internal class MPosControllerScannerImplementation { }
     internal class MPosControllerBCDImplementation { }
     internal class MPosControllerUSBSerialImplementation { }

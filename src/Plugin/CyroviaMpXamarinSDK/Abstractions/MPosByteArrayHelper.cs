@@ -39,6 +39,16 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
             return string.Join(" ", data.Select(b => b.ToString("X2")));
         }
 
+        /// <summary>
+        /// Returns 0 when value lies within min and max (the bounds themselves excluded when
+        /// excludeBounds is set), else MPOS_FAIL_INVALID_PARAMETER (1004).
+        /// </summary>
+        public static int inRangeInt(int value, int min, int max, bool excludeBounds)
+        {
+            bool inRange = excludeBounds ? (min < value && value < max) : (min <= value && value <= max);
+            return inRange ? 0 : 1004;
+        }
+
         public static byte[] concat(params byte[][] parts)
         {
             return parts.Where(p => p != null).SelectMany(p => p).ToArray();
