@@ -53,7 +53,11 @@ namespace Windows.Foundation.Metadata
     public sealed class VersionAttribute : Attribute { public VersionAttribute(uint version) { } }
 
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
-    public sealed class ActivatableAttribute : Attribute { public ActivatableAttribute(uint version) { } }
+    public sealed class ActivatableAttribute : Attribute
+    {
+        public ActivatableAttribute(uint version) { }
+        public ActivatableAttribute(Type type, uint version) { }
+    }
 
     [AttributeUsage(AttributeTargets.All)]
     public sealed class MarshalingBehaviorAttribute : Attribute { public MarshalingBehaviorAttribute(MarshalingType behavior) { } }
