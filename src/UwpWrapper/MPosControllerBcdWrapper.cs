@@ -84,7 +84,7 @@ namespace WinRT.EltaTix.UwpWrapper
     {
         add
         {
-            return System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<System.EventHandler<String>>.GetOrCreateEventRegistrationTokenTable(ref _statusUpdateEvent).AddEventHandler(value);
+            System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<System.EventHandler<String>>.GetOrCreateEventRegistrationTokenTable(ref _statusUpdateEvent).AddEventHandler(value);
         }
         remove
         {
@@ -96,7 +96,7 @@ namespace WinRT.EltaTix.UwpWrapper
     {
         add
         {
-            return System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<System.EventHandler<String>>.GetOrCreateEventRegistrationTokenTable(ref _dataEvent).AddEventHandler(value);
+            System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<System.EventHandler<String>>.GetOrCreateEventRegistrationTokenTable(ref _dataEvent).AddEventHandler(value);
         }
         remove
         {

@@ -46,9 +46,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             add
             {
-                // The add accessor returns the token that the WinRT projection later passes to
-                // remove.
-                return EventRegistrationTokenTable<EventHandler<string>>
+                EventRegistrationTokenTable<EventHandler<string>>
         .GetOrCreateEventRegistrationTokenTable(ref _statusUpdateEvent)
         .AddEventHandler(value);
             }
@@ -65,7 +63,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             add
             {
-                return EventRegistrationTokenTable<EventHandler<string>>
+                EventRegistrationTokenTable<EventHandler<string>>
         .GetOrCreateEventRegistrationTokenTable(ref _dataEvent)
         .AddEventHandler(value);
             }

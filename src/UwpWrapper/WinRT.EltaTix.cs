@@ -31,7 +31,7 @@ namespace WinRT.EltaTix.UwpWrapper
                 // The token table keeps track of handlers the Windows Runtime way, so subscribers
                 // added across the WinRT boundary can be removed by token. It is created on first
                 // use.
-                return global::System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<global::System.EventHandler<string>>
+                global::System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<global::System.EventHandler<string>>
                 .GetOrCreateEventRegistrationTokenTable(ref _statusUpdateEvent)
                 .AddEventHandler(value);
             }
@@ -48,7 +48,7 @@ namespace WinRT.EltaTix.UwpWrapper
             add
             {
                 
-                return global::System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<global::System.EventHandler<string>>
+                global::System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<global::System.EventHandler<string>>
                 .GetOrCreateEventRegistrationTokenTable(ref _dataEvent)
                 .AddEventHandler(value);
             }
@@ -160,15 +160,9 @@ namespace WinRT.EltaTix.UwpWrapper
                 // attaches the same handlers a second time.
                 if (openReturnValue == 0)
                 {
-                    global::System.Runtime.InteropServices.WindowsRuntime.WindowsRuntimeMarshal.AddEventHandler<global::System.Action<uint>>(
-                        _msrDev.add_statusUpdateEvent,
-                        _msrDev.remove_statusUpdateEvent,
-                        onStatusUpdateEvent);
+                    _msrDev.statusUpdateEvent += onStatusUpdateEvent;
 
-                    global::System.Runtime.InteropServices.WindowsRuntime.WindowsRuntimeMarshal.AddEventHandler<global::System.Action<byte[]>>(
-                        _msrDev.add_dataEvent,
-                        _msrDev.remove_dataEvent,
-                        onDataEvent);
+                    _msrDev.dataEvent += onDataEvent;
 
                     }
 
@@ -183,8 +177,8 @@ namespace WinRT.EltaTix.UwpWrapper
             {
                 // Handlers are detached before the close is awaited, so events raised during or
                 // after the close never reach the app.
-                global::System.Runtime.InteropServices.WindowsRuntime.WindowsRuntimeMarshal.RemoveEventHandler<global::System.Action<uint>>(_msrDev.remove_statusUpdateEvent, onStatusUpdateEvent);
-                global::System.Runtime.InteropServices.WindowsRuntime.WindowsRuntimeMarshal.RemoveEventHandler<global::System.Action<byte[]>>(_msrDev.remove_dataEvent, onDataEvent);
+                _msrDev.statusUpdateEvent -= onStatusUpdateEvent;
+                _msrDev.dataEvent -= onDataEvent;
                 var closeReturnValue = await _msrDev.closeService(closeTimeout);
                 return closeReturnValue;
             }

@@ -164,6 +164,8 @@ namespace Hub
                     break;
                 case 0x52:
                     Write("hub <- read mode " + payload.ElementAtOrDefault(2) + " for device " + payload.ElementAtOrDefault(1));
+                    // No acknowledgement: the SDK waits for none, and a reply on channel 00 would
+                    // reach the devices' readers as data.
                     break;
                 case 0x18:
                     Write("hub <- serial number read");
@@ -219,6 +221,8 @@ namespace Hub
                 {
                     if (buffer.Count < 5) return;
                     Write("hub <- read mode " + buffer[4] + " for device " + buffer[3]);
+                    // Acknowledged as the six bytes the SDK's parser skips: 08 7E 52 id mode 00.
+                    SendRaw(client, buffer.Take(5).Concat(new byte[] { 0x00 }).ToArray());
                     buffer.RemoveRange(0, 5);
                 }
                 else if (StartsWith(buffer, new byte[] { 0x08, 0x7E, 0x50 }))

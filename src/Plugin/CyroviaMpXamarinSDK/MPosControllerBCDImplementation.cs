@@ -128,7 +128,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // In multidrop mode the device is registered with the builder only on success, so
             // closeService's RemoveDevice always matches an earlier AddDevice.
-            if (CommandMode == MPosCommandMode.MPOS_MODE_MULTIDROP && resultCode == MPosResultCode.MPOS_SUCCESS)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && resultCode == MPosResultCode.MPOS_SUCCESS)
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -146,7 +146,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             MPosDebug.WriteLine("BCDImplementation closeService : START");
 
-            if (CommandMode == MPosCommandMode.MPOS_MODE_MULTIDROP)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
             }
@@ -363,10 +363,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     characterData = Encoding.GetEncoding(437).GetBytes("NOT SUPPORTED CODEPAGE");
                     break;
 
-                // Any other value is passed to GetEncoding as a Windows code-page number. An
+                // Any other value is passed to GetEncoding as a Windows code-page number. A raw
+                // device table number (0 to 100) is none, so its text is encoded as CP437. An
                 // unknown number throws, and displayString does not catch it.
                 default:
-                    characterData = Encoding.GetEncoding(codepage).GetBytes(data);
+                    characterData = Encoding.GetEncoding(codepage >= 0 && codepage <= 100 ? 437 : codepage).GetBytes(data);
                     break;
             }
 
@@ -723,7 +724,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             MPosDebug.WriteLine("BCDImplementation onConnectedEvent");
             byte[] command = null;
-            if (CommandMode == MPosCommandMode.MPOS_MODE_MULTIDROP)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 // Multidrop devices are addressed through the hub's read-mode command. A direct
                 // link builds a raw five-byte command that carries the device ID as one byte.
@@ -777,7 +778,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
 
 
-            if (CommandMode == MPosCommandMode.MPOS_MODE_MULTIDROP && deviceId != DeviceID)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && deviceId != DeviceID)
             {
                 return;
             }

@@ -104,7 +104,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // Only ESC/POS opens register the device number with the shared builder, which matches
             // the removal in closeService.
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_ESCPOS && ret == (Int32)MPosError.MPOS_SUCCESS)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == (Int32)MPosError.MPOS_SUCCESS)
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -118,7 +118,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // Removal runs before the IsOpen check and even when nothing was opened, so an
             // unregistered number may be removed.
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_ESCPOS)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
             }
@@ -217,7 +217,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             MPosDebug.WriteLine("HIDImplementation onConnectedEvent");
             byte[] cmd = null;
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_ESCPOS )
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE )
             {
                 // In ESC/POS mode the peripheral sits behind a shared gateway, so auto read mode
                 // is requested per device number rather than with a fixed command.
@@ -256,7 +256,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
             // The gateway sends data for every registered device, so in ESC/POS mode only data for
             // this DeviceID is passed on; other modes forward everything.
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_ESCPOS && deviceId != DeviceID)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && deviceId != DeviceID)
             {
                 return;
             }

@@ -101,7 +101,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // Only a successful open in command mode adds the device to the builder's list.
             // closeService removes it again, but closeService does that whenever the mode is
             // command mode.
-            if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE && retVal == (int)MposRetValue.MPOS_SUCCESS)
+            if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && retVal == (int)MposRetValue.MPOS_SUCCESS)
             {
                 MPosConnectionBuilderImplementation.AddDevice(this.DeviceID);
             }
@@ -117,7 +117,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // Deregisters before the connection is torn down. This happens even if the open never
             // succeeded.
-            if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE)
+            if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(this.DeviceID);
             }
@@ -241,7 +241,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // Command mode builds the auto-read command through the command builder for this
             // DeviceID. The other mode sends a fixed five-byte frame that carries the id as a
             // single byte, which is why it is limited to ids below 255.
-            if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE)
+            if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 data = MPosBgateCmdBuilder.getReadModeCmd((UInt32)this.DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
             }
@@ -287,7 +287,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // In command mode all devices share the connection, so data tagged with another device
             // id is dropped. In the other mode every non-null block is passed on.
-            if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE && (deviceId != this.DeviceID))
+            if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && (deviceId != this.DeviceID))
             {
                 return;
             }

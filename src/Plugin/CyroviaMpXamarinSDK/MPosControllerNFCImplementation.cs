@@ -117,7 +117,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
 
             //if device is in table mode, retrieve the serial number in the list of devices
-            if (CommandMode == MPosCommandMode.MPOS_CMDMODE_TABLE && retValue == 0)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && retValue == 0)
             {
                 //we use our singleton factory to retrieve the serial number
                 MPosConnectionBuilderImplementation.AddDevice(this.DeviceID);
@@ -139,7 +139,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             MPosDebug.WriteLine("NFCImplementation closeService : START");
             ///// Close Service ///////////////////////////////////////////////////////////
-            if (CommandMode == MPosCommandMode.MPOS_CMDMODE_TABLE)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
             }
@@ -307,7 +307,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             MPosDebug.WriteLine("NFCImplementation onConnectedEvent");
             byte[] cmd = null;
-            if (CommandMode == MPosCommandMode.MPOS_CMDMODE_TABLE)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 // In table mode the read-mode command is built from DeviceID with AUTO_ENABLE, not
                 // hand-assembled as the controller-mode bytes are.
@@ -353,7 +353,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                     // In table mode, reads tagged with another device ID are dropped. In
                     // controller mode every read is forwarded, whatever its deviceId.
-                    if (CommandMode == MPosCommandMode.MPOS_CMDMODE_TABLE && deviceId != this.DeviceID)
+                    if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && deviceId != this.DeviceID)
                     {
                         //we received a message from a device which we did not connect to - discard the msg
                         return;

@@ -134,7 +134,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // Only immediate mode registers the device ID with the connection builder, and only on
             // success. closeService removes it under the same mode test, so switching the command
             // mode between open and close leaves the two out of step.
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_IMMEDIATELY)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 if (result == (int)eMethodReturnCode.MPOS_SUCCESS)
                 {
@@ -159,7 +159,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("RFIDImplementation closeService : START");
 
             // RemoveDevice is called whether or not the service was ever opened.
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_IMMEDIATELY)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
             }
@@ -316,7 +316,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 // The token table makes the event usable from Windows Runtime consumers. It is
                 // created on first subscription and again after closeService has set the field to
                 // null.
-                return EventRegistrationTokenTable<Action<byte[]>>
+                EventRegistrationTokenTable<Action<byte[]>>
                     .GetOrCreateEventRegistrationTokenTable(ref EventTable_DataEvent)
                     .AddEventHandler(value);
             }
@@ -334,7 +334,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             add
             {
-                return EventRegistrationTokenTable<Action<uint>>
+                EventRegistrationTokenTable<Action<uint>>
                     .GetOrCreateEventRegistrationTokenTable(ref EventTable_statusUpdateEvent)
                     .AddEventHandler(value);
             }
@@ -359,7 +359,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // a fixed five-byte command carries DeviceID in its fourth byte, so it is built only
             // when the ID fits a byte below 255; for larger IDs cmd stays null and is still passed
             // to writeAsync.
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_IMMEDIATELY)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 cmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
             }
@@ -373,7 +373,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // Awaited before the status event fires, so subscribers see MPOS_CONNECTED only after
             // the command write has completed.
-            await _MPosConnection.writeAsync(DeviceID, cmd);
+            await _MPosConnection.writeAsync(DeviceID, cmd, false, false, 3000);
 
             if (EventTable_statusUpdateEvent?.InvocationList == null)
             {
@@ -408,7 +408,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // In immediate mode data tagged with another device's ID is dropped; in consignment
             // mode all data is passed on.
-            if ((CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_IMMEDIATELY) && (deviceId != DeviceID))
+            if ((CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE) && (deviceId != DeviceID))
             {
                 return;
             }

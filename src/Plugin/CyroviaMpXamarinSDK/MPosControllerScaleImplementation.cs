@@ -92,7 +92,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // Only a successful gateway-mode open registers the ID with the builder; closeService
             // removes it again, so open and close should stay paired.
-            if (CommandMode == MPosCommandMode.MPOS_BGATE_MODE && result == (int)MPosErrorCode.MPOS_RESULT_SUCCESS)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && result == (int)MPosErrorCode.MPOS_RESULT_SUCCESS)
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -103,7 +103,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         public async Task<int> closeService(uint closeTimeout = 0)
         {
             MPosDebug.WriteLine("ScaleImplementation closeService : START");
-            if (CommandMode == MPosCommandMode.MPOS_BGATE_MODE)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
             }
@@ -202,7 +202,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("ScaleImplementation onConnectedEvent");
             // Stays null when neither branch applies, and that null is still passed to writeAsync.
             byte[] data = null;
-            if (CommandMode == MPosCommandMode.MPOS_BGATE_MODE)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 data = MPosBgateCmdBuilder.getReadModeCmd(((uint)DeviceID), BgateDeviceReadMode.AUTO_ENABLE);
             }
@@ -245,7 +245,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
             // In gateway mode one connection carries several devices, so data is passed on only
             // when it is tagged with this scale's ID.
-            if ((CommandMode == MPosCommandMode.MPOS_BGATE_MODE) && (deviceId != DeviceID))
+            if ((CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE) && (deviceId != DeviceID))
             {
                 return;
             }

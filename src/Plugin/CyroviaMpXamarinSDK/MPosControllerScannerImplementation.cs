@@ -114,7 +114,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
 
             // Only a successful open in scanner-control SDK mode registers the device id with the
             // builder. closeService removes it again.
-            if (CommandMode == MPosCommandMode.MPOS_CMD_MODE_MP_SCANNER_CTRL_SDK
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE
                  && result == (int)MPosResultCode.MPOS_SUCCESS)
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
@@ -130,7 +130,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
             MPosDebug.WriteLine("ScannerImplementation closeService : START");
 
             // Runs in SDK mode even when the service was never opened.
-            if (CommandMode == MPosCommandMode.MPOS_CMD_MODE_MP_SCANNER_CTRL_SDK)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
             }
@@ -252,7 +252,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
 
             Byte[] writeData = null;
 
-            if (CommandMode == MPosCommandMode.MPOS_CMD_MODE_MP_SCANNER_CTRL_SDK)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 // In SDK mode the read-mode command targets this device id with automatic reading
                 // enabled.
@@ -307,7 +307,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
             
             // In SDK mode, data tagged with another device id is dropped. Other modes pass all
             // data through.
-            if (CommandMode == MPosCommandMode.MPOS_CMD_MODE_MP_SCANNER_CTRL_SDK)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 if (deviceId != DeviceID) return;
             }

@@ -113,7 +113,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
             // The device is registered with the builder only in MPOS_COMMAND_BY_NO mode and only
             // after a successful open.
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_BY_NO && ret == 0)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == 0)
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -130,7 +130,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("USBSerialImplementation closeService : START");
             // This removal pairs with the registration in openService. Both depend on CommandMode
             // at the time of each call.
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_BY_NO)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
             }
@@ -278,7 +278,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             byte[] arCmd = null;
             // In by-number mode the command comes from the command builder for this device ID. In
             // legacy mode it is built inline.
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_BY_NO)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 arCmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
             }
@@ -328,7 +328,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
             // In by-number mode, data tagged with another device's ID is dropped. Legacy mode
             // forwards everything received.
-            if(CommandMode == MPosCommandMode.MPOS_COMMAND_BY_NO && deviceId != DeviceID)
+            if(CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && deviceId != DeviceID)
             {
                 return;
             }
