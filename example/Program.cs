@@ -33,9 +33,11 @@ namespace Example
             object instance = Activator.CreateInstance(type, true);
             foreach (EventInfo e in type.GetEvents(BindingFlags.Instance | BindingFlags.Public))
             {
-                if (e.EventHandlerType != typeof(EventHandler<string>)) continue;
                 string name = e.Name;
-                e.AddEventHandler(instance, new EventHandler<string>((s, message) => Console.WriteLine("event " + name + ": " + message)));
+                if (e.EventHandlerType == typeof(EventHandler<string>))
+                    e.AddEventHandler(instance, new EventHandler<string>((s, message) => Console.WriteLine("event " + name + ": " + message)));
+                else if (e.EventHandlerType == typeof(EventHandler<object>))
+                    e.AddEventHandler(instance, new EventHandler<object>((s, value) => Console.WriteLine("event " + name + ": " + Show(value))));
             }
 
             int i = 1;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Xml;
 using Windows.Storage;
 using Windows.Foundation;
-using Windows.Foundation.Collections;
 using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions;
 using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK;
 using Windows.Storage.Streams;
@@ -63,7 +62,7 @@ namespace WinRT.EltaTix
 
     private static void InitDevInfoCollection()
     {
-      if (!File.Exists(ApplicationData.Current.LocalFolder.Path + @"\" + XmlFileName))
+      if (!File.Exists(Path.Combine(ApplicationData.Current.LocalFolder.Path, XmlFileName)))
       {
         MPosDebug.WriteLine("InitDevInfoCollection : xml file not found");
       }
@@ -73,7 +72,7 @@ namespace WinRT.EltaTix
 
         try
         {
-          using (var reader = XmlReader.Create(ApplicationData.Current.LocalFolder.Path + @"\" + XmlFileName))
+          using (var reader = XmlReader.Create(Path.Combine(ApplicationData.Current.LocalFolder.Path, XmlFileName)))
           {
             var xmlDataArray = new string[3];
 
@@ -510,9 +509,9 @@ namespace WinRT.EltaTix
         }
         else
         {
-          // With no width given, the call passes -2 as the width and -a as the alignment. That is
-          // a different mapping from the -a - 1 used in the width > 0 branch.
-          result = await ((MPosControllerPrinter)MposDeviceObj).printBitmapFile(tempFilePath, -2, alignment * -1, 50, true, true);
+          // With no width given, the call passes -2 as the width, with the same -a - 1 alignment
+          // mapping as the width > 0 branch.
+          result = await ((MPosControllerPrinter)MposDeviceObj).printBitmapFile(tempFilePath, -2, (alignment * -1) - 1, 50, true, true);
         }
 
       }
@@ -550,8 +549,8 @@ namespace WinRT.EltaTix
 
           BitmapTransform transform = null;
 
-          // A width of zero or less keeps the decoded size. Otherwise only the width is scaled and
-          // the original height is kept, so the aspect ratio can change.
+          // A width of zero or less keeps the decoded size. Otherwise the image is scaled to the
+          // width and its height in proportion.
           if (width <= 0)
           {
             transform = new BitmapTransform
@@ -566,7 +565,7 @@ namespace WinRT.EltaTix
             transform = new BitmapTransform
             {
               ScaledWidth = (uint)width,
-              ScaledHeight = Convert.ToUInt32(softwareBitmap.PixelHeight),
+              ScaledHeight = Convert.ToUInt32(softwareBitmap.PixelHeight * width / softwareBitmap.PixelWidth),
             };
           }
 

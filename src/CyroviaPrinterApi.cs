@@ -29,7 +29,19 @@ namespace WinRT.EltaTix
         {
             // Nonpositive timeouts are clamped to 0 before the cast to uint, so a negative value
             // can never wrap to a huge wait (-1 would otherwise become 4294967295).
-            return Task.Run(async () => await CyroviaCordovaSDKHelper.Instance.Claim(DeviceName, timeout > 0 ? (uint)timeout : 0)).AsAsyncOperation();
+            return Task.Run(async () =>
+            {
+                int result = await CyroviaCordovaSDKHelper.Instance.Claim(DeviceName, timeout > 0 ? (uint)timeout : 0);
+                // The claimed printer's status and data reach this object's events.
+                if (result == 0 && CyroviaCordovaSDKHelper.MposDeviceObj is Plugin.CyroviaMpXamarinSDK.Abstractions.MPosControllerPrinter printer)
+                {
+                    printer.statusUpdateEvent -= FireStatusUpdateEvent;
+                    printer.dataEvent -= FireDataEvent;
+                    printer.statusUpdateEvent += FireStatusUpdateEvent;
+                    printer.dataEvent += FireDataEvent;
+                }
+                return result;
+            }).AsAsyncOperation();
         }
 
         public IAsyncOperation<int> Release()
@@ -212,9 +224,8 @@ namespace WinRT.EltaTix
         {
             add
             {
-                // The token table is created lazily through the ref field on first use. The
-                // returned token is what WinRT callers later pass back to remove the handler.
-                return EventRegistrationTokenTable<EventHandler<object>>.GetOrCreateEventRegistrationTokenTable(ref this.dataEventTokenTable).AddEventHandler(value);
+                // The token table is created lazily through the ref field on first use.
+                EventRegistrationTokenTable<EventHandler<object>>.GetOrCreateEventRegistrationTokenTable(ref this.dataEventTokenTable).AddEventHandler(value);
             }
             remove
             {
@@ -231,7 +242,7 @@ namespace WinRT.EltaTix
         {
             add
             {
-                return EventRegistrationTokenTable<EventHandler<object>>.GetOrCreateEventRegistrationTokenTable(ref this.statusUpdateEventTokenTable).AddEventHandler(value);
+                EventRegistrationTokenTable<EventHandler<object>>.GetOrCreateEventRegistrationTokenTable(ref this.statusUpdateEventTokenTable).AddEventHandler(value);
             }
             remove
             {
@@ -252,6 +263,11 @@ namespace WinRT.EltaTix
             // Same pattern as the status event. The byte array itself is handed to every handler.
             Task.Run(() => { EventRegistrationTokenTable<EventHandler<object>>.GetOrCreateEventRegistrationTokenTable(ref this.dataEventTokenTable).InvocationList?.Invoke(this, data); });
         }
+
+        /// <summary>
+        /// The name Open was given, which Claim claims.
+        /// </summary>
+        private string DeviceName { get; set; }
 
         /// <summary>
         /// Both tables stay null until the first add, remove or fire touches them.

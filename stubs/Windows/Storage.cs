@@ -123,6 +123,17 @@ namespace System.IO
     }
 }
 
+namespace System.IO
+{
+    public static class WindowsRuntimeStreamExtensions
+    {
+        public static Stream AsStreamForWrite(this global::Windows.Storage.Streams.IRandomAccessStream windowsRuntimeStream)
+        {
+            return ((global::Windows.Storage.Streams.RandomAccessStream)windowsRuntimeStream).Stream;
+        }
+    }
+}
+
 namespace Windows.Storage.Streams
 {
     public interface IRandomAccessStream : IInputStream, IOutputStream

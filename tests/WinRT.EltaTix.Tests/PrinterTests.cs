@@ -139,8 +139,9 @@ namespace WinRT.EltaTix.Tests
                 }
                 TestHub.DirectPrinter.ClearReceived();
                 Assert.Equal(0, await printer.printPDFfile(pdf, 0, end, 64, -1, 50, false, false));
-                Sent(TestHub.DirectPrinter, pages);
-                Assert.Equal(pages, TestHub.DirectPrinter.Received.Count(r => Hex(r.data).StartsWith("1B 61 00 1D 76 30 00 08 00")));
+                Func<int> printed = () => Hex(TestHub.DirectPrinter.ReceivedFor(10)).Split("1B 61 00 1D 76 30 00 08 00").Length - 1;
+                TestHub.WaitFor(() => printed() == pages);
+                Assert.Equal(pages, printed());
             }
             await printer.closeService(3);
         }

@@ -21,6 +21,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
             MPOS_COMPRESS_LZMA = 2
         }
 
+        event Action<uint> statusUpdateEvent;
+        event Action<byte[]> dataEvent;
         Task<int> getCodePageName(Action<string> cpNameDelegate);
         Task<int> setTransaction(int transactionMode);
         Task<int> directIO(byte[] data);
