@@ -211,7 +211,7 @@ namespace Hub
                 {
                     if (buffer.Count < 8) return;
                     int id = buffer[3];
-                    long len = buffer[4] | (buffer[5] << 8) | (buffer[6] << 16) | ((long)buffer[7] << 24);
+                    long len = BitConverter.ToUInt32(buffer.Skip(4).Take(4).ToArray(), 0);
                     if (buffer.Count < 8 + len) return;
                     byte[] payload = buffer.Skip(8).Take((int)len).ToArray();
                     buffer.RemoveRange(0, 8 + (int)len);
