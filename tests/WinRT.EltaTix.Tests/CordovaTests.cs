@@ -70,6 +70,20 @@ namespace WinRT.EltaTix.Tests
         }
 
         [Fact]
+        public async Task TheFirstSavedEntryOfANameIsTheOneClaimed()
+        {
+            TestHub.NewLink();
+            var api = new CyroviaPrinterApi();
+            await api.Release();
+            string entry = "<E><deviceName>Dup</deviceName><interfaceType>1</interfaceType><address>{0}</address></E>";
+            File.WriteAllText(Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, "DeviceEntry.xml"),
+                "<devices>" + string.Format(entry, "127.0.0.1:" + Printer.Port) + string.Format(entry, "127.0.0.1:1") + "</devices>");
+            Assert.Equal(0, api.Open("Dup"));
+            Assert.Equal(0, await api.Claim(3000));
+            await api.Release();
+        }
+
+        [Fact]
         public async Task ClaimOpensThePrinterAndEnableIsKept()
         {
             var api = await Claimed();
@@ -114,7 +128,10 @@ namespace WinRT.EltaTix.Tests
             Assert.StartsWith("1B 61 01 08 43 52 00 00 00 00 00 20 00 10 00", Sent());
             Printer.ClearReceived();
             var http = new HttpListener();
-            int port = TestHub.Hub.Port + 1;
+            var free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
             http.Prefixes.Add("http://127.0.0.1:" + port + "/");
             http.Start();
             _ = Task.Run(async () =>
