@@ -67,7 +67,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 {
                     IsOpen = true;
 
-                    // In ESC/POS T88 classic mode the device ID must be negotiated on the shared
+                    // In hub mode the device ID must be negotiated on the shared
                     // link; other modes take the passed ID as is.
                     if (CommandMode == Abstractions.MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
                     {
@@ -176,7 +176,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
 
             // Reuses the ID from the last successful open; before any open this is whatever
-            // DeviceID holds, and 0 triggers automatic assignment in T88 classic mode.
+            // DeviceID holds, and 0 triggers automatic assignment in hub mode.
             return await openService((uint)DeviceID, timeout);
         }
 
