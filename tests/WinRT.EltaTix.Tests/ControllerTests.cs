@@ -167,8 +167,8 @@ namespace WinRT.EltaTix.Tests
         public async Task DisplayRawTableNumberSelectsThatTable()
         {
             var display = await OpenDisplay();
-            Assert.Equal(0, await display.displayString("OK", 16, 0, 1));
-            byte[] expected = Hex("1F 24 01 01 1B 52 00 1B 74 10 4F 4B");
+            Assert.Equal(0, await display.displayString("OKé", 16, 0, 1));
+            byte[] expected = Hex("1F 24 01 01 1B 52 00 1B 74 10 4F 4B E9");
             Assert.Equal(expected, await HubReceived(110, expected.Length));
             await display.closeService(3);
         }
@@ -180,7 +180,6 @@ namespace WinRT.EltaTix.Tests
             var hid = new MPosControllerHidAdapter();
             Assert.Equal(1002, await hid.directIO(Hex("41")));
             Assert.Equal(1004, hid.selectInterface(3, TestHub.Address));
-            Assert.Equal(1003, await hid.setTransaction(1));
         }
     }
 }

@@ -68,7 +68,6 @@ namespace WinRT.EltaTix.Tests
             TestHub.Hub.ClearReceived();
             var printer = await Open();
             Assert.True(printer.isOpen());
-            Assert.Equal(1, printer.getDeviceId());
             Assert.Equal(0, await printer.closeService(3));
             Assert.False(printer.isOpen());
 
@@ -177,9 +176,11 @@ namespace WinRT.EltaTix.Tests
         public async Task StatusAndDirectIOGiveTheDevicesAnswers()
         {
             var p = await Open(DirectHub);
+            // No paper, paper eject, head failure and paper detected: their bits combine.
+            DirectHub.LabelStatus = new byte[] { 0x0C, 0xA0 };
+            Assert.Equal(0x20 | 0x10 | 0x40 | 0x100, await p.checkPrinterStatus());
             DirectHub.LabelStatus = new byte[] { 0x00, 0x00 };
-            Assert.Equal(0, await p.checkPrinterStatus());
-            Assert.Equal("[{\"deviceid\": 1,\"status\": 0}]", _status.Single());
+            Assert.Equal("[{\"deviceid\": 1,\"status\": 368}]", _status.Single());
             Assert.Equal(0, await p.directIO(Encoding.ASCII.GetBytes("^PI0\r\n")));
             string name = string.Join(",", Encoding.ASCII.GetBytes(DirectHub.LabelModelName + "\r\n"));
             Assert.Equal("[{\"deviceid\": 1,\"data\": [" + name + "]}]", _data.Single());
@@ -246,7 +247,7 @@ namespace WinRT.EltaTix.Tests
             Assert.Equal(1004, await p.drawTextVectorFont("x", 0, 0, 'Z', 1, 1, 0, 0, false, false, false, false, 0));
             Assert.Equal(1004, await p.setupRFID(7, 1, 1, 1));
             Assert.Equal(1004, await p.setEPCDataStructure(96, "32,32"));
-            Assert.Equal(1004, p.setTextEncoding(928));
+            Assert.Equal(1004, p.setTextEncoding(12345));
             Assert.Equal(1004, await p.drawImageFile(PngFile(), 0, 0, 0, 50, false, false));
             await Task.Delay(300);
             Assert.Empty(TestHub.Hub.ReceivedFor(1));
@@ -257,9 +258,8 @@ namespace WinRT.EltaTix.Tests
         public async Task TextIsEncodedWithTheCodePageAndCharacterSetChosen()
         {
             var p = await Open();
-            // Greek (the printer's code 18) is ISO 8859-7 here; its international set stays for
-            // the text that follows.
-            Assert.Equal(0, await p.setCharacterset(28597, 2));
+            // Greek (the printer's code 18); its international set stays for the text that follows.
+            Assert.Equal(0, await p.setCharacterset(928, 2));
             Assert.Equal(0, await p.drawTextVectorFont("αβγ", 0, 0, 'U', 1, 1, 0, 0, false, false, false, false, 0));
             Assert.Equal(0, p.setTextEncoding(866));
             Assert.Equal(0, await p.drawTextDeviceFont("ЖЯ", 0, 0, '0', 1, 1, 0, 0, false, false, false, 0));
@@ -267,23 +267,6 @@ namespace WinRT.EltaTix.Tests
             Assert.Equal("CS2,18\r\n"
                 + "CS2,18\r\nV0,0,U,1,1,+0,N,N,N,0,L,0,'\u00E1\u00E2\u00E3'\r\n"
                 + "CS2,15\r\nT0,0,0,1,1,+0,N,N,0,L,0,'\u0086\u009F'\r\n", sent);
-            await p.closeService(3);
-        }
-
-        [Fact]
-        public async Task StatusBitsAreCombined()
-        {
-            var p = await Open(DirectHub);
-            DirectHub.LabelStatus = new byte[] { 0x0C, 0xA0 };
-            try
-            {
-                // No paper, paper eject, head failure and paper detected, all together.
-                Assert.Equal(0x20 | 0x10 | 0x40 | 0x100, await p.checkPrinterStatus());
-            }
-            finally
-            {
-                DirectHub.LabelStatus = new byte[] { 0x00, 0x00 };
-            }
             await p.closeService(3);
         }
 

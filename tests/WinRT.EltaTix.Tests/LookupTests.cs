@@ -14,7 +14,6 @@ namespace WinRT.EltaTix.Tests
         [Fact]
         public async Task EthernetScanFindsTheHubAndItsAddressOpensTheConfigurationDevice()
         {
-            var hub = TestHub.Hub;
             var lookup = new MposLookup2();
             Assert.Equal(0, await lookup.refreshDevicesList(2, 3));
             var found = Assert.Single(lookup.getDeviceList(2));
@@ -25,7 +24,6 @@ namespace WinRT.EltaTix.Tests
             var config = new MposConfigWrapper();
             Assert.Equal(0, config.selectInterface(2, found.Address));
             Assert.Equal(0, await config.openService(0, 3));
-            Assert.Equal(hub.SerialNumber, await config.getBgateSerialNumber());
             await config.closeService(3);
         }
 

@@ -364,10 +364,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     break;
 
                 // Any other value is passed to GetEncoding as a Windows code-page number. A raw
-                // device table number (0 to 100) is none, so its text is encoded as CP437. An
-                // unknown number throws, and displayString does not catch it.
+                // device table number (0 to 100) is none, so its text is encoded in the code page
+                // that selects the same table, or CP437. An unknown number throws, and
+                // displayString does not catch it.
                 default:
-                    characterData = Encoding.GetEncoding(codepage >= 0 && codepage <= 100 ? 437 : codepage).GetBytes(data);
+                    int windowsCodePage = codepage > 100 ? codepage : Enum.GetValues(typeof(MPosCodePage)).Cast<int>().FirstOrDefault(m => m > 100 && getCharactersetCmd(m)?[2] == codepage);
+                    characterData = Encoding.GetEncoding(windowsCodePage == 0 ? 437 : windowsCodePage).GetBytes(data);
                     break;
             }
 

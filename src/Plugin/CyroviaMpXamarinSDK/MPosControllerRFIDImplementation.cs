@@ -215,7 +215,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             MPosDebug.WriteLine("RFIDImplementation selectCommandMode : commandMode = " + commandMode);
             // Any integer is cast without checking. It takes effect only at the next openService
-            // and in the event handlers, which compare it with MPOS_COMMAND_MODE_IMMEDIATELY.
+            // and in the event handlers, which compare it with MPOS_COMMAND_MODE_BGATE.
             CommandMode = (MPosCommandMode)commandMode;
 
             MPosDebug.WriteLine("RFIDImplementation selectCommandMode : END");

@@ -111,7 +111,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 ret = 0;
             }
-            // The device is registered with the builder only in MPOS_COMMAND_BY_NO mode and only
+            // The device is registered with the builder only in hub mode and only
             // after a successful open.
             if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == 0)
             {

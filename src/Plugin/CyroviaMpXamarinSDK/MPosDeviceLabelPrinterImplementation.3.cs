@@ -334,32 +334,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         }
 
         /// <summary>
-        /// This function is to draw a PDF label.
-        /// </summary>
-        /// <param name="filePath">file path</param>
-        /// <param name="xPos">x position</param>
-        /// <param name="yPos">y position</param>
-        /// <param name="width">width</param>
-        /// <param name="pageNumber">page number</param>
-        /// <param name="threshold">threshold</param>
-        /// <param name="ditheringType">dithering type</param>
-        /// <param name="compressType">compress type</param>
-        /// <returns>0 : success, other : error code. please refer to the RECEPTMETA SDK's manual.</returns>
-        public async Task<int> drawPDFFile(string filePath, int xPos, int yPos, int width, int pageNumber, int threshold, int ditheringType, int compressType)
-        {
-            MPosDebug.WriteLine("LabelPrinterImplementation drawPDFFile : START");
-
-            int returnValue = MPosApiErrorCodeProvider.MPOS_SUCCESS;
-
-            // Always reports MPOS_FAIL_UNSUPPORTED; none of the arguments are read.
-            returnValue = MPosApiErrorCodeProvider.MPOS_FAIL_UNSUPPORTED;
-
-            MPosDebug.WriteLine("LabelPrinterImplementation drawPDFFile : END");
-
-            return returnValue;
-        }
-
-        /// <summary>
         /// Raises the data event to every handler registered in the WinRT token table. The table is
         /// created if it does not yet exist, and the null-conditional skips the call when no
         /// handler is registered.

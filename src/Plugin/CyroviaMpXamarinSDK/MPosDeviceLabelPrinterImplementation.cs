@@ -325,6 +325,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 encodedData = Encoding.GetEncoding(437).GetBytes("NOT SUPPORTED CODEPAGE");
             }
+            // CP928 (Greek) has no .NET encoding; its text is encoded with code page 1253.
+            else if (labelCodePage == MPosLabelCodePage.MPOS_CODEPAGE_CP928)
+            {
+                encodedData = Encoding.GetEncoding(1253).GetBytes(data);
+            }
             else
             {
                 encodedData = Encoding.GetEncoding(codepage).GetBytes(data);

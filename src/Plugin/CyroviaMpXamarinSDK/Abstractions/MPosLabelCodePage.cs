@@ -1,7 +1,7 @@
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
 {
     /// <summary>
-    /// Code pages of label text. Each value is the number Encoding.GetEncoding takes; CP928 (Greek) is ISO 8859-7, 28597.
+    /// Code pages of label text. Each value is its Windows code page number.
     /// </summary>
     internal enum MPosLabelCodePage
     {
@@ -22,7 +22,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
         MPOS_CODEPAGE_CP866 = 866,
         MPOS_CODEPAGE_WPC1251 = 1251,
         MPOS_CODEPAGE_WPC1255 = 1255,
-        MPOS_CODEPAGE_CP928 = 28597,
+        MPOS_CODEPAGE_CP928 = 928,
         MPOS_CODEPAGE_CP864 = 864,
         MPOS_CODEPAGE_CP775 = 775,
         MPOS_CODEPAGE_WPC1257 = 1257,
