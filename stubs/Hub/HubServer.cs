@@ -164,8 +164,7 @@ namespace Hub
                     break;
                 case 0x52:
                     Write("hub <- read mode " + payload.ElementAtOrDefault(2) + " for device " + payload.ElementAtOrDefault(1));
-                    // No acknowledgement: the SDK waits for none, and a reply on channel 00 would
-                    // reach the devices' readers as data.
+                    // No acknowledgement in hub mode: the SDK waits for none.
                     break;
                 case 0x18:
                     Write("hub <- serial number read");
