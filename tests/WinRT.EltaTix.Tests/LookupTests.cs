@@ -14,6 +14,7 @@ namespace WinRT.EltaTix.Tests
         [Fact]
         public async Task EthernetScanFindsTheHubAndItsAddressOpensTheConfigurationDevice()
         {
+            var hub = TestHub.Hub;
             var lookup = new MposLookup2();
             Assert.Equal(0, await lookup.refreshDevicesList(2, 3));
             var found = Assert.Single(lookup.getDeviceList(2));

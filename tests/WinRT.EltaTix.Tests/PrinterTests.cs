@@ -165,6 +165,8 @@ namespace WinRT.EltaTix.Tests
             Assert.Equal(0, await printer.asbEnable(true));
             Assert.True(TestHub.WaitFor(() => statuses.Count == 1));
             Assert.Equal("[{\"deviceid\": 10,\"status\": 128}]", statuses[0]);
+            // The printer answers the enable with its status too; let that land first.
+            System.Threading.Thread.Sleep(500);
             // Paper out: byte 2 of the status block.
             TestHub.Hub.Push(10, new byte[] { 0x10, 0x00, 0x0C, 0x0F });
             Assert.True(TestHub.WaitFor(() => statuses.Contains("[{\"deviceid\": 10,\"status\": 130}]")));

@@ -19,12 +19,12 @@ namespace WinRT.EltaTix.Tests
         public static string Mac => "02:00:00:00:" + (Hub.Port >> 8).ToString("X2") + ":" + (Hub.Port & 0xFF).ToString("X2");
 
         /// <summary>
-        /// Drops the hub link that the builder keeps for the whole process, so that the next open
-        /// connects anew to the address it is given.
+        /// Drops the links that the builder keeps for the whole process while any device id is
+        /// registered, so that the next open connects anew to the address it is given.
         /// </summary>
         public static void NewLink()
         {
-            MPosConnectionBuilderImplementation.RemoveDevice(0);
+            for (int id = 0; id < 256; id++) MPosConnectionBuilderImplementation.RemoveDevice(id);
             Environment.SetEnvironmentVariable("MPOS_BLUETOOTH_DEVICES", "Hub=" + Mac + "@" + Address);
         }
 

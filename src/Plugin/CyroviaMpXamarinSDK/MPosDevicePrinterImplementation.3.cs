@@ -133,6 +133,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // a later open then builds afresh.
             if (IsOpen == false)
             {
+                // The handlers go with the connection, as in closeService, so that the shared
+                // connection events never reach this closed service.
+                _MPosConnection.removeStatusUpdateEvent(onStatusUpdateEvent);
+                _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(onConnectedEvent);
                 await _MPosConnection.closeAsync(3);
                 _MPosConnection = null;
                 MPosConnectionBuilderImplementation._connection = null;
