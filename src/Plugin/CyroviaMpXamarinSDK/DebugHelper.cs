@@ -1,4 +1,5 @@
-using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Threading;
 
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 {
@@ -6,25 +7,14 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
     {
         /// <summary>
         /// Gives each object a stable id: the first object seen gets "0", the next "1", and a
-        /// repeat call returns the same id.
+        /// repeat call returns the same id. The table does not keep the objects alive.
         /// </summary>
         public static string GetId(this object o)
         {
-            uint res = 0;
-
-            if (d.ContainsKey(o))
-            {
-                res = d[o];
-            }
-            else
-            {
-                res = gid++;
-                d[o] = res;
-            }
-            return res.ToString();
+            return d.GetValue(o, _ => (Interlocked.Increment(ref gid) - 1).ToString());
         }
 
-        static Dictionary<object,uint> d = new Dictionary<object,uint>();
-        static uint gid = 0;
+        static ConditionalWeakTable<object, string> d = new ConditionalWeakTable<object, string>();
+        static int gid = 0;
     }
 }
