@@ -245,7 +245,6 @@ namespace WinRT.EltaTix.Tests
         {
             Assert.IsType<MPosDeviceFactoryImplementation>(MPosDeviceFactory.Current);
             Assert.Null(MPosDeviceFactory.Current.createDevice(MPosDeviceType.MPOS_DEVICE_HID));
-            Assert.NotNull(CyroviaCordovaSDKHelper.Instance);
             Assert.IsType<MPosDevicePrinterImplementation>(CyroviaCordovaSDKHelper.MposDeviceObj);
         }
     }

@@ -117,6 +117,7 @@ namespace WinRT.EltaTix.Tests
             TestHub.DirectPrinter.ClearReceived();
             Assert.Equal(0, await printer.printBitmapFileLZMA(png, 32, -1, 128, 0));
             Assert.Equal(0, await printer.printBitmapWithBase64LZMA(base64, 32, -1, 128, 0));
+            Sent(TestHub.DirectPrinter, 2);
             foreach (var (id, data) in TestHub.DirectPrinter.Received)
                 Assert.StartsWith("1B 61 00 08 43 4C 00 00", Hex(data));
             Assert.Equal(1008, await printer.printBitmapFile("/nonexistent/none.png", 32, -1, 50, false, true));

@@ -1,5 +1,4 @@
-using System.Runtime.CompilerServices;
-using System.Threading;
+using System.Collections.Generic;
 
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 {
@@ -7,14 +6,25 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
     {
         /// <summary>
         /// Gives each object a stable id: the first object seen gets "0", the next "1", and a
-        /// repeat call returns the same id. The table does not keep the objects alive.
+        /// repeat call returns the same id.
         /// </summary>
         public static string GetId(this object o)
         {
-            return d.GetValue(o, _ => (Interlocked.Increment(ref gid) - 1).ToString());
+            uint res = 0;
+
+            if (d.ContainsKey(o))
+            {
+                res = d[o];
+            }
+            else
+            {
+                res = gid++;
+                d[o] = res;
+            }
+            return res.ToString();
         }
 
-        static ConditionalWeakTable<object, string> d = new ConditionalWeakTable<object, string>();
-        static int gid = 0;
+        static Dictionary<object,uint> d = new Dictionary<object,uint>();
+        static uint gid = 0;
     }
 }

@@ -1,7 +1,7 @@
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
 {
     /// <summary>
-    /// Result codes of the label printer's settings piece (DESIGN.md "Result codes").
+    /// Result codes that the label printer's settings methods (setDensity, setOrientation, setOffset, setCuttingPosition, setAutoCutter) and drawCircle return.
     /// </summary>
     internal static class MPOS_ERROR_CODE
     {

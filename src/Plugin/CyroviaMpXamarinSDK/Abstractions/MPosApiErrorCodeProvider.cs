@@ -1,7 +1,7 @@
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
 {
     /// <summary>
-    /// Result codes of the label printer's service and I/O piece (DESIGN.md "Result codes").
+    /// Result codes that the label printer's openService, closeService, directIO and setPDFLicenseKey return.
     /// </summary>
     internal static class MPosApiErrorCodeProvider
     {

@@ -77,8 +77,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
         }
 
         /// <summary>
-        /// The tree holds no table for the device's Farsi pages, so only ASCII is carried; every
-        /// other character becomes '?'.
+        /// Only ASCII is carried for the Farsi pages; every other character becomes '?'.
         /// </summary>
         public static byte[] getFarsiEncodingData(string data, MPosCodePage codePage)
         {

@@ -1,7 +1,7 @@
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
 {
     /// <summary>
-    /// Result codes of the label printer's main piece (DESIGN.md "Result codes"); a timeout is a failure.
+    /// Result codes that the label printer's selectCommandMode, selectInterface, setTextEncoding and setCharacterset return; a timeout is a failure.
     /// </summary>
     internal static class MPosConst
     {

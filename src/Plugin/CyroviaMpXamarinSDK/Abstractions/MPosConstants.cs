@@ -1,7 +1,7 @@
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
 {
     /// <summary>
-    /// Result codes (DESIGN.md "Result codes").
+    /// Result codes that the label printer's printImageFile returns.
     /// </summary>
     internal static class MPosConstants
     {

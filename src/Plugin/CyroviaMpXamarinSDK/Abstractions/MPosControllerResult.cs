@@ -1,7 +1,7 @@
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
 {
     /// <summary>
-    /// Result codes of the label printer's drawing piece (DESIGN.md "Result codes").
+    /// Result codes that the label printer's drawBlock and its MaxiCode, DataMatrix, Aztec and Code 49 barcode methods return.
     /// </summary>
     internal static class MPosControllerResult
     {

@@ -1,7 +1,7 @@
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
 {
     /// <summary>
-    /// Result codes of the label printer's RFID piece (DESIGN.md "Result codes"); not implemented is not supported.
+    /// Result codes that the label printer's RFID methods return; not implemented is not supported.
     /// </summary>
     internal static class Result
     {

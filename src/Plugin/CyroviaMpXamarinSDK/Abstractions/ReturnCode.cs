@@ -1,7 +1,7 @@
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
 {
     /// <summary>
-    /// Result codes of the label printer's print and status piece (DESIGN.md "Result codes").
+    /// Result codes that the label printer's printBuffer, checkPrinterStatus, getModelName, getFirmwareVersion and setTransaction return.
     /// </summary>
     internal static class ReturnCode
     {
