@@ -285,9 +285,9 @@ namespace WinRT.EltaTix
             {
               MPosDebug.WriteLine("AddEntry : DATA = " + item.Name + " " + item.InterfaceType + " " + item.Address);
 
-              // The device name is used as the element name, so it must be a valid XML name or the
-              // write throws and returns 1000.
-              xw.WriteStartElement(item.Name);
+              // The device name, encoded as a valid XML name, is used as the element name; the
+              // entry is read back from its deviceName element.
+              xw.WriteStartElement(XmlConvert.EncodeName(item.Name));
               xw.WriteElementString("deviceName", item.Name);
               xw.WriteElementString("interfaceType", item.InterfaceType);
               xw.WriteElementString("address", item.Address);
@@ -538,10 +538,9 @@ namespace WinRT.EltaTix
           await dataWriter.StoreAsync();
 
 
-          var decoder = await BitmapDecoder.CreateAsync(stream);
-          // The decoder is created from the stream first, and the position is reset to 0 only
-          // after that. Moving this reset changes where the decoder starts reading.
+          // The writer leaves the position at the end, so it is reset to 0 for the decoder.
           stream.Seek(0);
+          var decoder = await BitmapDecoder.CreateAsync(stream);
           var softwareBitmap = await decoder.GetSoftwareBitmapAsync();
 
           MPosDebug.WriteLine("printBitmapWithBase64 : softwareBitmap.PixelHeight = " + softwareBitmap.PixelHeight);
@@ -662,13 +661,13 @@ namespace WinRT.EltaTix
             jsonData += @""",";
             jsonData += @"""name"": ";
             jsonData += @"""";
-            jsonData += networkDevInfo.Name.TrimEnd();
+            jsonData += networkDevInfo.Name.TrimEnd().Replace(@"\", @"\\").Replace(@"""", @"\""");
             jsonData += @"""";
             jsonData += "},";
           }
 
           // Removes the trailing comma. The result is comma-separated objects with no surrounding
-          // brackets. Names are not escaped.
+          // brackets.
           jsonData = jsonData.Substring(0, jsonData.Length - 1);
 
           MPosDebug.WriteLine("GetNetworkDevice : jsonData = " + jsonData);
@@ -706,7 +705,7 @@ namespace WinRT.EltaTix
             jsonData += @""",";
             jsonData += @"""modelName"": ";
             jsonData += @"""";
-            jsonData += networkDevInfo.Name;
+            jsonData += networkDevInfo.Name.Replace(@"\", @"\\").Replace(@"""", @"\""");
             jsonData += @"""";
             jsonData += @"},";
 

@@ -62,11 +62,14 @@ namespace WinRT.EltaTix.Tests
         {
             var api = new CyroviaPrinterApi();
             Assert.Equal(0, await api.AddEntry("Saved", "1", "127.0.0.1:9"));
+            // A name that is no XML name is saved too, and the entries before it stay.
+            Assert.Equal(0, await api.AddEntry("2 Saved", "1", "127.0.0.1:9"));
             string xml = File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("MPOS_LOCAL_FOLDER"), "DeviceEntry.xml"));
             Assert.Contains("<address>127.0.0.1:9</address>", xml);
             // Release empties the entries in memory, so Open reads them back from the file.
             await api.Release();
             Assert.Equal(0, api.Open("Saved"));
+            Assert.Equal(0, api.Open("2 Saved"));
         }
 
         [Fact]
