@@ -1,7 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
+using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK;
+using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions;
 using WinRT.EltaTix.UwpWrapper;
 using Xunit;
 
@@ -61,6 +65,28 @@ namespace WinRT.EltaTix.Tests
             Assert.Equal(1006, await config.openService(0, 3));
             Assert.True(watch.ElapsedMilliseconds < 5000);
             Assert.False(config.isOpen());
+        }
+
+        [Fact]
+        public async Task OpenFailsWhenTheStartCommandIsNotWritten()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var accepted = listener.AcceptSocketAsync();
+            var link = new MPosConnectionImplementation(MPosInterfaceType.MPOS_INTERFACE_ETHERNET, "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port, 0);
+            // The far end resets the link once it is up, before the start command goes out.
+            Action reset = () => { accepted.Result.LingerState = new LingerOption(true, 0); accepted.Result.Close(); };
+            link.addConnectedEvent(reset);
+            try
+            {
+                Assert.False(await link.openAsync(MPosDeviceType.MPOS_DEVICE_CONFIG, 3));
+                Assert.False(link.isConnected());
+            }
+            finally
+            {
+                link.removeConnectedEvent(reset);
+                listener.Stop();
+            }
         }
     }
 }

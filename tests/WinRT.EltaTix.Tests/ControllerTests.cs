@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using SkiaSharp;
 using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK;
+using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions;
 using WinRT.EltaTix.UwpWrapper;
 using Xunit;
 
@@ -104,6 +105,18 @@ namespace WinRT.EltaTix.Tests
             Assert.Equal(0, await port.directIO(Hex("41 54 0D 0A")));
             Assert.Equal(Hex("41 54 0D 0A"), await HubReceived(120, 4));
             await port.closeService(3);
+        }
+
+        [Fact]
+        public async Task UsbSerialIdFoundOnTheLinkIsAvailable()
+        {
+            TestHub.NewLink();
+            var link = new MPosConnectionImplementation(MPosInterfaceType.MPOS_INTERFACE_ETHERNET, TestHub.Address, 0);
+            Assert.True(await link.openAsync(MPosDeviceType.MPOS_DEVICE_USB_TO_SERIAL, 3));
+            var port = new MPosControllerUSBSerialImplementation(120, 120);
+            Assert.Equal(120, await link.getLowestDeviceId(1500, port));
+            Assert.True(await link.isAvailableDeviceId(port, 120));
+            await link.closeAsync(3);
         }
 
         [Fact]

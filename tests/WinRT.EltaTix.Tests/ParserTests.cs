@@ -43,6 +43,10 @@ namespace WinRT.EltaTix.Tests
             Assert.Empty(_data);
             parser.dataEnqueue(new byte[] { 0x42, 0x43 });
             Same(40, new byte[] { 0x41, 0x42, 0x43 }, _data.Single());
+            // A complete frame followed by the first bytes of the next marker keeps them for the next read.
+            parser.dataEnqueue(new byte[] { 0x42, 0x58, 0x4C, 0x28, 0x00, 0x01, 0x44, 0x42, 0x58 });
+            parser.dataEnqueue(new byte[] { 0x4C, 0x28, 0x00, 0x01, 0x45 });
+            Assert.Equal(new byte[] { 0x45 }, _data.Last().data);
         }
 
         [Fact]

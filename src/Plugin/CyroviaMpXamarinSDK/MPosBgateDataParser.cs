@@ -49,8 +49,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 			}
 
 			MPosDebug.WriteLine($"MPosBgateDataParser dataEnqueue : _MemStream.Position = {_MemStream.Position}");
-			// The buffer is rebuilt from scratch; only an incomplete final frame is written back
-			// below.
+			// The buffer is rebuilt from scratch; only an incomplete final frame, or the bytes after
+			// a complete one, are written back below.
 			_MemStream.Dispose();
 			_MemStream = new MemoryStream();
 
@@ -85,6 +85,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 						MPosDebug.WriteLine($"MPosBgateDataParser dataEnqueue : NEED MORE DATA-2");
 						_MemStream.Write(subArray, 0, subArray.Length);
 						break;
+					}
+					else
+					{
+						// Bytes after the last complete frame may begin the next frame's marker.
+						int frameLen = subArray[4] * 256 + subArray[5] + 6;
+						_MemStream.Write(subArray, frameLen, subArray.Length - frameLen);
 					}
 				}
 

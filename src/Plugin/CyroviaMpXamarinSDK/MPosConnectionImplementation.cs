@@ -192,6 +192,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                         // 接続完了
                         _IsConnected = true;
                     }
+                    else
+                    {
+                        // connectSocketAsync already set the flag, so it is cleared here for the
+                        // cleanup below.
+                        _IsConnected = false;
+                    }
                 }
                 else
                 {
@@ -919,7 +925,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // 接続先バッファに登録されるまで一定時間スリープする
             int deviceCount = await waitForDeviceIdToBeAdded(timeout);
-            // Ids outside the four ranges below, including 120 to 129, always give false here.
+            // Ids outside the five ranges below always give false here.
             if (deviceCount > 0)
             {
                 // デバイスの接続可能ポート数を取得する
@@ -945,6 +951,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 {
                     MPosDebug.WriteLine("ConnectionImplementation isAvailableDeviceId : BCD, deviceId = " + deviceId, _DebugId);
                     var p = (deviceType as MPosControllerBCDImplementation);
+                    result = (p != null) && (this._DeviceIdList.Any(x => x == deviceId));
+                }
+                else if ((deviceId >= 120) && (deviceId <= 129)) // MPOS_DEVICEID_CONTROLLER_USBSERIAL_START ～ MPOS_DEVICEID_CONTROLLER_USBSERIAL_END
+                {
+                    MPosDebug.WriteLine("ConnectionImplementation isAvailableDeviceId : USB Serial, deviceId = " + deviceId, _DebugId);
+                    var p = (deviceType as MPosControllerUSBSerialImplementation);
                     result = (p != null) && (this._DeviceIdList.Any(x => x == deviceId));
                 }
             }

@@ -90,9 +90,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 await Task.Delay(10);
                 timer.Stop();
-                // Polls every 10 ms over a full copy of the buffer, outside the lock, looking for
-                // each place where expectedData occurs.
-                listIndex = MPosByteArrayHelper.searchBytePattern(expectedData, _DataStream.ToArray());
+                // Polls every 10 ms over a full copy of the buffer, taken under the lock, looking
+                // for each place where expectedData occurs.
+                lock (_Locker)
+                {
+                    listIndex = MPosByteArrayHelper.searchBytePattern(expectedData, _DataStream.ToArray());
+                }
 
                 if (listIndex.Count<=0)
                 {

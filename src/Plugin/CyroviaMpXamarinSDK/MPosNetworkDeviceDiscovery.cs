@@ -92,7 +92,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("sendMessage : START");
             // Only one discovery socket exists at a time, since every call binds one of the fixed
             // local ports.
-            _SocketSemaphore.Wait();
+            await _SocketSemaphore.WaitAsync();
 
             DatagramSocket listenerSocket;
 
@@ -172,9 +172,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                         //if after 0.5sec, no additional device is found, break
                         if ((currentCount > 0) && (currentCount == networkDeviceCollection.Count))
                         {
-                            // Milliseconds is the sub-second part (0–999), so at 1.6 s it reads
-                            // 600 and at 2.3 s it reads 300.
-                            if (sw.Elapsed.Milliseconds >= 500)
+                            // TotalMilliseconds is the whole elapsed time, so this ends the search
+                            // once 0.5 s have passed.
+                            if (sw.Elapsed.TotalMilliseconds >= 500)
                             {
                                 break;
                             }
@@ -293,7 +293,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                             await Windows.ApplicationModel.Core.CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal, () =>
                             {
                                 MPosDebug.WriteLine("networkInfoReceived : Ethernet Name = " + connectionInfo.Name + ", Address = " + connectionInfo.Address);
-                                networkDeviceCollection.Add(connectionInfo);
+                                // Checked again here, as an earlier reply's add may have run in the meantime.
+                                if (!networkDeviceCollection.Any(x => x.MacAddress == connectionInfo.MacAddress))
+                                    networkDeviceCollection.Add(connectionInfo);
                             });
                         }
                     }
@@ -367,7 +369,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                             //validation checking to prevent reference the model object from another thread
                             await Windows.ApplicationModel.Core.CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal, () =>
                             {
-                                networkDeviceCollection.Add(connectionInfo);
+                                if (!networkDeviceCollection.Any(x => x.MacAddress == connectionInfo.MacAddress))
+                                    networkDeviceCollection.Add(connectionInfo);
                             });
 
                         }

@@ -47,9 +47,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     .Properties
                     .FirstOrDefault(p => p.Key == "System.Devices.Aep.IsConnected");
 
-                // The cast assumes the property came back as a boolean. If the key is missing, kv
-                // is the default pair with a null Value, and unboxing null to bool throws.
-                isConnected = (bool)kv.Value;
+                // If the key is missing, kv is the default pair with a null Value, and the state
+                // stays as it was.
+                isConnected = (bool?)kv.Value ?? isConnected;
             }
 
             MPosDebug.WriteLine("checkRfcommConnection : isConnected = " + isConnected.ToString());
