@@ -144,8 +144,11 @@ namespace WinRT.EltaTix.Tests
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
             });
-            Assert.Equal(0, await api.printBitmapWithURL("http://127.0.0.1:" + port + "/image.png", 32, 2));
+            // The query is not part of the downloaded file's name.
+            string name = Guid.NewGuid() + ".png";
+            Assert.Equal(0, await api.printBitmapWithURL("http://127.0.0.1:" + port + "/" + name + "?size=32", 32, 2));
             Assert.StartsWith("1B 61 02 08 43 52", Sent());
+            Assert.True(File.Exists(Path.Combine(Windows.Storage.ApplicationData.Current.TemporaryFolder.Path, name)));
             http.Stop();
             await api.Release();
         }

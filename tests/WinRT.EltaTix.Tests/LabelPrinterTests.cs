@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Hub;
 using SharpCompress.Compressors.LZMA;
+using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK;
 using WinRT.EltaTix.UwpWrapper;
 using Xunit;
 
@@ -169,6 +170,22 @@ namespace WinRT.EltaTix.Tests
             var p = await Open();
             Assert.Equal(0, await p.printBuffer(2));
             Assert.Equal("P2\r\n", await Sent("P2\r\n"));
+            await p.closeService(3);
+        }
+
+        [Fact]
+        public async Task ModelNameOpenTakesTheIdGivenAndOneCopyIsTheDefault()
+        {
+            // Only the plugin offers the model-name open and printBuffer's default.
+            TestHub.NewLink();
+            var p = new MPosDeviceLabelPrinterImplementation(1, 600);
+            p.selectInterface(2, "127.0.0.1:" + DirectHub.Port);
+            p.selectCommandMode(1);
+            Assert.Equal(0, await p.openService("XD5", 1, 3));
+            Assert.Equal(1, p.DeviceID);
+            DirectHub.ClearReceived();
+            Assert.Equal(0, await p.printBuffer());
+            Assert.Equal("P1\r\n", await Sent("\r\n", DirectHub));
             await p.closeService(3);
         }
 

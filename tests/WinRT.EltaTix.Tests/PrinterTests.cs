@@ -125,6 +125,14 @@ namespace WinRT.EltaTix.Tests
         }
 
         [Fact]
+        public void EscStarDotsBelowTheImageStayWhite()
+        {
+            // One black pixel in a one-row image: only the strip's top dot is set.
+            byte[] cmd = WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MPosImagePrintCommand.getEscStarCmd(new byte[] { 0, 0, 0, 255 }, 1, 1, 50, -1, false);
+            Assert.Equal("1B 61 00 1B 72 00 1B 2A 01 01 00 80 1B 4A 08", Hex(cmd));
+        }
+
+        [Fact]
         public async Task PdfPrintsEachPageOfTheRangeAsked()
         {
             var printer = await Open(TestHub.DirectPrinter);

@@ -58,7 +58,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     pageNumber = (int)pdfDoc.PageCount - 1;
                 }
 
-                PdfPage page = pdfDoc.GetPage((uint)pageNumber);
+                using PdfPage page = pdfDoc.GetPage((uint)pageNumber);
 
                 // convert pdf to bitmap
                 var bitmapImage = new WriteableBitmap((int)page.Size.Width, (int)page.Size.Height);

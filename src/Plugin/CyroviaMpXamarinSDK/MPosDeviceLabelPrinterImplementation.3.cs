@@ -140,8 +140,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         public async Task<int> openService(String modelName, UInt32 deviceId, UInt32 timeout)
         {
             // When already open, this returns 1 and does not reopen. The modelName argument is not
-            // used; the device ID already stored on the instance is passed on, not the deviceId
-            // argument.
+            // used.
             if (IsOpen)
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation openService : MPOS_ALREADY_OPEN");
@@ -149,7 +148,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 return 1;
             }
 
-            return await this.openService((uint)this.DeviceID, timeout);
+            return await this.openService(deviceId, timeout);
         }
 
         /// <summary>

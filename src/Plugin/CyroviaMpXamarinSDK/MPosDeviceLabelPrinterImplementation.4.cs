@@ -14,7 +14,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// Prints the buffered label the given number of times. This method checks only IsOpen, not
         /// whether the connection is null.
         /// </summary>
-        public async Task<int> printBuffer(int numberOfCopies = 65535)
+        public async Task<int> printBuffer(int numberOfCopies = 1)
         {
             int ret;
 

@@ -29,26 +29,25 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
 
             Guid bitmapDecoderGuid;
-            // The extension test is a substring match on the upper-cased path, not a suffix check,
-            // so "photo.png.jpg" is decoded as JPEG. A path with no listed extension throws
-            // instead of returning a code.
-            if (filePath.ToUpper().Contains(".JPG"))
+            // The extension test is a suffix match on the upper-cased path, so "photo.png.jpg" is
+            // decoded as JPEG. A path with no listed extension throws instead of returning a code.
+            if (filePath.ToUpper().EndsWith(".JPG"))
             {
                 bitmapDecoderGuid = BitmapDecoder.JpegDecoderId;
             }
-            else if (filePath.ToUpper().Contains(".JPEG"))
+            else if (filePath.ToUpper().EndsWith(".JPEG"))
             {
                 bitmapDecoderGuid = BitmapDecoder.JpegDecoderId;
             }
-            else if (filePath.ToUpper().Contains(".GIF"))
+            else if (filePath.ToUpper().EndsWith(".GIF"))
             {
                 bitmapDecoderGuid = BitmapDecoder.GifDecoderId;
             }
-            else if (filePath.ToUpper().Contains(".PNG"))
+            else if (filePath.ToUpper().EndsWith(".PNG"))
             {
                 bitmapDecoderGuid = BitmapDecoder.PngDecoderId;
             }
-            else if (filePath.ToUpper().Contains(".BMP"))
+            else if (filePath.ToUpper().EndsWith(".BMP"))
             {
                 bitmapDecoderGuid = BitmapDecoder.BmpDecoderId;
             }
@@ -187,23 +186,23 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
 
             Guid bitmapDecoderGuid;
-            if (filePath.ToUpper().Contains(".JPG"))
+            if (filePath.ToUpper().EndsWith(".JPG"))
             {
                 bitmapDecoderGuid = BitmapDecoder.JpegDecoderId;
             }
-            else if (filePath.ToUpper().Contains(".JPEG"))
+            else if (filePath.ToUpper().EndsWith(".JPEG"))
             {
                 bitmapDecoderGuid = BitmapDecoder.JpegDecoderId;
             }
-            else if (filePath.ToUpper().Contains(".GIF"))
+            else if (filePath.ToUpper().EndsWith(".GIF"))
             {
                 bitmapDecoderGuid = BitmapDecoder.GifDecoderId;
             }
-            else if (filePath.ToUpper().Contains(".PNG"))
+            else if (filePath.ToUpper().EndsWith(".PNG"))
             {
                 bitmapDecoderGuid = BitmapDecoder.PngDecoderId;
             }
-            else if (filePath.ToUpper().Contains(".BMP"))
+            else if (filePath.ToUpper().EndsWith(".BMP"))
             {
                 bitmapDecoderGuid = BitmapDecoder.BmpDecoderId;
             }

@@ -59,11 +59,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                         MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : StoreAsync");
                         await writer.StoreAsync();
 
-                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : CreateAsync");
-                        BitmapDecoder imageDecoder = await BitmapDecoder.CreateAsync(imageRAStream);
-
                         // Make stream start position
                         imageRAStream.Seek(0);
+
+                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : CreateAsync");
+                        BitmapDecoder imageDecoder = await BitmapDecoder.CreateAsync(imageRAStream);
 
                         SoftwareBitmap sb = await imageDecoder.GetSoftwareBitmapAsync();
                         MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : PixelHeight = " + sb.PixelHeight + ", PixelWidth = " + sb.PixelWidth);
@@ -214,11 +214,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                         MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : StoreAsync");
                         await writer.StoreAsync();
 
-                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : CreateAsync");
-                        BitmapDecoder imageDecoder = await BitmapDecoder.CreateAsync(imageRAStream);
-
                         // Make stream start position
                         imageRAStream.Seek(0);
+
+                        MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : CreateAsync");
+                        BitmapDecoder imageDecoder = await BitmapDecoder.CreateAsync(imageRAStream);
 
                         SoftwareBitmap sb = await imageDecoder.GetSoftwareBitmapAsync();
                         MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : PixelHeight = " + sb.PixelHeight + ", PixelWidth = " + sb.PixelWidth);

@@ -48,10 +48,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 {
                     dataWriter.WriteBytes(Convert.FromBase64String(base64String));
                     await dataWriter.StoreAsync();
-                    var bitmapDecoder = await BitmapDecoder.CreateAsync(imageData);
-                    // The decoder has already read the stream; rewinding puts the position back at
-                    // the start before pixels are requested.
+                    // The writer leaves the position at the end, so it is reset to 0 for the decoder.
                     imageData.Seek(0);
+                    var bitmapDecoder = await BitmapDecoder.CreateAsync(imageData);
                     SoftwareBitmap bitmap = await bitmapDecoder.GetSoftwareBitmapAsync();
                     MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : PixelHeight = " + bitmap.PixelHeight + ", PixelWidth = " + bitmap.PixelWidth);
 

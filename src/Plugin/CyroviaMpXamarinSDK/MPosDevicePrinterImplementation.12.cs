@@ -76,7 +76,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     // page bitmap is held at a time.
                     for (uint index = (uint)startPage; index <= endPage; index++)
                     {
-                        Windows.Data.Pdf.PdfPage page = pdf.GetPage(index);
+                        using Windows.Data.Pdf.PdfPage page = pdf.GetPage(index);
                         WriteableBitmap wb = new WriteableBitmap((int)page.Size.Width, (int)page.Size.Height);
 
                         using (InMemoryRandomAccessStream memoryStream = new InMemoryRandomAccessStream())
@@ -116,8 +116,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 MPosDebug.WriteLine("PrinterImplementation printPdfFile : END");
 
                 // Only access-denied and file-not-found HRESULTs are mapped to specific codes. Any
-                // other exception returns the last value of result, which is FAILURE or the last
-                // print result.
+                // other exception returns FAILURE, even after earlier pages printed.
+                result = (int)MPosFunctionResult.FAILURE;
                 if ((int)e.HResult == (int)MPosWindowsReturnCode.UnauthorizedAccessException)
                 {
                     result = (int)MPosFunctionResult.FAILURE_GENERAL_DEVICE_RIGHTS;

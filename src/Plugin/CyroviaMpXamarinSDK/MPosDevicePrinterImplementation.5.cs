@@ -6,9 +6,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
     internal partial class MPosDevicePrinterImplementation : Abstractions.MPosControllerPrinter, Abstractions.MPosControllerDevices
     {
         /// <summary>
-        /// Returns a status code: 0 for a normal level, 16, 32 or 64 for the reported level, or
-        /// 1000 when no usable reply was read. Nonzero levels are also raised through
-        /// fireStatusUpdateEvent.
+        /// Returns a status code: 0 for a normal level, 16, 32 or 64 for the reported level, 1002
+        /// when not open, or 1000 when no usable reply was read. Nonzero levels are also raised
+        /// through fireStatusUpdateEvent.
         /// </summary>
         public async System.Threading.Tasks.Task<uint> checkBattStatus()
 		{
@@ -17,6 +17,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 			int indexStart = -1;
 
 			MPosDebug.WriteLine("PrinterImplementation checkBattStatus : START");
+
+			if (!IsOpen || _MPosConnection == null)
+			{
+				MPosDebug.WriteLine("PrinterImplementation checkBattStatus : MPOS_FAIL_NO_OPEN");
+				MPosDebug.WriteLine("PrinterImplementation checkBattStatus : END");
+				return (uint)MPosResult.MPOS_FAIL_NO_OPEN;
+			}
 
 			// A cached status with bit 64 set is returned without querying the printer, so a low
 			// battery stays reported until _lastStatus changes elsewhere.
@@ -69,12 +76,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 			}
 			else
 			{
-				// A reply of at least 4 bytes with no 0x37 0x45 marker is reported as 0, which
-				// callers cannot tell apart from the 0x30 level.
+				// A reply of at least 4 bytes with no 0x37 0x45 marker is not a battery reply, so
+				// the failure code 1000 is returned.
 				if (indexStart == -1)
 				{
 					MPosDebug.WriteLine("0x37, 0x45 not found. indexStart : " + indexStart);
-					return 0;
+					return result;
 				}
 				else
 				{

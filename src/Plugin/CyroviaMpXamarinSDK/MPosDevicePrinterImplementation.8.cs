@@ -42,26 +42,25 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             string imageType = filePath.ToUpper();
             Guid decoderId;
 
-            // The extension is matched anywhere in the upper-cased path, not only at its end. For
-            // example, "photo.png.bak" is decoded as PNG. ".JPG" is tested first, but ".JPEG" does
-            // not contain it, so both spellings reach the JPEG decoder.
-            if (imageType.Contains(".JPG") == true)
+            // The extension is matched at the end of the upper-cased path. ".JPG" is tested first,
+            // but ".JPEG" does not end with it, so both spellings reach the JPEG decoder.
+            if (imageType.EndsWith(".JPG") == true)
             {
                 decoderId = BitmapDecoder.JpegDecoderId;
             }
-            else if (imageType.Contains(".JPEG") == true)
+            else if (imageType.EndsWith(".JPEG") == true)
             {
                 decoderId = BitmapDecoder.JpegDecoderId;
             }
-            else if (imageType.Contains(".GIF") == true)
+            else if (imageType.EndsWith(".GIF") == true)
             {
                 decoderId = BitmapDecoder.GifDecoderId;
             }
-            else if (imageType.Contains(".PNG") == true)
+            else if (imageType.EndsWith(".PNG") == true)
             {
                 decoderId = BitmapDecoder.PngDecoderId;
             }
-            else if (imageType.Contains(".BMP") == true)
+            else if (imageType.EndsWith(".BMP") == true)
             {
                 decoderId = BitmapDecoder.BmpDecoderId;
             }

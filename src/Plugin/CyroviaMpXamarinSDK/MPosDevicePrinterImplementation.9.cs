@@ -35,28 +35,27 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("PrinterImplementation printBitmapFile : ditheringType = " + ditheringType + ", compressType = " + compressType);
             Guid decoderId;
 
-            // The extension checks use Contains on the upper-cased path, so a match anywhere in
-            // the path counts, not just at the end. ".JPG" is tested before ".JPEG", and either
-            // one selects the JPEG decoder.
+            // The extension checks look at the end of the upper-cased path. ".JPG" is tested
+            // before ".JPEG", and either one selects the JPEG decoder.
             string sourceFileName = filePath.ToUpper(); // 대문자 변환
 
-            if (sourceFileName.Contains(".JPG"))
+            if (sourceFileName.EndsWith(".JPG"))
             {
                 decoderId = BitmapDecoder.JpegDecoderId;
             }
-            else if (sourceFileName.Contains(".JPEG"))
+            else if (sourceFileName.EndsWith(".JPEG"))
             {
                 decoderId = BitmapDecoder.JpegDecoderId;
             }
-            else if (sourceFileName.Contains(".GIF"))
+            else if (sourceFileName.EndsWith(".GIF"))
             {
                 decoderId = BitmapDecoder.GifDecoderId;
             }
-            else if (sourceFileName.Contains(".PNG"))
+            else if (sourceFileName.EndsWith(".PNG"))
             {
                 decoderId = BitmapDecoder.PngDecoderId;
             }
-            else if (sourceFileName.Contains(".BMP"))
+            else if (sourceFileName.EndsWith(".BMP"))
             {
                 decoderId = BitmapDecoder.BmpDecoderId;
             }
@@ -177,8 +176,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 dw.WriteBytes(Convert.FromBase64String(base64String));
                 await dw.StoreAsync();
 
-                decoder = await BitmapDecoder.CreateAsync(bitmapSource);
                 bitmapSource.Seek(0);
+                decoder = await BitmapDecoder.CreateAsync(bitmapSource);
 
                 SoftwareBitmap sourceBitmap = await decoder.GetSoftwareBitmapAsync();
                 MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : PixelHeight = " + sourceBitmap.PixelHeight + ", PixelWidth = " + sourceBitmap.PixelWidth);

@@ -111,8 +111,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     // Readable streamを入手
                     Stream imageStreamData = await client.GetStreamAsync(new Uri(uriString));
 
-                    // ファイル名を入手
-                    char[] charArray = uriString.ToCharArray();
+                    // ファイル名を入手 (the path alone, without a query or fragment)
+                    char[] charArray = new Uri(uriString).AbsolutePath.ToCharArray();
                     Array.Reverse(charArray);
                     uriString = new string(charArray);
                     charArray = uriString.Split('/')[0].ToCharArray();
@@ -381,7 +381,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                         }
                     }
                     // 下左
-                    if (((i + 1) < _height) && ((j - 1) > 0))
+                    if (((i + 1) < _height) && ((j - 1) >= 0))
                     {
                         carry = (3.0f / 16.0f) * error;
                         newVal = pixelImg[4 * (j - 1 + _width * (i + 1)) + _pixColorLvl] + carry;
@@ -1027,8 +1027,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     //Q1を8ピクセル分作る
                     for (int k = 0; k < 8; k++)
                     {
-                        // Rows past the image bottom in the last strip are not read from pixelImg;
-                        // this bound keeps the index inside the buffer.
+                        // Rows past the image bottom in the last strip are not read from pixelImg
+                        // and stay white; this bound keeps the index inside the buffer.
+                        bitDataPix = 0;
                         if ((4 * (j + (inWidth * (i + k))) < (4 * inWidth * inHeight)))
                         {
                             if ((pixelImg[(4 * (j + (inWidth * (i + k))))] > brightnessLevel)
