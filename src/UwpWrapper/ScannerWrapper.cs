@@ -132,8 +132,6 @@ namespace WinRT.EltaTix.UwpWrapper
                 // subscriptions behind.
                 if (error == 0)
                 {
-                    // A second successful open on the same wrapper subscribes these handlers
-                    // again, and each event is then raised once per subscription.
                     _scannerDev.statusUpdateEvent += onStatusUpdateEvent;
                     _scannerDev.dataEvent += onDataEvent;
                 }

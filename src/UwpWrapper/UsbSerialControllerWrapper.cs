@@ -185,9 +185,8 @@ namespace WinRT.EltaTix.UwpWrapper
                 (int)deviceId,
                 timeout);
 
-                // Driver callbacks are hooked only after a successful open, so a failed open
-                // leaves no handlers attached; a second successful open on the same wrapper would
-                // attach them twice.
+                // Driver callbacks are hooked only after a successful open, so a failed open,
+                // or a second open while open, leaves no handlers attached.
                 if (0 == retVal)
                 {
                     _usbSerialDev.statusUpdateEvent += this.onStatusUpdateEvent;

@@ -156,8 +156,7 @@ namespace WinRT.EltaTix.UwpWrapper
                 }
                 var openReturnValue = await _msrDev.openService((int)deviceId, timeout);
                 // Handlers are attached to the inner reader only after a zero return, so a failed
-                // open leaves no subscriptions behind. Calling this again after a successful open
-                // attaches the same handlers a second time.
+                // open, or a second open while open, leaves no subscriptions behind.
                 if (openReturnValue == 0)
                 {
                     _msrDev.statusUpdateEvent += onStatusUpdateEvent;

@@ -56,6 +56,23 @@ namespace WinRT.EltaTix.Tests
         }
 
         [Fact]
+        public async Task CloseServiceClosesTheLinkAndAReopenConnectsAgain()
+        {
+            // TestHub.Hub starts first, so that it keeps the discovery ports.
+            using (var hub = new Hub.HubServer(0, TestHub.Hub.Devices).Start())
+            {
+                var closed = new TaskCompletionSource<bool>();
+                hub.Log += line => { if (line == "link closed") closed.TrySetResult(true); };
+                var config = await Open(2, "127.0.0.1:" + hub.Port);
+                Assert.Equal(0, await config.closeService(3));
+                Assert.Same(closed.Task, await Task.WhenAny(closed.Task, Task.Delay(3000)));
+                Assert.Equal(0, await config.openService(0, 3));
+                Assert.Equal(hub.SerialNumber, await config.getBgateSerialNumber());
+                await config.closeService(3);
+            }
+        }
+
+        [Fact]
         public async Task OpenWithNoHubListeningFailsPromptly()
         {
             TestHub.NewLink();

@@ -50,6 +50,8 @@ namespace WinRT.EltaTix.Tests
                 Assert.Equal(0, await scanner.openService(40, 3));
                 Assert.True(scanner.isOpen());
                 Assert.Equal(40, scanner.getDeviceId());
+                // A second open while open is refused, as the open without an id refuses it.
+                Assert.Equal(1, await scanner.openService(40, 3));
                 await Task.Delay(500);
                 lock (log) Assert.Contains("hub <- read mode 1 for device 40", log);
                 Assert.Equal(0, await scanner.closeService(3));

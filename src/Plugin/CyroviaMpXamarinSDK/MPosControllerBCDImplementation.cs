@@ -59,7 +59,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// <summary>
         /// Builds the connection from the current InterfaceType, _ConnectionString and CommandMode,
         /// so selectInterface and selectCommandMode must be called before this to take effect.
-        /// Unlike the parameterless overload, it does not check IsOpen first.
+        /// Like the parameterless overload, it returns MPOS_ALREADY_OPEN while open.
         /// </summary>
         public async Task<int> openService(int deviceId = 0, uint timeout = 5)
         {
@@ -69,6 +69,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             MPosDebug.WriteLine("BCDImplementation openService : ConnectionString = " + _ConnectionString);
             MPosDebug.WriteLine("BCDImplementation openService : CommandMode = " + CommandMode);
+            if (IsOpen == true)
+            {
+                MPosDebug.WriteLine("BCDImplementation openService : MPOS_ALREADY_OPEN");
+                MPosDebug.WriteLine("BCDImplementation openService : END");
+                return (int)(MPosResultCode.MPOS_ALREADY_OPEN);
+            }
             // A null result means the interface and address could not form a connection. No
             // handlers are attached in that case, so nothing needs undoing.
             _MPosConnection = MPosConnectionBuilderImplementation.Build(InterfaceType, _ConnectionString, (int)CommandMode);
@@ -114,8 +120,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             if (IsOpen == false)
             {
-                // Handlers stay subscribed on this discarded connection. Only the reference is
-                // dropped.
+                // The handlers are detached, as in closeService, before the connection is closed
+                // and dropped.
+                _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(3);
                 _MPosConnection = null;
 
@@ -483,27 +493,26 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("BCDImplementation storeImageFile : width = " + width);
 
             Guid encodingGuid;
-            // The decoder comes from the extension found anywhere in the path, not only at its
-            // end. For example, "a.png.bmp" matches ".PNG" first, because that test comes before
-            // ".BMP".
+            // The decoder comes from the extension at the end of the path, so "a.png.bmp" is
+            // decoded as BMP.
             var up_filePath = filePath.ToUpper();
-            if (up_filePath.Contains(".JPG"))
+            if (up_filePath.EndsWith(".JPG"))
             {
                 encodingGuid = Windows.Graphics.Imaging.BitmapDecoder.JpegDecoderId;
             }
-            else if (up_filePath.Contains(".JPEG"))
+            else if (up_filePath.EndsWith(".JPEG"))
             {
                 encodingGuid = Windows.Graphics.Imaging.BitmapDecoder.JpegDecoderId;
             }
-            else if (up_filePath.Contains(".GIF"))
+            else if (up_filePath.EndsWith(".GIF"))
             {
                 encodingGuid = Windows.Graphics.Imaging.BitmapDecoder.GifDecoderId;
             }
-            else if (up_filePath.Contains(".PNG"))
+            else if (up_filePath.EndsWith(".PNG"))
             {
                 encodingGuid = Windows.Graphics.Imaging.BitmapDecoder.PngDecoderId;
             }
-            else if (up_filePath.Contains(".BMP"))
+            else if (up_filePath.EndsWith(".BMP"))
             {
                 encodingGuid = Windows.Graphics.Imaging.BitmapDecoder.BmpDecoderId;
             }

@@ -134,6 +134,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             MPosDebug.WriteLine("DallasKeyImplementation openService : ConnectionString = " + this._ConnectionString);
             MPosDebug.WriteLine($"DallasKeyImplementation openService : CommandMode = {this.CommandMode}");
+            if (IsOpen)
+            {
+                MPosDebug.WriteLine("DallasKeyImplementation openService : MPOS_ALREADY_OPEN");
+                MPosDebug.WriteLine("DallasKeyImplementation openService : END");
+                return ResultAlreadyOpen;
+            }
             // Interface, connection string and command mode are read here, so selectInterface and
             // selectCommandMode must be called before opening to take effect.
             _MPosConnection = MPosConnectionBuilderImplementation.Build(this.InterfaceType, this._ConnectionString, (int)this.CommandMode);
@@ -174,8 +180,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             if (!this.IsOpen)
             {
-                // Cleanup closes with a fixed three-second timeout whatever timeout was passed to
-                // open, and drops the connection so directIO reports ResultNotOpen.
+                // Cleanup detaches the handlers, closes with a fixed three-second timeout whatever
+                // timeout was passed to open, and drops the connection so directIO reports
+                // ResultNotOpen.
+                _MPosConnection.removeDataReadEvent(this.onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(this.onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(this.onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(this.onDeviceListUpdateEvent);
                 await this._MPosConnection.closeAsync(3);
                 this._MPosConnection = null;
                 MPosDebug.WriteLine("DallasKeyImplementation openService : END");

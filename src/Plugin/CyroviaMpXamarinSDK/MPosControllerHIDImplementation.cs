@@ -34,8 +34,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         }
 
         /// <summary>
-        /// Guards only this overload; calling the deviceId overload directly on an open object
-        /// builds a second connection over the current one.
+        /// Like the deviceId overload, returns MPOS_ALREADY_OPEN on an open object.
         /// </summary>
         public async Task<int> openService(UInt32 timeout = 5)
         {
@@ -55,6 +54,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             MPosDebug.WriteLine("HIDImplementation openService : ConnectionString = " + _ConnectionString);
             MPosDebug.WriteLine("HIDImplementation openService : CommandMode = " + CommandMode.ToString());
+            if (IsOpen == true)
+            {
+                MPosDebug.WriteLine("HIDImplementation openService : MPOS_ALREADY_OPEN");
+                MPosDebug.WriteLine("HIDImplementation openService : END");
+                return (int)MPosError.MPOS_ALREADY_OPEN;
+            }
             // Uses whatever selectInterface and selectCommandMode last set; a null builder result
             // gives 1006 with no handlers attached.
             _MPosConnection = MPosConnectionBuilderImplementation.Build(InterfaceType, _ConnectionString, (Int32)CommandMode);
@@ -92,9 +97,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
 
             // Reached both when openAsync returns false and when it throws, so a half-opened
-            // connection is always closed and dropped before returning 1006.
+            // connection always loses its handlers and is closed and dropped before returning 1006.
             if( IsOpen == false )
             {
+                _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(3);
                 _MPosConnection = null;
                 ret = 1006;

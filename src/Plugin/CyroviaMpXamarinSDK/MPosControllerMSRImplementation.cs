@@ -46,6 +46,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("MSRImplementation openService : ConnectionString = " + this._ConnectionString);
             MPosDebug.WriteLine("MSRImplementation openService : CommandMode = " + (MPosCommandMode)this.CommandMode);
 
+            if (this.IsOpen)
+            {
+                MPosDebug.WriteLine("MSRImplementation openService : MPOS_ALREADY_OPEN");
+                MPosDebug.WriteLine("MSRImplementation openService : END");
+                return 1;
+            }
+
             this._MPosConnection = MPosConnectionBuilderImplementation.Build(this.InterfaceType, this._ConnectionString, (int)this.CommandMode);
             if (this._MPosConnection == null)
             {
@@ -85,10 +92,15 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             int retVal;
 
-            // A thrown exception and a false result from openAsync both end here. The half-built
-            // connection is closed and dropped, so the next open builds a new one.
+            // A thrown exception and a false result from openAsync both end here. The handlers are
+            // detached and the half-built connection is closed and dropped, so the next open
+            // builds a new one.
             if (!this.IsOpen)
             {
+                this._MPosConnection.removeDataReadEvent(this.onDataReadEvent);
+                this._MPosConnection.removeDisconnectedEvent(this.onDisconnectedEvent);
+                this._MPosConnection.removeConnectedEvent(this.onConnectedEvent);
+                this._MPosConnection.removeDeviceListUpdateEvent(this.onDeviceListUpdateEvent);
                 await this._MPosConnection.closeAsync(3);
                 this._MPosConnection = null;
                 retVal = 1006;

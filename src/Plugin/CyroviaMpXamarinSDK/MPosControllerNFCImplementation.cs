@@ -66,6 +66,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("NFCImplementation openService : START");
             MPosDebug.WriteLine("NFCImplementation openService : ConnectionString = " + _ConnectionString);
             MPosDebug.WriteLine("NFCImplementation openService : CommandMode = " + CommandMode.ToString());
+            if (IsOpen == true)
+            {
+                MPosDebug.WriteLine("NFCImplementation openService : MPOS_ALREADY_OPEN");
+                MPosDebug.WriteLine("NFCImplementation openService : END");
+                return 1;
+            }
             // Build reads InterfaceType, _ConnectionString and CommandMode, so selectInterface and
             // selectCommandMode must be called before opening. InterfaceType defaults to
             // Bluetooth, and _ConnectionString is null until selectInterface sets it.
@@ -103,10 +109,14 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 this.IsOpen = false;
             }
             // This covers both an exception and openAsync returning false. In both cases the
-            // half-built connection is closed with timeout 3 and dropped, and the call reports
-            // 1006.
+            // handlers are detached, the half-built connection is closed with timeout 3 and
+            // dropped, and the call reports 1006.
             if (this.IsOpen == false)
             {
+                _MPosConnection.removeDataReadEvent(new Action<int, byte[]>(this.onDataReadEvent));
+                _MPosConnection.removeDisconnectedEvent(new Action(this.onDisconnectedEvent));
+                _MPosConnection.removeConnectedEvent(new Action(this.onConnectedEvent));
+                _MPosConnection.removeDeviceListUpdateEvent(new Action<int[]>(this.onDeviceListUpdateEvent));
                 await _MPosConnection.closeAsync(3);
                 _MPosConnection = null;
                 retValue = 1006;

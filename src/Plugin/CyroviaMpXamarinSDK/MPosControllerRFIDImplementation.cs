@@ -75,6 +75,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             MPosDebug.WriteLine("RFIDImplementation openService : ConnectionString = " + _ConnectionString);
             MPosDebug.WriteLine("RFIDImplementation openService : CommandMode = " + CommandMode.ToString());
+            if (IsOpen)
+            {
+                MPosDebug.WriteLine("RFIDImplementation openService : MPOS_ALREADY_OPEN");
+                MPosDebug.WriteLine("RFIDImplementation openService : END");
+
+                return (int)eMethodReturnCode.MPOS_ALREADY_OPEN;
+            }
 
             // Built from whatever selectInterface and selectCommandMode last stored. Without a
             // prior selectInterface the interface is Bluetooth and the connection string is null.
@@ -90,9 +97,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             try
             {
                 // Handlers are attached before openAsync so that data or status raised while the
-                // link is coming up is not lost. On failure the connection is closed and dropped
-                // without detaching them; closeService only detaches from a connection it still
-                // holds.
+                // link is coming up is not lost. On failure they are detached before the
+                // connection is closed and dropped.
                 _MPosConnection.addDataReadEvent(onDataReadEvent);
                 _MPosConnection.addDisconnectedEvent(onDisconnectedEvent);
                 _MPosConnection.addConnectedEvent(onConnectedEvent);
@@ -122,6 +128,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             if (IsOpen == false)
             {
                 // If open communication path for device is failed, close the created connection 
+                _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(3);
                 _MPosConnection = null;
                 result = (int)eMethodReturnCode.MPOS_FAIL_NO_CONNECTION;

@@ -39,8 +39,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 MPosDebug.WriteLine("ScaleImplementation openService : END");
                 return (int)(MPosErrorCode.MPOS_ALREADY_OPEN);
             }
-            // The overload without an ID reuses the current DeviceID and refuses a second open;
-            // the overload taking an ID has no such guard and will rebuild the connection.
+            // The overload without an ID reuses the current DeviceID; both overloads refuse a
+            // second open.
             return await openService(DeviceID, timeout);
         }
         public async Task<int> openService(int deviceId = 0, uint timeout = 5)
@@ -49,6 +49,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("ScaleImplementation openService : START");
             MPosDebug.WriteLine("ScaleImplementation openService : ConnectionString = " + _ConnectionString);
             MPosDebug.WriteLine("ScaleImplementation openService : CommandMode = " + CommandMode.ToString());
+            if (IsOpen == true)
+            {
+                MPosDebug.WriteLine("ScaleImplementation openService : MPOS_ALREADY_OPEN");
+                MPosDebug.WriteLine("ScaleImplementation openService : END");
+                return (int)(MPosErrorCode.MPOS_ALREADY_OPEN);
+            }
 
             // Uses whatever interface, address and command mode were last selected, so
             // selectInterface and selectCommandMode must be called before opening.
@@ -85,6 +91,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 // Any failure after Build, including an exception thrown by openAsync, closes and
                 // drops the connection, so a failed open never leaves a half-open link or
                 // registered handlers behind.
+                _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(3);
                 _MPosConnection = null;
                 result = (int)MPosErrorCode.MPOS_FAIL_OPEN_ERROR;

@@ -55,8 +55,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
         }
 
         /// <summary>
-        /// Builds a new connection on every call. DeviceID takes the deviceId argument only after
-        /// openAsync succeeds, so a failed open keeps the previous id.
+        /// Returns MPOS_ALREADY_OPEN while open; otherwise builds the connection. DeviceID takes
+        /// the deviceId argument only after openAsync succeeds, so a failed open keeps the
+        /// previous id.
         /// </summary>
         public async Task<int> openService(int deviceId = 0, uint timeout = 5)
         {
@@ -65,6 +66,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
             MPosDebug.WriteLine("ScannerImplementation openService : START");
             MPosDebug.WriteLine("ScannerImplementation openService : ConnectionString = " + _ConnectionString);
             MPosDebug.WriteLine("ScannerImplementation openService : CommandMode = " + CommandMode.ToString());
+
+            if (IsOpen)
+            {
+                MPosDebug.WriteLine("ScannerImplementation openService : MPOS_ALREADY_OPEN");
+                MPosDebug.WriteLine("ScannerImplementation openService : END");
+                return (int)MPosResultCode.MPOS_ALREADY_OPEN;
+            }
 
             this._MPosConnection = MPosConnectionBuilderImplementation.Build(InterfaceType, _ConnectionString, (int)CommandMode);
 
@@ -99,10 +107,15 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
                 IsOpen = false;
             }
 
-            // Covers both a false result from openAsync and an exception. The half-open connection
-            // is closed with a timeout of 3 and dropped, so a retry builds a fresh one.
+            // Covers both a false result from openAsync and an exception. The handlers are detached
+            // and the half-open connection is closed with a timeout of 3 and dropped, so a retry
+            // builds a fresh one.
             if (!IsOpen)
             {
+                this._MPosConnection.removeDataReadEvent(onDataReadEvent);
+                this._MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                this._MPosConnection.removeConnectedEvent(onConnectedEvent);
+                this._MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 await this._MPosConnection.closeAsync(3);
                 this._MPosConnection = null;
                 result = (int)MPosResultCode.MPOS_FAIL_INIT;

@@ -40,8 +40,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// <returns>TResult_OK(0) in success, or one of the error codes.</returns>
         public async Task<int> openService(uint timeout = 5)
         {
-            // Returns 1 without touching the connection when already open. The overload that takes
-            // a device ID makes no such check.
+            // Returns 1 without touching the connection when already open, as the overload that
+            // takes a device ID does.
             if (IsOpen)
             {
                 MPosDebug.WriteLine("USBSerialImplementation openService : MPOS_ALREADY_OPEN");
@@ -66,6 +66,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("USBSerialImplementation openService : START");
             MPosDebug.WriteLine("USBSerialImplementation openService : ConnectionString = " + _ConnectionString);
             MPosDebug.WriteLine("USBSerialImplementation openService : CommandMode = " + CommandMode);
+            if (IsOpen)
+            {
+                MPosDebug.WriteLine("USBSerialImplementation openService : MPOS_ALREADY_OPEN");
+                MPosDebug.WriteLine("USBSerialImplementation openService : END");
+
+                return 1;
+            }
             // The connection is rebuilt on every open from the interface, address and command mode
             // chosen earlier, so selectInterface and selectCommandMode must be called before
             // opening.
@@ -101,8 +108,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
             if (!IsOpen)
             {
-                // On failure the half-built connection is closed with a 3 second timeout and
-                // dropped, so the next open starts from a new one.
+                // On failure the handlers are detached and the half-built connection is closed
+                // with a 3 second timeout and dropped, so the next open starts from a new one.
+                _MPosConnection.removeDataReadEvent(onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(onDeviceListUpdateEvent);
                 _ = await _MPosConnection.closeAsync(3);
                 _MPosConnection = null;
                 ret = 1006;

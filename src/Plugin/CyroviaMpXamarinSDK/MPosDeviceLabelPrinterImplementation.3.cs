@@ -27,6 +27,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("LabelPrinterImplementation openService : START");
             MPosDebug.WriteLine("LabelPrinterImplementation openService : ConnectionString = " + this._ConnectionString);
             MPosDebug.WriteLine("LabelPrinterImplementation openService : CommandMode = " + this.CommandMode.ToString());
+            if (IsOpen)
+            {
+                MPosDebug.WriteLine("LabelPrinterImplementation openService : MPOS_ALREADY_OPEN");
+                MPosDebug.WriteLine("LabelPrinterImplementation openService : END");
+                return 1;
+            }
 
             // A null connection from the builder is the only failure that returns before events
             // are wired; every later failure falls through to the shared close-and-reset path
@@ -104,10 +110,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
 
             // IsOpen is false here if openAsync failed, the model check rejected the device, or an
-            // exception was thrown. The connection is closed with a fixed timeout and dropped so a
-            // later openService starts from a fresh Build.
+            // exception was thrown. The handlers are detached and the connection is closed with a
+            // fixed timeout and dropped so a later openService starts from a fresh Build.
             if (this.IsOpen == false)
             {
+                this._MPosConnection.removeDataReadEvent(new Action<int, byte[]>(this.onDataReadEvent));
+                this._MPosConnection.removeDisconnectedEvent(new Action(this.onDisconnectedEvent));
+                this._MPosConnection.removeConnectedEvent(new Action(this.onConnectedEvent));
                 await this._MPosConnection.closeAsync(3);
                 this._MPosConnection = null;
 

@@ -133,9 +133,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
     async public Task<int> closeService(uint closeTimeout = 0)
     {
       MPosDebug.WriteLine("ConfigurationImplementation closeService : START");
-      // This dereferences _MPosConnection, so it expects a connection to have been built by
-      // openService.
-      _MPosConnection.removeDataReadEvent(onDataReadEvent);
+      // The connection is closed here, though a hub link that open devices still use stays
+      // open. Before any openService has built one there is nothing to close.
+      if (_MPosConnection != null)
+      {
+        _MPosConnection.removeDataReadEvent(onDataReadEvent);
+        await _MPosConnection.closeAsync(closeTimeout);
+      }
 
       IsOpen = false;
 
