@@ -23,7 +23,7 @@ namespace WinRT.EltaTix.UwpWrapper
 
         public DallasKeyUwpBridge() : base()
         {
-            _dallasKeyDev = new MPosControllerDallasKeyImplementation(70, _uniqueDeviceId++);
+            _dallasKeyDev = new MPosControllerDallasKeyImplementation(70, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         /// <summary>

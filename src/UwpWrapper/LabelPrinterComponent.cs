@@ -22,7 +22,7 @@ namespace WinRT.EltaTix.UwpWrapper
     [Windows.Foundation.Metadata.ActivatableAttribute(65540)]
     [Windows.Foundation.Metadata.ThreadingAttribute(Windows.Foundation.Metadata.ThreadingModel.Both)]
     [Windows.Foundation.Metadata.MarshalingBehaviorAttribute(Windows.Foundation.Metadata.MarshalingType.Agile)]
-    internal sealed class LabelPrinterComponent : IMPosDeviceLabelPrinterImplClass
+    public sealed class LabelPrinterComponent : IMPosDeviceLabelPrinterImplClass
     {
         /// <summary>
         /// This is the driver object that every public member forwards to. It is created once in
@@ -78,7 +78,7 @@ namespace WinRT.EltaTix.UwpWrapper
         /// one.
         /// </summary>
         public LabelPrinterComponent(){
-            _printerDev = new MPosDeviceLabelPrinterImplementation(1, _uniqueDeviceId++);
+            _printerDev = new MPosDeviceLabelPrinterImplementation(1, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         /// <summary>

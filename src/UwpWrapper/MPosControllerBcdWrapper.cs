@@ -5,7 +5,7 @@ namespace WinRT.EltaTix.UwpWrapper
 {
     #region Class
 
-    sealed class MPosControllerBcdWrapper : IMPosControllerBCDImplClass
+    public sealed class MPosControllerBcdWrapper : IMPosControllerBCDImplClass
     {
     #region Private
 
@@ -107,9 +107,9 @@ namespace WinRT.EltaTix.UwpWrapper
     public MPosControllerBcdWrapper()
     {
         // Each wrapper takes the next id from a static counter starting at 0x2000, so the first
-        // instance gets 0x2000 and the next 0x2001. The counter is not locked, so instances built
-        // on different threads at once could share an id.
-        _BCDDev = new Plugin.CyroviaMpXamarinSDK.MPosControllerBCDImplementation(110, _uniqueDeviceId++);
+        // instance gets 0x2000 and the next 0x2001. The counter is taken atomically, so instances
+        // built on different threads at once get different ids.
+        _BCDDev = new Plugin.CyroviaMpXamarinSDK.MPosControllerBCDImplementation(110, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
     }
 
     public Windows.Foundation.IAsyncOperation<int> openService(uint deviceId, uint timeout)

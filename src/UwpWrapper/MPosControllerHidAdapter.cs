@@ -9,7 +9,7 @@ namespace WinRT.EltaTix.UwpWrapper
     /// <summary>
     /// Wraps the HID controller and turns its callbacks into JSON strings raised on the UI thread.
     /// </summary>
-    internal sealed class MPosControllerHidAdapter : IMPosControllerHIDImplClass
+    public sealed class MPosControllerHidAdapter : IMPosControllerHIDImplClass
     {
         /// <summary>
         /// Shared across instances; each new adapter takes the next id, so the first is 2048, the
@@ -23,7 +23,7 @@ namespace WinRT.EltaTix.UwpWrapper
 
         public MPosControllerHidAdapter()
         {
-            _hidDev = new MPosControllerHIDImplementation(20, MPosControllerHidAdapter._uniqueDeviceId++);
+            _hidDev = new MPosControllerHIDImplementation(20, System.Threading.Interlocked.Increment(ref MPosControllerHidAdapter._uniqueDeviceId) - 1);
         }
 
         private async void onStatusUpdateEvent(uint status)  //callback function from MPosControllerHIDImplementation class

@@ -8,7 +8,7 @@ using CyroviaMpXamarinSDK = WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK;
 
 namespace WinRT.EltaTix.UwpWrapper
 {
-    internal sealed class MPosNfcControllerWrapper : IMPosControllerNFCImplClass
+    public sealed class MPosNfcControllerWrapper : IMPosControllerNFCImplClass
     {
         private static int _uniqueDeviceId = 2048;
 
@@ -21,7 +21,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             // Each instance takes the next id from a shared counter starting at 2048, so wrappers
             // created in one process get distinct ids.
-            _nfcDev = new CyroviaMpXamarinSDK.MPosControllerNFCImplementation(80, _uniqueDeviceId++);
+            _nfcDev = new CyroviaMpXamarinSDK.MPosControllerNFCImplementation(80, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         async void onStatusUpdateEvent(uint status)

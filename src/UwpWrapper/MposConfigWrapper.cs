@@ -14,7 +14,7 @@ namespace WinRT.EltaTix.UwpWrapper
     /// and is exposed as IAsyncOperation, and device callbacks reach the app as JSON strings on the
     /// main UI thread.
     /// </summary>
-    internal sealed class MposConfigWrapper : IMposConfigImplClass
+    public sealed class MposConfigWrapper : IMposConfigImplClass
 	{
         private MposConfigurationImplementation _configDev = null;
         /// <summary>
@@ -51,8 +51,7 @@ namespace WinRT.EltaTix.UwpWrapper
 		{
             // Each instance takes the next value of the shared static counter, so wrappers created
             // in one process get 1024, 1025 and so on.
-            _configDev = new MposConfigurationImplementation(255, _uniqueDeviceId);
-            _uniqueDeviceId++;
+            _configDev = new MposConfigurationImplementation(255, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         private async void onStatusUpdateEvent(UInt32 status)
@@ -123,7 +122,13 @@ namespace WinRT.EltaTix.UwpWrapper
                 // The caller's deviceId is always overwritten with 0 here, so the argument passed
                 // to openService has no effect on which device is opened.
                 deviceId = 0;
-                return await _configDev.openService(deviceId, timeout);
+                int status = await _configDev.openService(deviceId, timeout);
+                if (status == 0)
+                {
+                    _configDev.statusUpdateEvent += onStatusUpdateEvent;
+                    _configDev.dataEvent += onDataEvent;
+                }
+                return status;
             }).AsAsyncOperation();
         }
 

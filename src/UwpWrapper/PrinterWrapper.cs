@@ -5,11 +5,11 @@ namespace WinRT.EltaTix.UwpWrapper {
     [Windows.Foundation.Metadata.Threading(Windows.Foundation.Metadata.ThreadingModel.Both)]
     [Windows.Foundation.Metadata.Version(65540u)]
     [Windows.Foundation.Metadata.Activatable(65540u)]
-    internal sealed class PrinterWrapper : IMPosDevicePrinterImplClass {
+    public sealed class PrinterWrapper : IMPosDevicePrinterImplClass {
         /// <summary>
         /// Seed for the second argument handed to each new device; every constructed wrapper takes
         /// the current value and bumps it, so the first instance gets 256 and the next 257. The
-        /// increment is not atomic, so wrappers built on two threads at once can share a value.
+        /// increment is atomic, so wrappers built on two threads at once get different values.
         /// </summary>
         private static int _uniqueDeviceId = 256;
         private WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MPosDevicePrinterImplementation _printerDev;
@@ -22,7 +22,7 @@ namespace WinRT.EltaTix.UwpWrapper {
         /// seed; nothing is opened here, openService must succeed before events are wired up.
         /// </summary>
         public PrinterWrapper() {
-            _printerDev = new WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MPosDevicePrinterImplementation(10, _uniqueDeviceId++);
+            _printerDev = new WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MPosDevicePrinterImplementation(10, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         /// <summary>

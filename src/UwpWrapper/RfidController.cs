@@ -20,7 +20,7 @@ namespace WinRT.EltaTix.UwpWrapper
 
         public RfidController()
         {
-            _rfidDev = new MPosControllerRFIDImplementation(60, _uniqueDeviceId++);
+            _rfidDev = new MPosControllerRFIDImplementation(60, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         private async void onStatusUpdateEvent(uint status)

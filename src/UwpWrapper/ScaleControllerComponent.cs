@@ -24,7 +24,7 @@ namespace WinRT.EltaTix.UwpWrapper
 
         public ScaleControllerComponent()
         {
-            _scaleDev = new WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MPosControllerScaleImplementation(130, _uniqueDeviceId++);
+            _scaleDev = new WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MPosControllerScaleImplementation(130, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         private async void onStatusUpdateEvent(uint status)

@@ -22,7 +22,7 @@ namespace WinRT.EltaTix.UwpWrapper
 
         public ScannerWrapper()
         {
-            _scannerDev = new MPosControllerScannerImplementation(40, _uniqueDeviceId++);
+            _scannerDev = new MPosControllerScannerImplementation(40, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         /****************** Status Update *****************/

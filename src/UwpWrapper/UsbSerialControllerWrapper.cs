@@ -20,12 +20,12 @@ namespace WinRT.EltaTix.UwpWrapper
     [Windows.Foundation.Metadata.Threading(Windows.Foundation.Metadata.ThreadingModel.Both)]
     [Windows.Foundation.Metadata.Version(0x00010004)]
     [Windows.Foundation.Metadata.Activatable(0x00010004)]
-    internal sealed class UsbSerialControllerWrapper : IMPosControllerUSBSerialImplClass
+    public sealed class UsbSerialControllerWrapper : IMPosControllerUSBSerialImplClass
     {
         /// <summary>
         /// Shared by every wrapper instance; each constructor takes the next value, so ids start at
-        /// 2048 and count upward. The increment is not atomic, so wrappers built concurrently could
-        /// share an id.
+        /// 2048 and count upward. The increment is atomic, so wrappers built concurrently get
+        /// different ids.
         /// </summary>
         private static int _uniqueDeviceId = 2048; //use 2048 as base
         private MPosControllerUSBSerialImplementation _usbSerialDev;
@@ -34,7 +34,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             // 120 is passed to the driver at construction; it lies inside the 120 to 129 range
             // that openService accepts.
-            _usbSerialDev = new MPosControllerUSBSerialImplementation(120, _uniqueDeviceId++);
+            _usbSerialDev = new MPosControllerUSBSerialImplementation(120, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace WinRT.EltaTix.UwpWrapper
     [global::Windows.Foundation.Metadata.VersionAttribute(65540)]
     [global::Windows.Foundation.Metadata.ActivatableAttribute(65540)]
     [global::System.Runtime.CompilerServices.SpecialName]
-    internal sealed class MposWrapper : global::WinRT.EltaTix.UwpWrapper.IMPosWrapperConstantClass
+    public sealed class MposWrapper : global::WinRT.EltaTix.UwpWrapper.IMPosWrapperConstantClass
     {
         public MposWrapper()
         {

@@ -9,7 +9,7 @@ namespace WinRT.EltaTix.UwpWrapper
     [global::Windows.Foundation.Metadata.VersionAttribute(65540)]
     [global::Windows.Foundation.Metadata.ActivatableAttribute(65540)]
     [global::System.Runtime.CompilerServices.SpecialName]
-    internal sealed class MposConnectionInfo : global::WinRT.EltaTix.UwpWrapper.IMposConnectionInformationClass
+    public sealed class MposConnectionInfo : global::WinRT.EltaTix.UwpWrapper.IMposConnectionInformationClass
     {
         public int IntefaceType { get; set; }
         public string Name { get; set; }

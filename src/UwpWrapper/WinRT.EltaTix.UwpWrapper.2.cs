@@ -6,7 +6,7 @@ namespace WinRT.EltaTix.UwpWrapper
     [global::Windows.Foundation.Metadata.VersionAttribute(65540)]
     [global::Windows.Foundation.Metadata.ActivatableAttribute(65540)]
     [global::System.Runtime.CompilerServices.SpecialName]
-    internal sealed class MposLookup2 : global::WinRT.EltaTix.UwpWrapper.IMposLookupImplClass
+    public sealed class MposLookup2 : global::WinRT.EltaTix.UwpWrapper.IMposLookupImplClass
     {
 
         public global::Windows.Foundation.IAsyncOperation<int> refreshDevicesList(int interfaceType, int timeout)

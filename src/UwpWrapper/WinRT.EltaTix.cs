@@ -13,7 +13,7 @@ namespace WinRT.EltaTix.UwpWrapper
     [global::Windows.Foundation.Metadata.Threading(Windows.Foundation.Metadata.ThreadingModel.Both)]
     [global::Windows.Foundation.Metadata.MarshalingBehavior(Windows.Foundation.Metadata.MarshalingType.Agile)]
     [global::Windows.Foundation.Metadata.Version(65540)]
-    sealed class MposMsrController : global::WinRT.EltaTix.UwpWrapper.IMPosControllerMSRImplClass
+    public sealed class MposMsrController : global::WinRT.EltaTix.UwpWrapper.IMPosControllerMSRImplClass
     {
         /// <summary>
         /// Shared counter, so each controller in the process gets its own id, starting at 2048 and
@@ -63,8 +63,8 @@ namespace WinRT.EltaTix.UwpWrapper
         public MposMsrController()
         {
             // The inner reader is created with the fixed value 30 and the next free id; the id
-            // counter is not thread-safe if controllers are built concurrently.
-            _msrDev = new global::WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MPosControllerMSRImplementation(30, _uniqueDeviceId++);
+            // is taken atomically, so controllers built concurrently get different ids.
+            _msrDev = new global::WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MPosControllerMSRImplementation(30, global::System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
         private async void onStatusUpdateEvent(uint status)
         {

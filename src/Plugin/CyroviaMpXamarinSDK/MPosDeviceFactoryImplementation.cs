@@ -11,8 +11,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
     {
         /// <summary>
         /// Shared by every factory instance and raised once per device built, so device ids start
-        /// at 256. The increment is not atomic, so two threads building devices at once can get the
-        /// same id.
+        /// at 256. The increment is atomic, so two threads building devices at once get different
+        /// ids.
         /// </summary>
         private static int _uniqueDeviceId = 256;
 
@@ -39,17 +39,17 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 case MPosDeviceType.MPOS_DEVICE_CONFIG:
                     break;
                 case MPosDeviceType.MPOS_DEVICE_LABEL_PRINTER:
-                    device = new MPosDeviceLabelPrinterImplementation((int)deviceType, _uniqueDeviceId++);
+                    device = new MPosDeviceLabelPrinterImplementation((int)deviceType, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
                     break;
                 case MPosDeviceType.MPOS_DEVICE_PRINTER:
-                    device = new MPosDevicePrinterImplementation((int)deviceType, _uniqueDeviceId++);
+                    device = new MPosDevicePrinterImplementation((int)deviceType, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
                     break;
                 case MPosDeviceType.MPOS_DEVICE_HID:
                     break;
                 case MPosDeviceType.MPOS_DEVICE_MSR:
                     break;
                 case MPosDeviceType.MPOS_DEVICE_SCANNER:
-                    device = new MPosControllerScannerImplementation((int)deviceType, _uniqueDeviceId++);
+                    device = new MPosControllerScannerImplementation((int)deviceType, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
                     break;
                 case MPosDeviceType.MPOS_DEVICE_RESERVED1:
                     break;
@@ -64,7 +64,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 case MPosDeviceType.MPOS_DEVICE_UN_USBSERIAL:
                     break;
                 case MPosDeviceType.MPOS_DEVICE_USB_TO_SERIAL:
-                    device = new MPosControllerUSBSerialImplementation((int)deviceType, _uniqueDeviceId++);
+                    device = new MPosControllerUSBSerialImplementation((int)deviceType, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
                     break;
                 case MPosDeviceType.MPOS_DEVICE_CONFIG_LOOKUP:
                     // The configuration lookup device gets zeros for both its type and its id and
