@@ -96,18 +96,18 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
 
 				// Stores the channel in _DeviceId, so the base parser reports events with it.
-				int deviceId = _DeviceId = (int)(subArray[3]);
+				int deviceId = _DeviceId = subArray[3];
 				int dataLen  = subArray[4] * 256 + subArray[5];
 
 				MPosDebug.WriteLine($"MPosBgateDataParser dataEnqueue : deviceId = {deviceId}, dataLength = {dataLen}");
 				switch (deviceId)
 				{
-					case 0:   //BGATE_SERVICEID_COMMAND = 0
+					case (int)BgateDeviceId.COMMAND:   //BGATE_SERVICEID_COMMAND = 0
 						MPosDebug.WriteLine($"MPosBgateDataParser dataEnqueue : Command");
 						base.dataEnqueue(subArray.Skip(6).Take(dataLen).ToArray(), true);
 						break;
 
-					case 255: //BGATE_SERVICEID_PNP = 0xFF
+					case (int)BgateDeviceId.PNP_COMMAND: //BGATE_SERVICEID_PNP = 0xFF
 						MPosDebug.WriteLine($"MPosBgateDataParser dataEnqueue : PnP");
 						base.dataEnqueue(subArray.Skip(6).Take(dataLen).ToArray(), true);
 						break;

@@ -179,8 +179,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 // The static lock lets only one connect or close run at a time across all
                 // instances. connectSocketAsync runs while this lock is held and does not take it
                 // again.
-                Task task = _SocketSemaphore.WaitAsync();
-                await task;
+                await _SocketSemaphore.WaitAsync();
                 // Any result other than 0 is a failure code from connectSocketAsync, such as 5001
                 // for no Bluetooth permission or 1000 for a connect error.
                 result = await connectSocketAsync(_HostAddress, _ServiceName, timeout);
@@ -259,11 +258,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     return 5001;
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
                 // An exception from the permission check is only logged, and the connect attempt
                 // still goes ahead.
-                MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : ex = " + ex1.Message, _DebugId);
+                MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : ex = " + ex.Message, _DebugId);
             }
 
             try
@@ -346,12 +345,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     result = 0;
 
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
                     // After a failed connect the socket is always disposed and set to null, so
                     // later reads and writes see null and return early.
                     result = 1000;
-                    MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : ex = " + ex2.Message + ", ex.HResult = " + ex2.HResult, _DebugId);
+                    MPosDebug.WriteLine("ConnectionImplementation connectSocketAsync : ex = " + ex.Message + ", ex.HResult = " + ex.HResult, _DebugId);
                     if (_Streamsocket != null)
                     {
                         _Streamsocket.Dispose();
@@ -534,11 +533,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                         MPosDebug.WriteLine("ConnectionImplementation readSocketAsync : LoadAsync-1", _DebugId);
                         if (timeoutInmilliseconds > 0)
                         {
-                            inBufferCnt = await dataReader.LoadAsync((uint)4096).AsTask(cts.Token);
+                            inBufferCnt = await dataReader.LoadAsync(4096).AsTask(cts.Token);
                         }
                         else
                         {
-                            inBufferCnt = await dataReader.LoadAsync((uint)4096);
+                            inBufferCnt = await dataReader.LoadAsync(4096);
                         }
                         MPosDebug.WriteLine("ConnectionImplementation readSocketAsync : LoadAsync-2", _DebugId);
 
@@ -733,8 +732,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                         {
                             dataWriter.WriteBytes(wVal);
 
-                            uint temp = await dataWriter.StoreAsync().AsTask(cts.Token);
-                            writtenBytes = (int)temp;
+                            writtenBytes = (int)await dataWriter.StoreAsync().AsTask(cts.Token);
                             await dataWriter.FlushAsync();
 
                             MPosDebug.WriteLine("ConnectionImplementation writeSocketAsync : writtenBytes = " + writtenBytes, _DebugId);
@@ -856,7 +854,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
 
             // 指定デバイスIDの検索範囲を切り分ける
-            int devId2 = -1;
+            int lowestDevId = -1;
             // The bounds are half-open, from start up to but not including end. The label printer
             // range 1..10 covers ids 1 through 9.
             int startIndex = 0;
@@ -897,11 +895,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             var filteredDeviceIDlist = from x in this._DeviceIdList
                                        where x >= startIndex && x < endIndex
                                        select x;
-            devId2 = filteredDeviceIDlist.Count() > 0 ? filteredDeviceIDlist.First() : -1;
+            lowestDevId = filteredDeviceIDlist.Count() > 0 ? filteredDeviceIDlist.First() : -1;
 
-            MPosDebug.WriteLine("ConnectionImplementation getLowestDeviceId : devId = " + devId2);
+            MPosDebug.WriteLine("ConnectionImplementation getLowestDeviceId : devId = " + lowestDevId);
             MPosDebug.WriteLine("ConnectionImplementation getLowestDeviceId : END");
-            return devId2;
+            return lowestDevId;
         }
 
         // --------------------------------------------------------------------------
@@ -1140,7 +1138,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     _DeviceIdList.Clear();
                     foreach (var t in data.OrderBy(x => x).ToArray())
                     {
-                        _DeviceIdList.Add((int)t);
+                        _DeviceIdList.Add(t);
                     }
                     if (_DevListUpdateEvent != null)
                     {
@@ -1195,24 +1193,24 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // 受信中だった場合は一度キャンセルしておく
             cancelAllTasks();
 
-            byte[] sendCmdBuilder = null;
+            byte[] sendCmd = null;
             switch (this._CommandMode)
             {
                 case MPosCommandMode.MPOS_COMMAND_MODE_BGATE:
                     // Multi-connect enables PNP on the hub, so the hub reports its device ids as
                     // PNP_COMMAND data.
-                    sendCmdBuilder = MPosBgateCmdBuilder.getPnpEnableDisableCmd(true);
+                    sendCmd = MPosBgateCmdBuilder.getPnpEnableDisableCmd(true);
                     break;
                 default:
                     switch (deviceType)
                     {
                         case MPosDeviceType.MPOS_DEVICE_PRINTER:
-                            sendCmdBuilder = MPosEscPosCmdBuilder.getSecurityCode();
+                            sendCmd = MPosEscPosCmdBuilder.getSecurityCode();
                             break;
                         default:
                             // Other devices send nothing. A write of 0 bytes returns 0, which
                             // matches the length, so the loop still starts.
-                            sendCmdBuilder = new byte[0];
+                            sendCmd = new byte[0];
                             break;
                     }
                     break;
@@ -1220,8 +1218,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // storeData is false so page or transaction buffering cannot hold the command back,
             // and addHeader is false so it is sent raw.
-            int writeResult = await writeAsync((int)BgateDeviceId.PNP_COMMAND, sendCmdBuilder, false, false, 3000);
-            if(writeResult == sendCmdBuilder.Length)
+            int writeResult = await writeAsync((int)BgateDeviceId.PNP_COMMAND, sendCmd, false, false, 3000);
+            if(writeResult == sendCmd.Length)
             {
                 // ステータス取得用のタスクを生成
                 _StatusEventCts = new CancellationTokenSource();
@@ -1424,8 +1422,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// データを書込バッファに追加する
         /// </summary>
         /// <param name="data">書込みデータ</param>
-        /// <param name="addHeaer">未使用</param>
-        public void setBufferStored(byte[] data, bool addHeaer = true)
+        /// <param name="addHeader">未使用</param>
+        public void setBufferStored(byte[] data, bool addHeader = true)
         {
             // Appends data to the page or transaction buffer. The second parameter is ignored.
             if (_DataStored != null)
@@ -1472,7 +1470,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // failed.
             MPosDebug.WriteLine("MPosConnectionImplementation clearBufferStored : START", _DebugId);
 
-            int writeTimeout = 0;
+            int writeResult = 0;
 
             if (this._DataStored != null)
             {
@@ -1484,7 +1482,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 {
                     // 1000 tells the caller the buffer was not fully written. A full write, or an
                     // empty buffer, gives 0.
-                    writeTimeout = 1000;
+                    writeResult = 1000;
                 }
                 MPosDebug.WriteLine("MPosConnectionImplementation clearBufferStored : _DataStored = " + this._DataStored.Length + ", writtenBytes = " + result, _DebugId);
             }
@@ -1492,7 +1490,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             MPosDebug.WriteLine("MPosConnectionImplementation clearBufferStored : END", _DebugId);
 
-            return writeTimeout;
+            return writeResult;
         }
         #endregion // CloudOm code
         // --------------------------------------------------------------------------

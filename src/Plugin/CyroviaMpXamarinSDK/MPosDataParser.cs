@@ -136,7 +136,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 					// of 20 with only 12 bytes after the header copies 12.
 					var uid2Len = Math.Min(readByteArray[4], readByteArray.Length - 5);
 					for (var uid2Idx = 0; uid2Idx < uid2Len; ++uid2Idx) _dataQueue.Enqueue(readByteArray[5+uid2Idx]);
-					_NormalDataEnQueueEvent?.Invoke(255);
+					_NormalDataEnQueueEvent?.Invoke((int)BgateDeviceId.PNP_COMMAND);
 					ind += 5 + uid2Len;
 				}
 
@@ -192,10 +192,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 					// stream, and the same byte is retried from position 0 without advancing ind.
 					if (_statusIdxToCompare != 0)
 					{
-						for (var id = 0; id < _tempDataIdx; ++id)
+						for (var ic = 0; ic < _tempDataIdx; ++ic)
 						{
-							MPosDebug.WriteLine($"MPosDataParser dataEnqueue : (1) ic = {id}");
-							_tempDataQueue.Enqueue(_dbASBTemp[id]);
+							MPosDebug.WriteLine($"MPosDataParser dataEnqueue : (1) ic = {ic}");
+							_tempDataQueue.Enqueue(_dbASBTemp[ic]);
 						}
 
 						_statusIdxToCompare = 0;
@@ -215,10 +215,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 				if (_statusIdxToCompare != 0 && _statusIdxToCompare != _tempDataIdx)
 				{
 					MPosDebug.WriteLine($"MPosDataParser dataEnqueue : (2) _tempDataIdx = {_tempDataIdx}, _statusIdxToCompare = {_statusIdxToCompare}");
-					for (var id = 0; id < _tempDataIdx; ++id)
+					for (var ic = 0; ic < _tempDataIdx; ++ic)
 					{
-						MPosDebug.WriteLine($"MPosDataParser dataEnqueue : (2) ic = {id}");
-						_tempDataQueue.Enqueue(_dbASBTemp[id]);
+						MPosDebug.WriteLine($"MPosDataParser dataEnqueue : (2) ic = {ic}");
+						_tempDataQueue.Enqueue(_dbASBTemp[ic]);
 					}
 
 					_statusIdxToCompare = 0;
@@ -243,10 +243,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 						_statusQueue.Clear();
 					}
 
-					for (var id = 0; id < 4; ++id)
+					for (var ic = 0; ic < 4; ++ic)
 					{
-						MPosDebug.WriteLine($"MPosDataParser dataEnqueue : (3) ic = {id}");
-						_statusQueue.Enqueue(_dbAsBSave[id]);
+						MPosDebug.WriteLine($"MPosDataParser dataEnqueue : (3) ic = {ic}");
+						_statusQueue.Enqueue(_dbAsBSave[ic]);
 					}
 
 					var hexaString = _dbAsBSave.Select(d => d.ToString("X2")).Aggregate((current, next) => current + " " + next);

@@ -134,8 +134,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                         // Only the first match is used. With buffer "AB|CD" and marker "|", this
                         // returns "AB" and puts "CD" back as the start of a new stream.
                         bytesToProcess = tempByteArr.Take(listIndex.First()).ToArray();
-                        var data2 = tempByteArr.Skip(listIndex.First() + expectedData.Length).Take(tempByteArr.Length).ToArray();
-                        _DataStream.Write(data2, 0, data2.Length);
+                        var remainingData = tempByteArr.Skip(listIndex.First() + expectedData.Length).Take(tempByteArr.Length).ToArray();
+                        _DataStream.Write(remainingData, 0, remainingData.Length);
                     }
                     else
                     {
@@ -200,8 +200,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                         // With 12 bytes buffered and a length of 8, the caller gets bytes 0 to 7
                         // and bytes 8 to 11 go back into the new stream.
                         bytesToProcess = tempByteArr.Take(expectedDataLength).ToArray();
-                        var data2 = tempByteArr.Skip(expectedDataLength).Take(tempByteArr.Length).ToArray();
-                        _DataStream.Write(data2, 0, data2.Length);
+                        var remainingData = tempByteArr.Skip(expectedDataLength).Take(tempByteArr.Length).ToArray();
+                        _DataStream.Write(remainingData, 0, remainingData.Length);
                     }
                     else
                     {

@@ -80,22 +80,19 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 {
                     case MPosInterfaceType.MPOS_INTERFACE_WIFI:
                         {
-                            int deviceCount = await refreshWifiDevicesList(timeout);
-                            result = deviceCount;
+                            result = await refreshWifiDevicesList(timeout);
                             break;
                         }
 
                     case MPosInterfaceType.MPOS_INTERFACE_ETHERNET:
                         {
-                            int deviceCount = await refreshEthernetDevicesList(timeout);
-                            result = deviceCount;
+                            result = await refreshEthernetDevicesList(timeout);
                             break;
                         }
 
                     case MPosInterfaceType.MPOS_INTERFACE_BLUETOOTH:
                         {
-                            int deviceCount = await refreshBluetoothDevicesList(timeout);
-                            result = deviceCount;
+                            result = await refreshBluetoothDevicesList(timeout);
                             break;
                         }
 
@@ -246,8 +243,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("MposLookupImplementation refreshEthernetDevicesList : START");
 
             _networkDeviceCollection.Clear();
-            MPosNetworkDeviceDiscovery mposWiFiDeviceDiscovery = new MPosNetworkDeviceDiscovery(MPosInterfaceType.MPOS_INTERFACE_ETHERNET, timeout);
-            await mposWiFiDeviceDiscovery.startDiscover();
+            MPosNetworkDeviceDiscovery mposEthernetDeviceDiscovery = new MPosNetworkDeviceDiscovery(MPosInterfaceType.MPOS_INTERFACE_ETHERNET, timeout);
+            await mposEthernetDeviceDiscovery.startDiscover();
 
             MPosDebug.WriteLine("MposLookupImplementation refreshEthernetDevicesList : Count = " + MPosNetworkDeviceDiscovery.networkDeviceCollection.Count);
             MPosDebug.WriteLine("MposLookupImplementation refreshEthernetDevicesList : END");

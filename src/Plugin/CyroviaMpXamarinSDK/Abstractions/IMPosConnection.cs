@@ -2,7 +2,6 @@
 
 using System;
 using System.Threading.Tasks;
-using TYPE_WAIT = WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions.MPosDeviceType;
 
 #endregion
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
@@ -115,7 +114,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
         bool isConnected();
 
         // Method that opens the connection
-        Task<bool> openAsync(TYPE_WAIT deviceType, uint timeout = 3);
+        Task<bool> openAsync(MPosDeviceType deviceType, uint timeout = 3);
 
         // Method that closes the connection  
         Task<bool> closeAsync(uint timeout = 3);
@@ -149,7 +148,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
         /// <summary>
         /// The header flag defaults to true, as addBgtHeader does on writeAsync.
         /// </summary>
-        void setBufferStored(byte[] data, bool addHeaer = true);
+        void setBufferStored(byte[] data, bool addHeader = true);
         byte[] getBufferStored();
         int[] getAllDeviceId();
         Task<int> clearBufferStored(int deviceId);
