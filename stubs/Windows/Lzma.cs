@@ -7,7 +7,7 @@ using SharpCompress.Compressors.LZMA;
 
 namespace WinRT.EltaTix.SevenZip.Compression.LZMA
 {
-    public static class am
+    public static class SevenZipHelper
     {
         public static byte[] Compress(byte[] inputBytes)
         {

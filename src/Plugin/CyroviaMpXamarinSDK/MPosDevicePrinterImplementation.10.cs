@@ -28,7 +28,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         public async Task<int> PrintBitmapWithBase64(string base64String, int width, int alignment, int threshold, int ditheringType, int compressType)
         {
             var ret = (int)MPOS.MPOS_FAIL;
-            byte[]? imgPrintCmd = null;
+            byte[] imgPrintCmd = null;
 
             MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : START");
             if (IsOpen == false || _MPosConnection == null)
@@ -82,7 +82,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     // Pixels are requested as straight-alpha BGRA8 with EXIF orientation and
                     // colour management ignored, so the command builders receive 4 bytes per pixel
                     // in file orientation at the scaled size.
-                    PixelDataProvider? pixelData = await bitmapDecoder.GetPixelDataAsync(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Straight, transform, ExifOrientationMode.IgnoreExifOrientation, ColorManagementMode.DoNotColorManage);
+                    PixelDataProvider pixelData = await bitmapDecoder.GetPixelDataAsync(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Straight, transform, ExifOrientationMode.IgnoreExifOrientation, ColorManagementMode.DoNotColorManage);
                     if (pixelData != null)
                     {
                         // Page mode forces uncompressed GS v 0 output whatever the caller asked
@@ -169,7 +169,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 return (int)MPOS.MPOS_FAIL_INVALID_PARAMETER;
             }
 
-            resultWritten = 0;
             printImageData = null;
             try
             {

@@ -88,7 +88,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     }
                     finally
                     {
-                        ((IDisposable)stream).Dispose();
+                        stream.Dispose();
                     }
                 }
             }

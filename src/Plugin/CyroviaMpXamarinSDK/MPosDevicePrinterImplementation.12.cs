@@ -118,12 +118,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 // Only access-denied and file-not-found HRESULTs are mapped to specific codes. Any
                 // other exception returns FAILURE, even after earlier pages printed.
                 result = (int)MPosFunctionResult.FAILURE;
-                if ((int)e.HResult == (int)MPosWindowsReturnCode.UnauthorizedAccessException)
+                if (e.HResult == (int)MPosWindowsReturnCode.UnauthorizedAccessException)
                 {
                     result = (int)MPosFunctionResult.FAILURE_GENERAL_DEVICE_RIGHTS;
                     MPosDebug.WriteLine("PrinterImplementation printPdfFile : UnauthorizedAccessException");
                 }
-                if ((int)e.HResult == (int)MPosWindowsReturnCode.FileNotFoundException)
+                if (e.HResult == (int)MPosWindowsReturnCode.FileNotFoundException)
                 {
                     MPosDebug.WriteLine("PrinterImplementation printPdfFile : FileNotFoundException");
                     result = (int)MPosFunctionResult.FAILURE_INVALID_FILE;

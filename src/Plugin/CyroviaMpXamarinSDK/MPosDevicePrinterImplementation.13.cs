@@ -45,10 +45,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
 
             // Any nonzero mode counts as entering and zero as leaving.
-            bool pMode = Convert.ToBoolean(transactionMode);
+            bool enable = Convert.ToBoolean(transactionMode);
 
             // PageMode In
-            if (pMode && this._MPosConnection._PageModeInOut)
+            if (enable && this._MPosConnection._PageModeInOut)
             {
                 // Only entering is refused while page mode is active; leaving is not checked
                 // against page mode.
@@ -58,7 +58,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
 
             // TransactionMode In
-            if (pMode && this._MPosConnection._TransactionModeInOut)
+            if (enable && this._MPosConnection._TransactionModeInOut)
             {
                 // A repeated enter throws, but a repeated leave still goes through and clears the
                 // buffer again.
@@ -69,8 +69,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // Both flags are set before any buffer work, so they stay equal even if clearing
             // fails.
-            this._TransactionModeInOut = pMode;
-            this._MPosConnection._TransactionModeInOut = pMode;
+            this._TransactionModeInOut = enable;
+            this._MPosConnection._TransactionModeInOut = enable;
 
             if (this._MPosConnection._TransactionModeInOut)
             {

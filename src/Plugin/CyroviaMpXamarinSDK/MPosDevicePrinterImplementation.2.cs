@@ -30,8 +30,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("PrinterImplementation getCharactersetCmd : characterset = " + characterset, _DebugId);
 
             // A value counts as known if it appears in either code page enum.
-            bool found = ((System.Collections.IEnumerable)Enum.GetValues(typeof(MPosCodePage))).Cast<int>().Any(x => x == characterset);
-            found |= ((System.Collections.IEnumerable)Enum.GetValues(typeof(MPosEastAsiaCodePage))).Cast<int>().Any(x => x == characterset);
+            bool found = Enum.GetValues(typeof(MPosCodePage)).Cast<int>().Any(x => x == characterset);
+            found |= Enum.GetValues(typeof(MPosEastAsiaCodePage)).Cast<int>().Any(x => x == characterset);
 
             // Any value from 0 to 100 is also accepted, even if neither enum names it; such values
             // are sent as the raw table number.

@@ -43,7 +43,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
 
             //start build
-            _MPosConnection = MPosConnectionBuilderImplementation.Build(InterfaceType, _ConnectionString, unchecked((int)CommandMode));
+            _MPosConnection = MPosConnectionBuilderImplementation.Build(InterfaceType, _ConnectionString, (int)CommandMode);
 
             // No events were attached yet, so returning here needs no cleanup.
             if (null == _MPosConnection)
@@ -76,8 +76,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                         // wait.
                         if (deviceId == 0 || deviceId > 254)
                         {
-                            int wDeviceId = await _MPosConnection.getLowestDeviceId(1500, this);
-                            deviceId = (uint)wDeviceId;
+                            deviceId = (uint)await _MPosConnection.getLowestDeviceId(1500, this);
                         }
                         // The chosen ID, whether passed in or found, is checked once more with a
                         // 1000 ms wait; if it is taken, the open is undone below rather than
@@ -237,7 +236,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 Abstractions.MPosDebug.WriteLine("PrinterImplementation directIO : MPOS_FAIL_NO_OPEN", _DebugId);
                 Abstractions.MPosDebug.WriteLine("PrinterImplementation directIO : END", _DebugId);
-                return 1002;
+                return (int)Abstractions.MPosControllerPrinter.MPosStatusValue.MPOS_FAIL_NO_OPEN;
             }
 
             int ret = 0;
@@ -250,16 +249,16 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                 Abstractions.MPosDebug.WriteLine("PrinterImplementation directIO : written bytes = " + ret, _DebugId);
 
-                var wNVmem = new System.Collections.Generic.List<int>();
-                int wMMemorySearchResult = 0;
+                System.Collections.Generic.List<int> wMatches;
+                int wMatchCount = 0;
                 // Replies only come back for commands that ask the printer for data; searching for
                 // these two byte sequences decides whether to wait up to 1500 ms for a response.
-                wNVmem = Abstractions.MPosByteArrayHelper.searchBytePattern(new byte[] { 29, 73 }, data);
-                wMMemorySearchResult += wNVmem.Count;
-                wNVmem = Abstractions.MPosByteArrayHelper.searchBytePattern(new byte[] { 16, 4 }, data);
-                wMMemorySearchResult += wNVmem.Count;
+                wMatches = Abstractions.MPosByteArrayHelper.searchBytePattern(new byte[] { 29, 73 }, data);
+                wMatchCount += wMatches.Count;
+                wMatches = Abstractions.MPosByteArrayHelper.searchBytePattern(new byte[] { 16, 4 }, data);
+                wMatchCount += wMatches.Count;
 
-                if (0 < wMMemorySearchResult)
+                if (0 < wMatchCount)
                 {
                     _DeviceDataProcessor.getDataFromMemoryStream(0, RaiseDataReceived, 1500);
                 }
@@ -271,7 +270,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // success.
             if (0 >= ret)
             {
-                return 1000;
+                return (int)Abstractions.MPosControllerPrinter.MPosStatusValue.MPOS_ERR_WRITE;
             }
             else
             {
@@ -354,20 +353,20 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 }
 
                 //PageMode does not use compression.
-                compressType = _PageModeInOut ? 0 : compressType;
+                compressType = _PageModeInOut ? GSV0_COMPRESS_NO : compressType;
 
                 if (pixelData != null)
                 {
                     // 1 selects RLE, 2 selects LZMA, and any other value falls back to the plain
                     // raster command; each branch leaves the loop on success.
-                    if (compressType == 1)
+                    if (compressType == GSV0_COMPRESS_RLE)
                     {
                         // dimensions holds the resized width and height filled in by
                         // getResizedPixelData.
                         printCmd = MPosImagePrintCommand.getRleCmd(pixelData, dimensions[0], dimensions[1], 50, alignment, isDithering, threshold);
                         break;
                     }
-                    else if (compressType == 2)
+                    else if (compressType == GSV0_COMPRESS_LZMA)
                     {
                         printCmd = MPosImagePrintCommand.getLZMACmd(pixelData, dimensions[0], dimensions[1], 50, alignment, isDithering, threshold);
                         break;

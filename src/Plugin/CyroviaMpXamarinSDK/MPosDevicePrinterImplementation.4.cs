@@ -207,8 +207,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 {
                     if (isCompress)
                     {
-                        // The threshold is fixed at 128 here. Only the compressType overload of
-                        // getPrintBinImageData lets the caller choose it.
+                        // The threshold is fixed at 128 here. Only the compressType overloads of
+                        // getPrintImageData let the caller choose it.
                         osCmdBuffer = MPosImagePrintCommand.getRleCmd(pixelData, dtWidthHeight[0], dtWidthHeight[1],
                             (uint) brightness, alignment, isDithering, 128);
                     }
@@ -274,7 +274,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 {
                     // In page mode compressType is forced to 0. Only whichever branch below
                     // matches 0 can run then.
-                    compressType = 0;
+                    compressType = GSV0_COMPRESS_NO;
                 }
 
                 // Convert pixel data to command string.

@@ -124,8 +124,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 		/// </summary>
 		public async System.Threading.Tasks.Task<uint> checkPrinterStatus()
 		{
-			uint result;
-
 			MPosDebug.WriteLine("PrinterImplementation checkPrinterStatus : START");
 
 			if (_AsbEnable)
@@ -139,8 +137,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
 			System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<System.Action<uint>>.GetOrCreateEventRegistrationTokenTable(ref statusEventTokens).InvocationList?.Invoke(_lastStatus);
 
-			result = _lastStatus;
-			return result;
+			return _lastStatus;
 		}
 
 		public async System.Threading.Tasks.Task<int> openDrawer(int pinNumber, int onTimePulse, int offTimePulse)
@@ -173,14 +170,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 			}
 			else
 			{
-				result = 1000;
+				result = MPosResult.MPOS_FAIL_WRITE;
 			}
 			return result;
 		}
 
 		public async System.Threading.Tasks.Task<int> getModelName(System.Action<string> modelDelegate)
 		{
-			int readDataDeligateResult;
 			int writeAsyncResult;
 			int result;
 
@@ -230,13 +226,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
 			modelDelegate?.Invoke(_ModelName);
 
-			readDataDeligateResult = MPosResult.MPOS_SUCCESS;
-			return readDataDeligateResult;
+			return MPosResult.MPOS_SUCCESS;
 		}
 
 		public async System.Threading.Tasks.Task<int> getFirmwareVersion(System.Action<string> versionDelegate)
 		{
-			int readDataDeligateResult;
 			int writeAsyncResult;
 			int result;
 
@@ -274,8 +268,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
 			versionDelegate?.Invoke(_FirmwareVersion);
 
-			readDataDeligateResult = MPosResult.MPOS_SUCCESS;
-			return readDataDeligateResult;
+			return MPosResult.MPOS_SUCCESS;
 		}
 
 		/// <summary>
@@ -283,17 +276,16 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 		/// </summary>
 		public async System.Threading.Tasks.Task<int> getPrintBufferSize()
 		{
-			return 1003;
+			return (int)MPosErrorCode.MPOS_FAIL_NOT_SUPPORTED;
 		}
 
 		public async System.Threading.Tasks.Task<int> clearPrintBuffer()
 		{
-			return 1003;
+			return (int)MPosErrorCode.MPOS_FAIL_NOT_SUPPORTED;
 		}
 
 		public async System.Threading.Tasks.Task<int> getCodePageName(System.Action<string> cpNameDelegate)
 		{
-			int readDataDeligateResult;
 			int writeAsyncResult;
 			int result;
 
@@ -331,8 +323,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
 			cpNameDelegate?.Invoke(_CodePageName);
 
-			readDataDeligateResult = MPosResult.MPOS_SUCCESS;
-			return readDataDeligateResult;
+			return MPosResult.MPOS_SUCCESS;
 		}
     }
 }

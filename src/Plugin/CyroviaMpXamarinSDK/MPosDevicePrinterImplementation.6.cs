@@ -25,7 +25,7 @@ namespace  WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("PrinterImplementation printDataMatrix : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation printDataMatrix : END");
-                return 1002;
+                return CodeResult.MPOS_FAIL_NO_OPEN;
             }
 
             // ESC/POS Command INIT, STATUS-C
@@ -108,10 +108,10 @@ namespace  WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // returns 0.
             if ( writeBytes <= 0 )
             {
-                return 1000;
+                return CodeResult.MPOS_FAIL;
             }
 
-            return 0;
+            return CodeResult.MPOS_SUCCESS;
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace  WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("PrinterImplementation printGS1Databar : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation printGS1Databar : END");
-                return 1002;
+                return CodeResult.MPOS_FAIL_NO_OPEN;
             }
 
             // ESC/POS Command INIT, STATUS-C
@@ -160,7 +160,7 @@ namespace  WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             default:
                     MPosDebug.WriteLine("PrinterImplementation printGS1Databar : MPOS_FAIL_INVALID_PARAMETER");
                     MPosDebug.WriteLine("PrinterImplementation printGS1Databar : END");
-                    return 1004;
+                    return CodeResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // Alignment
@@ -214,10 +214,10 @@ namespace  WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             if ( writeBytes <= 0 )
             {
-                return 1000;
+                return CodeResult.MPOS_FAIL;
             }
 
-            return 0;
+            return CodeResult.MPOS_SUCCESS;
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace  WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             if ( !IsOpen || _MPosConnection == null ) {
                 MPosDebug.WriteLine("PrinterImplementation printQRCode : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation printQRCode : END");
-                return 1002;
+                return CodeResult.MPOS_FAIL_NO_OPEN;
             }
 
             // ESC/POS Command INIT, STATUS-C
@@ -265,7 +265,7 @@ namespace  WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             default:
                     MPosDebug.WriteLine("PrinterImplementation printQRCode : MPOS_FAIL_INVALID_PARAMETER");
                     MPosDebug.WriteLine("PrinterImplementation printQRCode : END");
-                    return 1004;
+                    return CodeResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // The cast keeps the low byte only, then the value is clamped to 1 to 8. A size of 0
@@ -349,10 +349,10 @@ namespace  WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // A failed or thrown write returns 1000.
             if ( writeBytes <= 0 ) {
-                return 1000;
+                return CodeResult.MPOS_FAIL;
             }
 
-            return 0;
+            return CodeResult.MPOS_SUCCESS;
         }
     }
 }

@@ -52,10 +52,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 }
 
                 // Store data
-                byte[] QRDataStoreQR;
+                byte[] PDF417DataStore;
 
                 // Print data
-                byte[] PrintcmdQR = new byte[] { 0x1d, 0x28, 0x6b, 0x03, 0x00, 0x30, 0x51, 0x30 };
+                byte[] PrintcmdPDF417 = new byte[] { 0x1d, 0x28, 0x6b, 0x03, 0x00, 0x30, 0x51, 0x30 };
 
                 // PDF417 Option Setting
                 byte[] SetPDF417 = new byte[] { 0x1D, 0x28, 0x6B, 0x03, 0x00, 0x30, 0x41, 0x00,      /* Set symbol type */
@@ -184,28 +184,28 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 // 0x30, 0x50, 0x30 that follow them, plus the data. That is why 3 is added to the
                 // UTF-8 byte count and not to the character count.
                 int encodedDataLength = dataArray.Length + 3;
-                QRDataStoreQR = new byte[] { 0x1D, 0x28, 0x6B, 0x00, 0x00, 0x30, 0x50, 0x30 };
+                PDF417DataStore = new byte[] { 0x1D, 0x28, 0x6B, 0x00, 0x00, 0x30, 0x50, 0x30 };
                 // The length goes out low byte first. For 300 data bytes the length is 303, so
                 // byte 3 is 47 and byte 4 is 1. The two bytes can hold at most 65535, which limits
                 // the data to 65532 UTF-8 bytes.
-                QRDataStoreQR[3] = (byte)(encodedDataLength % 256);
-                QRDataStoreQR[4] = (byte)(encodedDataLength / 256);
+                PDF417DataStore[3] = (byte)(encodedDataLength % 256);
+                PDF417DataStore[4] = (byte)(encodedDataLength / 256);
 
                 try
                 {
                     // The store block comes first, then the raw data, then the print block,
                     // because the print command acts on data already stored in the printer.
-                    byte[] cmdQR = new byte[QRDataStoreQR.Length + dataArray.Length + PrintcmdQR.Length];
-                    System.Buffer.BlockCopy(QRDataStoreQR, 0, cmdQR, 0, QRDataStoreQR.Length);
-                    System.Buffer.BlockCopy(dataArray, 0, cmdQR, QRDataStoreQR.Length, dataArray.Length);
-                    System.Buffer.BlockCopy(PrintcmdQR, 0, cmdQR, QRDataStoreQR.Length + dataArray.Length, PrintcmdQR.Length);
+                    byte[] cmdPDF417 = new byte[PDF417DataStore.Length + dataArray.Length + PrintcmdPDF417.Length];
+                    System.Buffer.BlockCopy(PDF417DataStore, 0, cmdPDF417, 0, PDF417DataStore.Length);
+                    System.Buffer.BlockCopy(dataArray, 0, cmdPDF417, PDF417DataStore.Length, dataArray.Length);
+                    System.Buffer.BlockCopy(PrintcmdPDF417, 0, cmdPDF417, PDF417DataStore.Length + dataArray.Length, PrintcmdPDF417.Length);
 
                     // The option settings are placed ahead of the store and print blocks, so the
                     // printer has them before it renders the symbol. All of it goes out in a
                     // single write.
-                    byte[] cmds = new byte[cmdQR.Length + SetPDF417.Length];
+                    byte[] cmds = new byte[cmdPDF417.Length + SetPDF417.Length];
                     System.Buffer.BlockCopy(SetPDF417, 0, cmds, 0, SetPDF417.Length);
-                    System.Buffer.BlockCopy(cmdQR, 0, cmds, SetPDF417.Length, cmdQR.Length);
+                    System.Buffer.BlockCopy(cmdPDF417, 0, cmds, SetPDF417.Length, cmdPDF417.Length);
 
                     // If this write throws, the inner catch only logs it. WrittenData then stays 0
                     // and the method returns MPOS_ERROR_CODE_FAIL without throwing.
@@ -533,7 +533,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             // No file is read and nothing is sent. The fixed code 1003 is returned whether or not
             // the printer is open.
-            return 1003;
+            return (int)MPosErrorCode.MPOS_FAIL_NOT_SUPPORTED;
         }
     }
 }

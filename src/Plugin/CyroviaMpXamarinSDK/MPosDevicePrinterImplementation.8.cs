@@ -20,7 +20,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                                         , int brightness, bool isDithering, bool isCompress)
         {
             // 1000 is the general failure code, returned unless a later step sets something else.
-            int result = 1000;
+            int result = (int)MPosFunctionResult.FAILURE;
 
             MPosDebug.WriteLine("PrinterImplementation printBitmap : START");
             if (!IsOpen || _MPosConnection == null)
@@ -29,7 +29,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : END");
                 // 1002 means the connection is not open. The method returns before the path is
                 // touched.
-                return 1002;
+                return (int)MPosFunctionResult.FAILURE_NO_OPEN;
             }
 
             MPosDebug.WriteLine("PrinterImplementation printBitmapFile : filePath = " + filePath);
@@ -79,7 +79,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : END");
-                return 1004;
+                return (int)MPosFunctionResult.FAILURE_INVALID_PARAMETER;
             }
 
             int writtenSize = 0;
@@ -115,12 +115,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 }
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : written bytes = " + writtenSize);
 
-                result = 0;
+                result = (int)MPosFunctionResult.SUCCESS;
                 // Success needs every converted byte to be written. A null conversion or a short
                 // write both give 1000.
                 if ( (printData == null) || (writtenSize != printData.Length) )
                 {
-                    result = 1000;
+                    result = (int)MPosFunctionResult.FAILURE;
                 }
             }
             catch (Exception e)
@@ -129,15 +129,15 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : Exception = " + e.ToString());
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : END");
                 // 0x80070005 E_ACCESSDENIED General access denied error
-                if (e.HResult == unchecked((int)0x80070005))
+                if (e.HResult == (int)MPosWindowsReturnCode.UnauthorizedAccessException)
                 {
-                    result = 5001;
+                    result = (int)MPosFunctionResult.FAILURE_GENERAL_DEVICE_RIGHTS;
                     MPosDebug.WriteLine("PrinterImplementation printBitmapFile : UnauthorizedAccessException");
                 }
                 // 0x80070002 ERROR_FILE_NOT_FOUND : The system cannot find the file specified
-                if (e.HResult == unchecked((int)0x80070002)) {
+                if (e.HResult == (int)MPosWindowsReturnCode.FileNotFoundException) {
                     MPosDebug.WriteLine("PrinterImplementation printBitmapFile : FileNotFoundException");
-                    result = 1008;
+                    result = (int)MPosFunctionResult.FAILURE_INVALID_FILE;
                 }
             }
             MPosDebug.WriteLine("PrinterImplementation printBitmapFile : END");

@@ -18,7 +18,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// </summary>
         public async Task<int> printBitmapFile(string filePath, int width, int alignment, int threshold, int ditheringType, int compressType)
         {
-            int result = 1000;
+            int result = (int)MPosFunctionResult.FAILURE;
 
             MPosDebug.WriteLine("PrinterImplementation printBitmap : START");
 
@@ -26,7 +26,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : END");
-                return 1002;
+                return (int)MPosFunctionResult.FAILURE_NO_OPEN;
             }
 
 
@@ -75,7 +75,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : END");
-                return 1004;
+                return (int)MPosFunctionResult.FAILURE_INVALID_PARAMETER;
             }
 
             try
@@ -110,13 +110,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 }
 
                 MPosDebug.WriteLine("PrinterImplementation printBitmapFile : written bytes = " + writtenInBytes);
-                result = 0;
+                result = (int)MPosFunctionResult.SUCCESS;
 
                 // Success requires a command to have been built and every byte of it to have been
                 // written; a short write or a null command leaves status 1000.
                 if ((imgPrintCmd == null) || (writtenInBytes != imgPrintCmd.Length))
                 {
-                    result = 1000;
+                    result = (int)MPosFunctionResult.FAILURE;
                 }
             }
             catch (Exception e)
@@ -127,16 +127,16 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                 // Only access-denied (5001) and file-not-found (1008) get their own codes; any
                 // other exception keeps the initial 1000.
-                if (e.HResult == -2147024891) //(int)0x80070005
+                if (e.HResult == (int)MPosWindowsReturnCode.UnauthorizedAccessException)
                 {
-                    result = 5001;
+                    result = (int)MPosFunctionResult.FAILURE_GENERAL_DEVICE_RIGHTS;
                     MPosDebug.WriteLine("PrinterImplementation printBitmapFile : UnauthorizedAccessException");
                 }
 
-                if (e.HResult == -2147024894) //(int)0x80070002
+                if (e.HResult == (int)MPosWindowsReturnCode.FileNotFoundException)
                 {
                     MPosDebug.WriteLine("PrinterImplementation printBitmapFile : FileNotFoundException");
-                    result = 1008;
+                    result = (int)MPosFunctionResult.FAILURE_INVALID_FILE;
                 }
             }
 
@@ -150,7 +150,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         /// </summary>
         public async Task<int> PrintBitmapWithBase64(string base64String, int width, int alignment, int brightness, bool isDithering, bool isCompress)
         {
-            int result = 1000;
+            int result = (int)MPOS.MPOS_FAIL;
             InMemoryRandomAccessStream bitmapSource = null;
             BitmapDecoder decoder = null;
             BitmapTransform transform = null;
@@ -163,7 +163,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : END");
-                return 1002;
+                return (int)MPOS.MPOS_FAIL_NO_OPEN;
             }
 
             MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : width = " + width + ", alignment = " + alignment + ", brightness = " + brightness);
@@ -234,7 +234,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                     if (writtenInBytes == imgPrintCmd.Length)
                     {
-                        result = 0;
+                        result = (int)MPOS.MPOS_SUCCESS;
                     }
                 }
 
@@ -244,7 +244,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             catch (Exception e)
             {
                 MPosDebug.WriteLine("PrinterImplementation printBitmapWithBase64 : ex = " + e.Message);
-                result = 5003;
+                result = (int)MPOS.MPOS_FAIL_SDK_EXCEPTION;
             }
             finally
             {

@@ -121,13 +121,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // Codes with a count start with one or more digits, for example "3lF" for three line
             // feeds. Two-letter suffixes are tried before one-letter ones, so that "2fP" is not
             // read as "2" followed by something else.
-            if ((2 <= data.Length) && char.IsDigit(data[0])) // Ok
+            if ((2 <= data.Length) && char.IsDigit(data[0]))
             {
                 // The first digit run in the string is taken, and it starts at index 0 because
                 // data[0] is a digit.
                 string lenStr = Regex.Match(data, @"\d+").Value;
                 string cmdStr;
-                if (lenStr.Length + 2 <= data.Length) // Ok
+                if (lenStr.Length + 2 <= data.Length)
                 {
                     cmdStr = data.Substring(lenStr.Length, 2);
                     if ("lF" == cmdStr)
@@ -208,7 +208,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 }
                 // This is reached when no two-letter suffix matched. Digits followed by an unknown
                 // suffix fall through to the plain codes below with data unchanged.
-                if (lenStr.Length + 1 <= data.Length) // Ok
+                if (lenStr.Length + 1 <= data.Length)
                 {
                     cmdStr = data.Substring(lenStr.Length, 1);
                     if ("P" == cmdStr)

@@ -450,7 +450,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         private static byte[] getDitherImage(byte[] pixelImg, uint width, uint height, uint brightnessLevel, bool isDithering = true, int threshold = 128)
         {
             uint sourceOffset = 0;
-            uint bitPerPixel = 0;
+            uint bytesPerRow = 0;
             uint w = width;
             uint h = height;
             uint workCount = 0;
@@ -476,8 +476,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             // Each row is padded to whole bytes: width 100 needs 12 full bytes plus one partial,
             // 13 bytes per row.
-            bitPerPixel = (uint)((w / 8) + (((w % 8) == 0) ? 0 : 1));
-            imageBuffer = new byte[(h * bitPerPixel)];
+            bytesPerRow = (uint)((w / 8) + (((w % 8) == 0) ? 0 : 1));
+            imageBuffer = new byte[(h * bytesPerRow)];
 
             for (uint y = 0; y < h; y++)
             {
@@ -485,7 +485,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                 for (uint j = 0; j < w; j++)
                 {
-                    sourceOffset = (uint)(4 * (j + (w * y)));
+                    sourceOffset = 4 * (j + (w * y));
                     // A pixel stays white only when all three colour bytes exceed the level; any
                     // one at or below it prints black.
                     if ((pixelImg[sourceOffset] > brightnessLevel) && (pixelImg[sourceOffset + 1] > brightnessLevel) && (pixelImg[sourceOffset + 2] > brightnessLevel))
@@ -512,7 +512,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     }
                 }
                 // A partial final byte in a row still advances the output index, so every row
-                // starts on a byte boundary and the buffer is exactly h*bitPerPixel long.
+                // starts on a byte boundary and the buffer is exactly h*bytesPerRow long.
                 if (x != 0)
                 {
                     workCount++;
@@ -538,12 +538,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             uint inWidth = width;
             uint inHeight = height;
-            uint bitPerPixel = 0;
+            uint bytesPerRow = 0;
             uint outIndex = 0;
             byte[] ImageBuffer = null;
             byte[] outBuffer = null;
 
-            bitPerPixel = (uint)((inWidth / 8) + (((inWidth % 8) == 0) ? 0 : 1));
+            bytesPerRow = (uint)((inWidth / 8) + (((inWidth % 8) == 0) ? 0 : 1));
 
             MPosDebug.WriteLine("getLabelLDCmd : START");
 
@@ -577,8 +577,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             outBuffer[outIndex++] = (byte)((xPos / 256));
             outBuffer[outIndex++] = (byte)((yPos % 256));
             outBuffer[outIndex++] = (byte)((yPos / 256));
-            outBuffer[outIndex++] = (byte)((bitPerPixel % 256));
-            outBuffer[outIndex++] = (byte)((bitPerPixel / 256));
+            outBuffer[outIndex++] = (byte)((bytesPerRow % 256));
+            outBuffer[outIndex++] = (byte)((bytesPerRow / 256));
             outBuffer[outIndex++] = (byte)((inHeight % 256));
             outBuffer[outIndex++] = (byte)((inHeight / 256));
             for (uint z = 0; z < ImageBuffer.Length; z++)
@@ -615,12 +615,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             uint inWidth = width;
             uint inHeight = height;
-            uint bitPerPixel = 0;
+            uint bytesPerRow = 0;
             uint outIndex = 0;
             byte[] ImageBuffer = null;
             byte[] outBuffer = null;
 
-            bitPerPixel = (uint)((inWidth / 8) + (((inWidth % 8) == 0) ? 0 : 1));
+            bytesPerRow = (uint)((inWidth / 8) + (((inWidth % 8) == 0) ? 0 : 1));
 
             MPosDebug.WriteLine("getLabelRleCmd : START");
 
@@ -656,8 +656,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             outBuffer[outIndex++] = (byte)((xPos / 256));
             outBuffer[outIndex++] = (byte)((yPos % 256));
             outBuffer[outIndex++] = (byte)((yPos / 256));
-            outBuffer[outIndex++] = (byte)((bitPerPixel % 256));
-            outBuffer[outIndex++] = (byte)((bitPerPixel / 256));
+            outBuffer[outIndex++] = (byte)((bytesPerRow % 256));
+            outBuffer[outIndex++] = (byte)((bytesPerRow / 256));
             outBuffer[outIndex++] = (byte)((inHeight % 256));
             outBuffer[outIndex++] = (byte)((inHeight / 256));
 
@@ -720,12 +720,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             uint inWidth = width;
             uint inHeight = height;
-            uint bitPerPixel = 0;
+            uint bytesPerRow = 0;
             uint outIndex = 0;
             byte[] ImageBuffer = null;
             byte[] outBuffer = null;
 
-            bitPerPixel = (uint)((inWidth / 8) + (((inWidth % 8) == 0) ? 0 : 1));
+            bytesPerRow = (uint)((inWidth / 8) + (((inWidth % 8) == 0) ? 0 : 1));
 
             MPosDebug.WriteLine("getLabelLZMACmd : START");
 
@@ -761,36 +761,36 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             outBuffer[outIndex++] = (byte)((xPos / 256));
             outBuffer[outIndex++] = (byte)((yPos % 256));
             outBuffer[outIndex++] = (byte)((yPos / 256));
-            outBuffer[outIndex++] = (byte)((bitPerPixel % 256));
-            outBuffer[outIndex++] = (byte)((bitPerPixel / 256));
+            outBuffer[outIndex++] = (byte)((bytesPerRow % 256));
+            outBuffer[outIndex++] = (byte)((bytesPerRow / 256));
             outBuffer[outIndex++] = (byte)((inHeight % 256));
             outBuffer[outIndex++] = (byte)((inHeight / 256));
 
             // LZMAで圧縮データを作成する
-            byte[] testBuffer = SevenZip.Compression.LZMA.am.Compress(ImageBuffer);
+            byte[] lzmaBuffer = SevenZip.Compression.LZMA.SevenZipHelper.Compress(ImageBuffer);
 
             // Compressed data can be longer than the input for noisy images; the buffer is then
             // rebuilt sized for the compressed block plus header.
-            if (ImageBuffer.Length < testBuffer.Length)
+            if (ImageBuffer.Length < lzmaBuffer.Length)
             {
                 //圧縮後のimageBuffer.Length＞元データのimageBuffer.Length
                 //      パディングした分だけコピー
                 //      ※ 回避策
-                byte[] separatedBuffer = new byte[testBuffer.Length + 15];
+                byte[] separatedBuffer = new byte[lzmaBuffer.Length + 15];
                 System.Buffer.BlockCopy(outBuffer, 0, separatedBuffer, 0, (int)outIndex);
                 outBuffer = separatedBuffer;
             }
 
             // 圧縮データの長さを格納
-            outBuffer[outIndex++] = (byte)(testBuffer.Length % 256);
-            outBuffer[outIndex++] = (byte)(testBuffer.Length / 256);
-            outBuffer[outIndex++] = (byte)(testBuffer.Length / 65536);
+            outBuffer[outIndex++] = (byte)(lzmaBuffer.Length % 256);
+            outBuffer[outIndex++] = (byte)(lzmaBuffer.Length / 256);
+            outBuffer[outIndex++] = (byte)(lzmaBuffer.Length / 65536);
 
             // 圧縮データを格納
-            System.Buffer.BlockCopy(testBuffer, 0, outBuffer, (int)outIndex, testBuffer.Length);
+            System.Buffer.BlockCopy(lzmaBuffer, 0, outBuffer, (int)outIndex, lzmaBuffer.Length);
 
             // 圧縮データの長さ分を足す
-            outIndex += (uint)testBuffer.Length;
+            outIndex += (uint)lzmaBuffer.Length;
 
             byte[] separatedBuffer1 = new byte[outIndex];
 
@@ -827,7 +827,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             const int  ESC_RL_HEADER_SIZE = 12;				// ヘッダーのバイトサイズ
             const uint ESC_RL_BREAK_SIZE = 5;				// フッターのバイトサイズ
 
-            uint bitPerPixel = 0;
+            uint bytesPerRow = 0;
             uint inWidth = width;
             uint inHeight = height;
             uint destIndex = 0;
@@ -841,19 +841,18 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("getRleCmd : width = " + width + ", height = " + height);
             MPosDebug.WriteLine("getRleCmd : brightnessLevel = " + brightnessLevel + ", alignment = " + alignment);
 
-            bitPerPixel = (uint)((inWidth / 8) + (((inWidth % 8) == 0) ? 0 : 1));
+            bytesPerRow = (uint)((inWidth / 8) + (((inWidth % 8) == 0) ? 0 : 1));
 
             //生成するCMDの最大量分の配列を生成する
-            int outSize = ((ESC_RL_HEADER_SIZE + (int)ESC_RL_BREAK_SIZE) * (int)escLoopMax) + (int)(bitPerPixel * outHeight);
+            int outSize = ((ESC_RL_HEADER_SIZE + (int)ESC_RL_BREAK_SIZE) * (int)escLoopMax) + (int)(bytesPerRow * outHeight);
             uint inHeightLeft = outHeight;
             uint inLocation = 0;
             byte[] outBuffer = new byte[outSize];
 
             //高さ情報
             byte[] imageBuffer = getDitherImage(pixelImg, width, height, brightnessLevel, isDithering, threshold);
-            // imageBuffer holds height*bitPerPixel bytes; bands read from it by byte offset
-            // inLocation*bitPerPixel.
-            uint imgHeight = (uint)imageBuffer.Length;
+            // imageBuffer holds height*bytesPerRow bytes; bands read from it by byte offset
+            // inLocation*bytesPerRow.
 
             while (inHeightLeft > 0)
             {
@@ -870,17 +869,17 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     outBuffer[destIndex++] = 0x00;//0x00
                     // This header carries the width in dots, bytes per row times 8, so width 100
                     // is sent as 104.
-                    outBuffer[destIndex++] = (byte)((bitPerPixel * 8) % 256);
-                    outBuffer[destIndex++] = (byte)((bitPerPixel * 8) / 256);
+                    outBuffer[destIndex++] = (byte)((bytesPerRow * 8) % 256);
+                    outBuffer[destIndex++] = (byte)((bytesPerRow * 8) / 256);
                     outBuffer[destIndex++] = (byte)(bandHeight % 256);
                     outBuffer[destIndex++] = (byte)(bandHeight / 256);
                 }
 
                 // Exclusive end of this band in imageBuffer; runs are stopped here, so a run never
                 // crosses into the next band's data.
-                uint inCount = bitPerPixel * (inLocation + bandHeight);	//ラスタの合計バイト数？
+                uint inCount = bytesPerRow * (inLocation + bandHeight);	//ラスタの合計バイト数？
                 uint continuityCount = 0;
-                uint i = inLocation * bitPerPixel;
+                uint i = inLocation * bytesPerRow;
 
                 for (; i < inCount; i++)
                 {
@@ -972,7 +971,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         //* 戻値 : ESC *のコマンド生成に成功するとデータが格納されたbyte型配列が戻る、失敗するとnullが戻る
         public static byte[] getEscStarCmd(byte[] pixelImg, uint width, uint height, uint brightnessLevel, int alignment, bool isDithering = true)
         {
-            uint bitPerPixel = 0;
+            uint stripCount = 0;
             uint inWidth = width;
             uint inHeight = height;
             uint destIndex = 0;
@@ -996,11 +995,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("getEscStarCmd : brightnessLevel = " + brightnessLevel);
 
             // Here the count is of 8-row strips, not bytes per row: 20 rows give 3 strips.
-            bitPerPixel = (uint)((inHeight / 8) + (((inHeight % 8) == 0) ? 0 : 1));
+            stripCount = (uint)((inHeight / 8) + (((inHeight % 8) == 0) ? 0 : 1));
 
             // Each strip takes 11 command bytes (three, three, two width bytes, three for the
             // feed) plus one byte per column.
-            outBuffer = new byte[(11 * bitPerPixel) + (inWidth * bitPerPixel)];
+            outBuffer = new byte[(11 * stripCount) + (inWidth * stripCount)];
 
             for (uint i = 0; i < inHeight; i += 8)
             {
@@ -1104,7 +1103,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             const uint GSV0_MAX_LINE = 100;			        // 一回に印字する行の最大数
             const int GSV0_HEADER_SIZE = 12;				// ヘッダーのバイトサイズ
 
-            uint bitPerPixel = 0;
+            uint bytesPerRow = 0;
             uint inWidth = width;
             uint inHeight = height;
             uint destIndex = 0;
@@ -1117,10 +1116,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("getGSv0Cmd : width = " + width + ", height = " + height);
             MPosDebug.WriteLine("getGSv0Cmd : brightnessLevel = " + brightnessLevel + ", alignment = " + alignment);
 
-            bitPerPixel = (uint)((inWidth / 8) + (((inWidth % 8) == 0) ? 0 : 1));   //1ラインのバイト数
+            bytesPerRow = (uint)((inWidth / 8) + (((inWidth % 8) == 0) ? 0 : 1));   //1ラインのバイト数
 
             //生成するCMDの最大量分の配列を生成する
-            int outSize = (GSV0_HEADER_SIZE * (int)gsv0LoopMax) + (int)(bitPerPixel * outHeight);
+            int outSize = (GSV0_HEADER_SIZE * (int)gsv0LoopMax) + (int)(bytesPerRow * outHeight);
             uint inHeightLeft = outHeight;
             uint inLocation = 0;
             byte[] outBuffer = new byte[outSize];
@@ -1138,15 +1137,15 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     outBuffer[destIndex++] = 0x30;//ビット情報
                     outBuffer[destIndex++] = 0x00;//倍幅?倍角？
                     // This header gives the width in bytes per row, not in dots as in getRleCmd.
-                    outBuffer[destIndex++] = (byte)(bitPerPixel % 256);
-                    outBuffer[destIndex++] = (byte)(bitPerPixel / 256);
+                    outBuffer[destIndex++] = (byte)(bytesPerRow % 256);
+                    outBuffer[destIndex++] = (byte)(bytesPerRow / 256);
                     outBuffer[destIndex++] = (byte)(bandHeight % 256);
                     outBuffer[destIndex++] = (byte)(bandHeight / 256);
                 }
 
                 //変換後イメージデータのコピー
-                uint inCount = bitPerPixel * (inLocation + bandHeight);	//ラスタの合計バイト数？
-                uint j = inLocation * bitPerPixel;
+                uint inCount = bytesPerRow * (inLocation + bandHeight);	//ラスタの合計バイト数？
+                uint j = inLocation * bytesPerRow;
                 for (; j < inCount; j++)
                 {
                     outBuffer[destIndex++] = imageBuffer[j];
@@ -1202,7 +1201,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             const uint ESCL_MAX_LINE = 100; 		    // 一回に印字する行の最大数
             const int ESCL_HEADER_SIZE = 24;			// GSv0ヘッダー＋LCLヘッダー
 
-            uint bitPerPixel = 0;
+            uint bytesPerRow = 0;
             uint inWidth = width;
             uint inHeight = height;
             uint destIndex = 0;
@@ -1215,10 +1214,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("getLZMACmd : width = " + width + ", height = " + height);
             MPosDebug.WriteLine("getLZMACmd : brightnessLevel = " + brightnessLevel + ", alignment = " + alignment);
 
-            bitPerPixel = (uint)((inWidth / 8) + (((inWidth % 8) == 0) ? 0 : 1));   //1ラインのバイト数
+            bytesPerRow = (uint)((inWidth / 8) + (((inWidth % 8) == 0) ? 0 : 1));   //1ラインのバイト数
 
             //生成するCMDの最大量分の配列を生成する
-            int outSize = (ESCL_HEADER_SIZE * (int)escLoopMax) + (int)(bitPerPixel * outHeight);
+            int outSize = (ESCL_HEADER_SIZE * (int)escLoopMax) + (int)(bytesPerRow * outHeight);
             uint inHeightLeft = outHeight;
             uint inLocation = 0;
             byte[] outBuffer = new byte[outSize];
@@ -1231,7 +1230,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 uint bandHeight = (inHeightLeft > ESCL_MAX_LINE) ? ESCL_MAX_LINE : inHeightLeft;
                 {
                     //変換後データ領域のサイズ＋ヘッダーサイズ(コマンド:GS v 0 = 8)
-                    int bandWidth = (int)(bitPerPixel * bandHeight);
+                    int bandWidth = (int)(bytesPerRow * bandHeight);
 
                     byte[] tempBuffer = new byte[bandWidth + 8];
 
@@ -1240,22 +1239,21 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     tempBuffer[1] = 0x76;
                     tempBuffer[2] = 0x30;//ビット情報
                     tempBuffer[3] = 0x00;//倍幅?倍角？
-                    tempBuffer[4] = (byte)(bitPerPixel % 256);
-                    tempBuffer[5] = (byte)(bitPerPixel / 256);
+                    tempBuffer[4] = (byte)(bytesPerRow % 256);
+                    tempBuffer[5] = (byte)(bytesPerRow / 256);
                     tempBuffer[6] = (byte)(bandHeight % 256);
                     tempBuffer[7] = (byte)(bandHeight / 256);
-                    Buffer.BlockCopy(imageBuffer, (int)(inLocation * bitPerPixel), tempBuffer, 8, bandWidth);//GYXの本体を格納
+                    Buffer.BlockCopy(imageBuffer, (int)(inLocation * bytesPerRow), tempBuffer, 8, bandWidth);//GYXの本体を格納
 
 
                     //LZMA圧縮を行う
-                    byte[] zLibbuffer;
-                    zLibbuffer = SevenZip.Compression.LZMA.am.Compress(tempBuffer);
+                    byte[] lzmaBuffer = SevenZip.Compression.LZMA.SevenZipHelper.Compress(tempBuffer);
 
                     // The 24 bytes per band in the initial estimate may not cover a band that
                     // compresses poorly, so the buffer grows to exactly what this band needs.
-                    if ((destIndex + zLibbuffer.Length + 12) > outBuffer.Length)
+                    if ((destIndex + lzmaBuffer.Length + 12) > outBuffer.Length)
                     {
-                        byte[] expandedBuffer = new byte[(destIndex + (uint)zLibbuffer.Length + 12)];
+                        byte[] expandedBuffer = new byte[(destIndex + (uint)lzmaBuffer.Length + 12)];
                         Buffer.BlockCopy(outBuffer, 0, expandedBuffer, 0, (int)destIndex);
                         outBuffer = expandedBuffer;
                     }
@@ -1267,12 +1265,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     outBuffer[destIndex++] = 0x00;
                     outBuffer[destIndex++] = 0x00;
                     // Compressed length as three bytes, low first, matching getLabelLZMACmd.
-                    outBuffer[destIndex++] = (byte)(zLibbuffer.Length % 256);
-                    outBuffer[destIndex++] = (byte)(zLibbuffer.Length / 256);
-                    outBuffer[destIndex++] = (byte)(zLibbuffer.Length / 65536);
+                    outBuffer[destIndex++] = (byte)(lzmaBuffer.Length % 256);
+                    outBuffer[destIndex++] = (byte)(lzmaBuffer.Length / 256);
+                    outBuffer[destIndex++] = (byte)(lzmaBuffer.Length / 65536);
 
-                    Buffer.BlockCopy(zLibbuffer, 0, outBuffer, (int)destIndex, zLibbuffer.Length);
-                    destIndex += (uint)zLibbuffer.Length;
+                    Buffer.BlockCopy(lzmaBuffer, 0, outBuffer, (int)destIndex, lzmaBuffer.Length);
+                    destIndex += (uint)lzmaBuffer.Length;
 
                     //BL終了
                     outBuffer[destIndex++] = 0x08;
@@ -1331,7 +1329,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             const uint ESC_I_MAX_LINE = 100;                // 一回に印字する行の最大数
             const int ESC_I_HEADER_SIZE = 12;               // ヘッダーのバイトサイズ
 
-            uint bitPerPixel = 0;
+            uint bytesPerRow = 0;
             uint inWidth = width;
             uint inHeight = height;
             uint destIndex = 0;
@@ -1344,10 +1342,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("getEscICmd : width = " + width + ", height = " + height);
             MPosDebug.WriteLine("getEscICmd : brightnessLevel = " + brightnessLevel + ", alignment = " + alignment);
 
-            bitPerPixel = (uint)((inWidth / 8) + (((inWidth % 8) == 0) ? 0 : 1));   //1ラインのバイト数
+            bytesPerRow = (uint)((inWidth / 8) + (((inWidth % 8) == 0) ? 0 : 1));   //1ラインのバイト数
 
             //生成するCMDの最大量分の配列を生成する
-            int outSize = (ESC_I_HEADER_SIZE * (int)escIMax_mod) + (int)(bitPerPixel * outHeight);
+            int outSize = (ESC_I_HEADER_SIZE * (int)escIMax_mod) + (int)(bytesPerRow * outHeight);
             uint inHeightLeft = outHeight;
             uint inLocation = 0;
             byte[] outBuffer = new byte[outSize];
@@ -1366,13 +1364,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     outBuffer[destIndex++] = 0x49;
                     outBuffer[destIndex++] = 0x00;
                     outBuffer[destIndex++] = (byte)num;
-                    outBuffer[destIndex++] = (byte)((bitPerPixel) % 256);
+                    outBuffer[destIndex++] = (byte)((bytesPerRow) % 256);
                     outBuffer[destIndex++] = (byte)((bandHeight) % 256);
                 }
 
                 //変換後イメージデータのコピー
-                uint inCount = bitPerPixel * (inLocation + bandHeight); //ラスタの合計バイト数？
-                uint j = inLocation * bitPerPixel;
+                uint inCount = bytesPerRow * (inLocation + bandHeight); //ラスタの合計バイト数？
+                uint j = inLocation * bytesPerRow;
                 for (; j < inCount; j++)
                 {
                     outBuffer[destIndex++] = imageBuffer[j];
