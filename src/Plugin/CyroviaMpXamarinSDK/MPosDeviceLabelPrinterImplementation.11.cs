@@ -163,8 +163,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPDF : END");
                 return 1002;
             }
-            // The rotation must equal one of the numeric values of MPosLabelRotation; the check
-            // needs no cast of the value itself.
+            // The rotation must equal one of the numeric values of MPosLabelRotation.
             if ((Enum.GetValues(typeof(MPosLabelRotation))).Cast<int>().Any(x => x == rotation) == false)
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMicroPDF : MPOS_FAIL_INVALID_PARAMETER");
@@ -387,16 +386,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 return 0;
             }
         }
-
-        // --------------------------------------
-        //   LabelPrinterImplementation method
-        // --------------------------------------
-        //
-        // * mPOSDeviceLabelPrinterImplementation#drawBarcodeCodaBlock
-        // * mPOSDeviceLabelPrinterImplementation#drawBarcodeMicroPDF
-        // * mPOSDeviceLabelPrinterImplementation#drawBarcodeIMB
-        // * mPOSDeviceLabelPrinterImplementation#drawBarcodePlessey
-
     }
     /// <summary>
     /// @endcond

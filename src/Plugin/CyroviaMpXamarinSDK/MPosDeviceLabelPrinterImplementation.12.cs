@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Threading.Tasks;
 using System.Linq;
 using System.Text;
@@ -35,14 +34,14 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             if (false == this.IsOpen) {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : END");
-                return (int)MPosResult.MPOS_FAIL_NO_OPEN;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
             else if (
-                (((IEnumerable)Enum.GetValues(typeof(MPosLabelRotation))).Cast<int>().Any(x => x == rotation) == false)
+                (Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation) == false)
             ) {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeTLC39 : END");
-                return (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             } 
             else {
 
@@ -110,12 +109,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 MPosDebug.WriteLine("PrinterImplementation drawBarcodeTLC39 : END");
 
                 if (0 >= wroteSize) { 
-                    return (int)MPosResult.MPOS_FAIL_WRITE; 
+                    return MPosResult.MPOS_FAIL_WRITE; 
                 }
 
             }
 
-            return (int)MPosResult.MPOS_SUCCESS;
+            return MPosResult.MPOS_SUCCESS;
         }
 
 
@@ -155,20 +154,20 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             if (false == this.IsOpen) {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : END");
-                return (int)MPosResult.MPOS_FAIL_NO_OPEN;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
 
             // Both barcodeType and rotation must match defined enum values; otherwise nothing is
             // sent.
             bool[] checkArray = new bool[] {
-                ((IEnumerable)Enum.GetValues(typeof(MPosLabelRSSType))).Cast<int>().Any(x => x == barcodeType),
-                ((IEnumerable)Enum.GetValues(typeof(MPosLabelRotation))).Cast<int>().Any(x => x == rotation),
+                Enum.GetValues(typeof(MPosLabelRSSType)).Cast<int>().Any(x => x == barcodeType),
+                Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation),
             };
             if (checkArray.All(x => x) == false)
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeRSS : END");
-                return (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             } 
             else {
 
@@ -236,12 +235,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 MPosDebug.WriteLine("PrinterImplementation drawBarcodeRSS : END");
 
                 if (0 >= wroteSize) { 
-                    return (int)MPosResult.MPOS_FAIL_WRITE; 
+                    return MPosResult.MPOS_FAIL_WRITE; 
                 }
 
             }
 
-            return (int)MPosResult.MPOS_SUCCESS;
+            return MPosResult.MPOS_SUCCESS;
         }
 
         /// <summary>
@@ -277,24 +276,24 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             if (false == this.IsOpen) {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : END");
-                return (int)MPosResult.MPOS_FAIL_NO_OPEN;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
             MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : test-0");
             bool[] checkArray = { true, true, true };
             MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : test-1");
             // fontSelection is a char, so it is compared by its numeric code against the
             // MPosLabelVectorFont values, not by its printed character.
-            checkArray[0] = ((IEnumerable)Enum.GetValues(typeof(MPosLabelVectorFont))).Cast<int>().Any(x => x == fontSelection);
+            checkArray[0] = Enum.GetValues(typeof(MPosLabelVectorFont)).Cast<int>().Any(x => x == fontSelection);
             MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : test-2");
-            checkArray[1] = ((IEnumerable)Enum.GetValues(typeof(MPosLabelRotation))).Cast<int>().Any(x => x == rotation);
+            checkArray[1] = Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation);
             MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : test-3");
-            checkArray[2] = ((IEnumerable)Enum.GetValues(typeof(MPosLabelAlignment))).Cast<int>().Any(x => x == alignment);
+            checkArray[2] = Enum.GetValues(typeof(MPosLabelAlignment)).Cast<int>().Any(x => x == alignment);
             MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : test-4");
             if (checkArray.All(x => x) == false)
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : END");
-                return (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             // check pram end
@@ -383,58 +382,58 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             
             printCommand += "'";
                 
-            byte[] url = null;
+            byte[] text = null;
             // The font decides the byte encoding of the text: BIG5 uses 950, GB2312 936, Shift-JIS
             // 932, KS5601 949, and both OCR fonts 1252. ASCII passes -1 to getEncodedTextData.
             switch ((MPosLabelVectorFont) fontSelection)
             {
                 case MPosLabelVectorFont.MPOS_LABEL_VECTOR_FONT_BIG5:
                     MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_CODEPAGE_CHINA_BIG5");
-                    url = getEncodedTextData(data, 950);
+                    text = getEncodedTextData(data, 950);
                     break;
                 case MPosLabelVectorFont.MPOS_LABEL_VECTOR_FONT_GB2312:
                     MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_CODEPAGE_CHINA_GB2312");
-                    url = getEncodedTextData(data, 936);
+                    text = getEncodedTextData(data, 936);
                     break;
                 case MPosLabelVectorFont.MPOS_LABEL_VECTOR_FONT_SHIFT_JIS:
                     MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_CODEPAGE_JAPAN_SHIFTJIS");
-                    url = getEncodedTextData(data, 932);
+                    text = getEncodedTextData(data, 932);
                     break;
                 case MPosLabelVectorFont.MPOS_LABEL_VECTOR_FONT_KS5601:
                     MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_CODEPAGE_KOREA_KS5601");
-                    url = getEncodedTextData(data, 949);
+                    text = getEncodedTextData(data, 949);
                     break;
                 case MPosLabelVectorFont.MPOS_LABEL_VECTOR_FONT_ASCII:
-                    url = getEncodedTextData(data, -1);
+                    text = getEncodedTextData(data, -1);
                     break;
                 case MPosLabelVectorFont.MPOS_LABEL_VECTOR_FONT_OCR_A:
                     MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_LABEL_VECTOR_FONT_OCR");
-                    url = getEncodedTextData(data, 1252);
+                    text = getEncodedTextData(data, 1252);
                     break;
                 case MPosLabelVectorFont.MPOS_LABEL_VECTOR_FONT_OCR_B:
                     MPosDebug.WriteLine("LabelPrinterImplementation drawTextVectorFont : MPOS_LABEL_VECTOR_FONT_OCR");
-                    url = getEncodedTextData(data, 1252);
+                    text = getEncodedTextData(data, 1252);
                     break;
                 default:
                     break;
             }
 
-            int ret = (int)MPosResult.MPOS_SUCCESS;
-            // url stays null only when no case above matched. In that case the write is skipped
+            int ret = MPosResult.MPOS_SUCCESS;
+            // text stays null only when no case above matched. In that case the write is skipped
             // and ret keeps its initial success value.
-            if (null != url)
+            if (null != text)
             {
                 // The command prefix and the closing quote are ASCII bytes, while the text between
                 // them is the code-page bytes from the switch. Encoding the whole string at once
                 // would lose the per-font encoding.
                 var byteData = MPosByteArrayHelper.concat(
                     Encoding.ASCII.GetBytes(printCommand),
-                    url,
+                    text,
                     Encoding.ASCII.GetBytes("'\r\n")
                 );
                 var wroteSize = await _MPosConnection.writeAsync(DeviceID, byteData, true, true, 3000);
                 MPosDebug.WriteLine("PrinterImplementation drawTextVectorFont : written bytes = " + wroteSize);
-                if (0 >= wroteSize) { ret = (int)MPosResult.MPOS_FAIL_WRITE; }
+                if (0 >= wroteSize) { ret = MPosResult.MPOS_FAIL_WRITE; }
             }
             MPosDebug.WriteLine("PrinterImplementation drawTextVectorFont : END");
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Collections;
 using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions;
 using System.Threading.Tasks;
 
@@ -112,7 +111,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
             // rfidType must match one of the values defined in MPosLabelRfidTransponderType.
             // Adding a value to that enum makes it accepted here with no other change.
-            if ((System.Enum.GetValues(typeof(MPosLabelRfidTransponderType)) as IEnumerable).Cast<int>().Any(x => x == rfidType) == false)
+            if (System.Enum.GetValues(typeof(MPosLabelRfidTransponderType)).Cast<int>().Any(x => x == rfidType) == false)
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation setupRFID : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation setupRFID : END");
@@ -174,14 +173,14 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // A null fieldSizes, an empty segment such as "8,,8", or a non-numeric segment throws
             // from Split or int.Parse. None of these cases is turned into a result code.
             string[] sizes = fieldSizes.Split(',');
-            int fieldCount = 0;
+            int fieldSizeTotal = 0;
             foreach (string s in sizes)
             {
-                fieldCount += int.Parse(s);
+                fieldSizeTotal += int.Parse(s);
             }
-            if (totalSize != fieldCount)
+            if (totalSize != fieldSizeTotal)
             {
-                MPosDebug.WriteLine("LabelPrinterImplementation setEPCDataStructure : fieldCount = " + fieldCount);
+                MPosDebug.WriteLine("LabelPrinterImplementation setEPCDataStructure : fieldCount = " + fieldSizeTotal);
                 MPosDebug.WriteLine("LabelPrinterImplementation setEPCDataStructure : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation setEPCDataStructure : END");
                 return (int)Result.MPOS_FAIL_INVALID_PARAMETER;
@@ -216,7 +215,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 MPosDebug.WriteLine("LabelPrinterImplementation writeRFID : END");
                 return (int)Result.MPOS_FAIL_NO_OPEN;
             }
-            if ((System.Enum.GetValues(typeof(MPosLabelRfidDataType)) as IEnumerable).Cast<int>().Any(x => x == dataType) == false)
+            if (System.Enum.GetValues(typeof(MPosLabelRfidDataType)).Cast<int>().Any(x => x == dataType) == false)
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation writeRFID : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation writeRFID : END");

@@ -37,7 +37,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawPDFFile : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawPDFFile : END");
-                return 1002;
+                return MPosConstants.MPOS_FAIL_NO_OPEN;
             }
 
             try
@@ -71,7 +71,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                     // Any non-zero ditheringType or compressType switches that option on, not just
                     // 1.
-                    returnValue = await drawImage(bitmapImage, xPos, yPos, width, 50, ditheringType != 0 ? true : false, compressType != 0 ? true : false);
+                    returnValue = await drawImage(bitmapImage, xPos, yPos, width, 50, ditheringType != 0, compressType != 0);
                 }
                 // A non-zero drawImage result is returned unchanged to the caller.
                 if (returnValue != 0)
@@ -89,14 +89,14 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 // Access denied on opening or reading the file maps to 5001.
                 if (e.HResult == WinDef.E_ACCESSDENIED)
                 {
-                    returnValue = 5001;
+                    returnValue = MPosConstants.MPOS_FAIL_NO_ACCESS;
                     MPosDebug.WriteLine("LabelPrinterImplementation drawPDFFile : UnauthorizedAccessException");
                 }
                 // A missing file maps to 1008.
                 if (e.HResult == WinDef.E_FILE_NOT_FOUND)
                 {
                     MPosDebug.WriteLine("LabelPrinterImplementation drawPDFFile : FileNotFoundException");
-                    returnValue = 1008;
+                    returnValue = MPosConstants.MPOS_FAIL_CANT_OPEN;
                 }
 
             }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -24,7 +23,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
             bool[] isParameterCheck = new bool[] { true, true };
             isParameterCheck[0] = (Enum.GetValues(typeof(MPosLabelRotation))).Cast<int>().Any(x => x == rotation);
@@ -33,7 +32,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcode1D : END");
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
             if (xPos < 0)
             {
@@ -76,11 +75,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("PrinterImplementation drawBarcode1D : END");
             if (result <= 0)
             {
-                return 1000;
+                return MPosResult.MPOS_FAIL_WRITE;
             }
             else
             {
-                return 0;
+                return MPosResult.MPOS_SUCCESS;
             }
         }
 
@@ -99,13 +98,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePDF417 : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePDF417 : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
             if ((Enum.GetValues(typeof(MPosLabelRotation))).Cast<int>().Any(x => x == rotation) == false)
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePDF417 : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodePDF417 : END");
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
             if (xPos < 0)
             {
@@ -150,11 +149,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("PrinterImplementation drawBarcodePDF417 : END");
             if (result <= 0)
             {
-                return 1000;
+                return MPosResult.MPOS_FAIL_WRITE;
             }
             else
             {
-                return 0;
+                return MPosResult.MPOS_SUCCESS;
             }
         }
 
@@ -170,13 +169,13 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQRCode : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQRCode : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
             if ((Enum.GetValues(typeof(MPosLabelRotation))).Cast<int>().Any(x => x == rotation) == false)
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQRCode : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeQRCode : END");
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
             if (xPos < 0)
             {
@@ -205,11 +204,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeQRCode : END");
             if (result <= 0)
             {
-                return 1000;
+                return MPosResult.MPOS_FAIL_WRITE;
             }
             else
             {
-                return 0;
+                return MPosResult.MPOS_SUCCESS;
             }
         }
 
@@ -228,7 +227,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : END");
-                return 1002;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
             bool[] isParameterCheck = new bool[] { true, true };
             isParameterCheck[0] = (Enum.GetValues(typeof(MPosLabelRotation))).Cast<int>().Any(x => x == rotation);
@@ -237,7 +236,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawBarcodeMSI : END");
-                return 1004;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
             if (xPos < 0)
             {
@@ -301,11 +300,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("PrinterImplementation drawBarcodeMSI : END");
             if (result <= 0)
             {
-                return 1000;
+                return MPosResult.MPOS_FAIL_WRITE;
             }
             else
             {
-                return 0;
+                return MPosResult.MPOS_SUCCESS;
             }
         }
 
@@ -327,16 +326,16 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             if (false == this.IsOpen) {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : END");
-                return (int)MPosResult.MPOS_FAIL_NO_OPEN;
+                return MPosResult.MPOS_FAIL_NO_OPEN;
             }
             bool[] checkArray = { true, true };
-            checkArray[0] = ((IEnumerable)Enum.GetValues(typeof(MPosLabelRotation))).Cast<int>().Any(x => x == rotation);
-            checkArray[1] = ((IEnumerable)Enum.GetValues(typeof(MPosLabelAlignment))).Cast<int>().Any(x => x == alignment);
+            checkArray[0] = Enum.GetValues(typeof(MPosLabelRotation)).Cast<int>().Any(x => x == rotation);
+            checkArray[1] = Enum.GetValues(typeof(MPosLabelAlignment)).Cast<int>().Any(x => x == alignment);
             if (checkArray.All(x => x) == false)
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : MPOS_FAIL_INVALID_PARAMETER");
                 MPosDebug.WriteLine("LabelPrinterImplementation drawTextDeviceFont : END");
-                return (int)MPosResult.MPOS_FAIL_INVALID_PARAMETER;
+                return MPosResult.MPOS_FAIL_INVALID_PARAMETER;
             }
 
             string printCommand;
@@ -406,7 +405,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             byte[] text = getEncodedTextData(data, -1);
 
-            int ret = (int)MPosResult.MPOS_SUCCESS;
+            int ret = MPosResult.MPOS_SUCCESS;
             if (null != text)
             {
                 var byteData = MPosByteArrayHelper.concat(
@@ -416,7 +415,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 );
                 var wroteSize = await _MPosConnection.writeAsync(DeviceID, byteData, true, true, 3000);
                 MPosDebug.WriteLine("PrinterImplementation drawTextDeviceFont : written bytes = " + wroteSize);
-                if (0 >= wroteSize) { ret = (int)MPosResult.MPOS_FAIL_WRITE; }
+                if (0 >= wroteSize) { ret = MPosResult.MPOS_FAIL_WRITE; }
             }
             MPosDebug.WriteLine("PrinterImplementation drawTextDeviceFont : END");
 

@@ -31,7 +31,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation openService : END");
-                return 1;
+                return MPosError.MPOS_ALREADY_OPEN;
             }
 
             // A null connection from the builder is the only failure that returns before events
@@ -127,8 +127,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 returnValue = MPosApiErrorCodeProvider.MPOS_SUCCESS;
             }
 
-            // Only a successful open in SPP mode registers the device ID with the connection
-            // builder; closeService removes it again for SPP mode, so the two must stay paired.
+            // Only a successful open in hub mode registers the device ID with the connection
+            // builder; closeService removes it again in hub mode, so the two must stay paired.
             if ((this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE) && (returnValue == MPosApiErrorCodeProvider.MPOS_SUCCESS))
             {
                 MPosConnectionBuilderImplementation.AddDevice(this.DeviceID);
@@ -154,7 +154,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("LabelPrinterImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine("LabelPrinterImplementation openService : END");
-                return 1;
+                return MPosError.MPOS_ALREADY_OPEN;
             }
 
             return await this.openService(deviceId, timeout);
@@ -303,7 +303,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             setBasicMode = null;
 
-            // In SPP mode the read-mode command comes from the command builder. Otherwise a fixed
+            // In hub mode the read-mode command comes from the command builder. Otherwise a fixed
             // five-byte command carries the device ID in one byte, which is why IDs of 255 and
             // above get no command.
             if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
@@ -318,7 +318,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 }
             }
 
-            // setBasicMode stays null when the device ID is 255 or more outside SPP mode, and it
+            // setBasicMode stays null when the device ID is 255 or more outside hub mode, and it
             // is still passed to writeAsync.
             await this._MPosConnection.writeAsync(this.DeviceID, setBasicMode, storeData:false, addBgtHeader: false);
 

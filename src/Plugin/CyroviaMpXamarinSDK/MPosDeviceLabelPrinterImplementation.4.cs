@@ -99,7 +99,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 writeCommandData = MPosByteArrayHelper.concat(new byte[][] { readModeCommandData, addMPosHeaderCommandData });
             }
 
-            int writResult = await this._MPosConnection.writeAsync(this.DeviceID, writeCommandData, false);
+            await this._MPosConnection.writeAsync(this.DeviceID, writeCommandData, false);
 
             // Waits for two status bytes for up to 1500 ms; a null result means nothing arrived in
             // time.
@@ -197,9 +197,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // read-mode and header wrapping, whatever the command mode.
             byte[] writeCommandData = Encoding.ASCII.GetBytes("CB@^PI0\r\n^PI02\r\n");
 
-            int writResult = await this._MPosConnection.writeAsync(this.DeviceID, writeCommandData, true, true);
+            int writeResult = await this._MPosConnection.writeAsync(this.DeviceID, writeCommandData, true, true);
 
-            if (writResult != 0)
+            if (writeResult != 0)
             {
                 byte[] readData;
 
@@ -282,9 +282,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 writeCommandData = MPosByteArrayHelper.concat(new byte[][] { readModeCommandData, addMPosHeaderCommandData });
             }
 
-            int writResult = await this._MPosConnection.writeAsync(this.DeviceID, writeCommandData, true, true);
+            int writeResult = await this._MPosConnection.writeAsync(this.DeviceID, writeCommandData, true, true);
 
-            if (writResult != 0)
+            if (writeResult != 0)
             {
                 // The reply is taken up to CR LF within 2000 ms and decoded as ASCII; a write
                 // result of zero skips the read entirely.

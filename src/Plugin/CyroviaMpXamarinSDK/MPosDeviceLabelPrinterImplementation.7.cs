@@ -38,7 +38,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 if (this.IsOpen == false) {
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : MPOS_FAIL_NO_OPEN");
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END");
-                    return (1002);
+                    return MPosConstants.MPOS_FAIL_NO_OPEN;
                 }
 
                 // Only a WriteableBitmap is accepted. Any other object, or null, returns 1004.
@@ -46,7 +46,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 if (bitmap == null) {
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : MPOS_FAIL_INVALID_PARAMETER");
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END");
-                    return (1004);
+                    return MPosConstants.MPOS_FAIL_INVALID_PARAMETER;
                 }
 
                 // A width of zero is rejected here. Other widths are passed to the resize step
@@ -54,7 +54,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 if (width == 0) {
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : MPOS_FAIL_INVALID_PARAMETER");
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END");
-                    return (1004);
+                    return MPosConstants.MPOS_FAIL_INVALID_PARAMETER;
                 }
 
                 // Try each encoder/decoder pair in turn (BMP, PNG, JPEG, GIF, TIFF, JPEG XR) and
@@ -153,10 +153,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                                           // found) are passed on to the caller. Every other
                                           // exception is logged and swallowed, and the method
                                           // returns 1000.
-                                          if (e.HResult == (unchecked((int)0x80070005))) {
+                                          if (e.HResult == WinDef.E_ACCESSDENIED) {
                                               throw (e);
                                           }
-                                          else if (e.HResult == (unchecked((int)0x80070002))) {
+                                          else if (e.HResult == WinDef.E_FILE_NOT_FOUND) {
                                               throw (e);
                                           }
                                       }
@@ -192,7 +192,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 {
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : MPOS_FAIL_NO_OPEN");
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END");
-                    return (1002);
+                    return MPosConstants.MPOS_FAIL_NO_OPEN;
                 }
 
                 WriteableBitmap bitmap = bitmapSrc as WriteableBitmap;
@@ -200,14 +200,14 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 {
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : MPOS_FAIL_INVALID_PARAMETER");
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END");
-                    return (1004);
+                    return MPosConstants.MPOS_FAIL_INVALID_PARAMETER;
                 }
 
                 if (width == 0)
                 {
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : MPOS_FAIL_INVALID_PARAMETER");
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END");
-                    return (1004);
+                    return MPosConstants.MPOS_FAIL_INVALID_PARAMETER;
                 }
 
                 // Same format fallback as drawImage: the first pair that yields pixel data wins.
@@ -311,11 +311,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 MPosDebug.WriteLine("LabelPrinterImplementation drawImage : Exception = " + e.ToString());
                 MPosDebug.WriteLine("LabelPrinterImplementation drawImage : END");
                 // Only access denied and file not found are rethrown. Other failures return 1000.
-                if (e.HResult == (unchecked((int)0x80070005)))
+                if (e.HResult == WinDef.E_ACCESSDENIED)
                 {
                     throw (e);
                 }
-                else if (e.HResult == (unchecked((int)0x80070002)))
+                else if (e.HResult == WinDef.E_FILE_NOT_FOUND)
                 {
                     throw (e);
                 }
@@ -338,7 +338,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             int iResult = 0;
 
             try {
-                Guid   guiEncoderId = BitmapDecoder.BmpDecoderId;
+                Guid   guiDecoderId = BitmapDecoder.BmpDecoderId;
                 uint[] uiSize       = new uint[2];
                 byte[] byCmd        = null;
                 byte[] byPixISrc    = null;
@@ -416,7 +416,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 }
 
                 // uiSize receives the resized width and height used by the command builders.
-                byPixISrc = await MPosImagePrintCommand.getResizedPixelData(fileDecode, guiEncoderId, width, uiSize);
+                byPixISrc = await MPosImagePrintCommand.getResizedPixelData(fileDecode, guiDecoderId, width, uiSize);
                 
                 if (byPixISrc != null) {
                     if (isCompress) {
@@ -446,20 +446,20 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 uiSize        = null;
                 byCmd         = null;
                 byPixISrc     = null;
-                guiEncoderId  = new Guid();
+                guiDecoderId  = new Guid();
             }
        catch(Exception e)    {
                                       // Access denied maps to MPOS_FAIL_NO_ACCESS and file not
                                       // found maps to MPOS_FAIL_CANT_OPEN. Every other exception,
                                       // including decode failures, is reported as
                                       // MPOS_FAIL_INVALID_PARAMETER.
-                                      if (e.HResult == (unchecked((int)0x80070005)))
+                                      if (e.HResult == WinDef.E_ACCESSDENIED)
                                       {
                                           MPosDebug.WriteLine("PrinterImplementation printImageFile : MPOS_FAIL_NO_ACCESS");
                                           MPosDebug.WriteLine("PrinterImplementation printImageFile : END");
                                           return (MPosConstants.MPOS_FAIL_NO_ACCESS);
                                       }
-                                      else if (e.HResult == (unchecked((int)0x80070002)))
+                                      else if (e.HResult == WinDef.E_FILE_NOT_FOUND)
                                       {
                                           MPosDebug.WriteLine("PrinterImplementation printImageFile : MPOS_FAIL_CANT_OPEN");
                                           MPosDebug.WriteLine("PrinterImplementation printImageFile : END");

@@ -4,7 +4,6 @@ using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions;
 using System.Threading.Tasks;
 using Windows.Graphics.Imaging;
 using Windows.Storage;
-using Windows.Storage.Streams;
 using System.Runtime.InteropServices.WindowsRuntime;
 
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
@@ -75,57 +74,57 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 uint[] resizedImageInfo = new uint[2];
 
-                StorageFile watermarkFile;
+                StorageFile imageFile;
                 // App package and app data URIs must be opened through
                 // GetFileFromApplicationUriAsync. Any other string is treated as a file system
                 // path.
                 if (filePath.Contains("ms-appx:///") || filePath.Contains("ms-appdata:///") || filePath.Contains("ms-appx-web:///"))
                 {
-                    watermarkFile = await StorageFile.GetFileFromApplicationUriAsync(new Uri(filePath));
+                    imageFile = await StorageFile.GetFileFromApplicationUriAsync(new Uri(filePath));
                 }
                 else
                 {
-                    watermarkFile = await StorageFile.GetFileFromPathAsync(filePath);
+                    imageFile = await StorageFile.GetFileFromPathAsync(filePath);
                 }
 
                 // Fills resizedImageInfo in place; it must be allocated with two slots before this
                 // call, because the command builders read it as width and height.
-                byte[] pixels =	await MPosImagePrintCommand.getResizedPixelData(watermarkFile, bitmapDecoderGuid, width, resizedImageInfo);
+                byte[] pixels =	await MPosImagePrintCommand.getResizedPixelData(imageFile, bitmapDecoderGuid, width, resizedImageInfo);
 
-                byte[] Results = null;
+                byte[] commandData = null;
 
                 if (isCompress)
                 {
                     // A brightness of zero or below is replaced with 50. The RLE path is used only
                     // when isCompress is true, and the threshold strategy is fixed at 128.
-                    Results = MPosImagePrintCommand.getLabelRleCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],
+                    commandData = MPosImagePrintCommand.getLabelRleCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],
                         (UInt32)(brightness > 0 ? brightness : 50),
                         isDithering, threshold: 128);
                 }
                 else
                 {
-                    Results = MPosImagePrintCommand.getLabelLDCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],
+                    commandData = MPosImagePrintCommand.getLabelLDCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],
                         (UInt32)(brightness > 0 ? brightness : 50),
                         isDithering, threshold: 128);
                 }
 
                 // If no command bytes were built, nothing is sent and the method returns the
                 // starting 1000.
-                if (Results != null)
+                if (commandData != null)
                 {
                     // Every image command is terminated with CR LF before it is written to the
                     // device.
-                    byte[] sendCmdData = MPosByteArrayHelper.concat(Results, Encoding.ASCII.GetBytes("\r\n"));
+                    byte[] sendCmdData = MPosByteArrayHelper.concat(commandData, Encoding.ASCII.GetBytes("\r\n"));
 
                     // The write is limited to 3000 ms. A count of zero or less leaves the result
                     // at 1000, and any positive count is reported as success (0), even if only
                     // part of the data was sent.
-                    int writtenBytesCount2 = await _MPosConnection.writeAsync(DeviceID, sendCmdData, true, true, 3000);
-                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : written bytes = " + writtenBytesCount2);
+                    int writtenBytesCount = await _MPosConnection.writeAsync(DeviceID, sendCmdData, true, true, 3000);
+                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : written bytes = " + writtenBytesCount);
 
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
 
-                    if (writtenBytesCount2 <= 0)
+                    if (writtenBytesCount <= 0)
                     {
                         resultCode = 1000;
                     }
@@ -147,11 +146,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 // Only access-denied (0x80070005) and file-not-found (0x80070002) are rethrown to
                 // the caller. Every other failure is logged and swallowed, and the method then
                 // returns the 1000 set at the top.
-                if (e.HResult == unchecked((int)0x80070005))
+                if (e.HResult == WinDef.E_ACCESSDENIED)
                 {
                     throw e;
                 }
-                else if (e.HResult == unchecked((int)0x80070002))
+                else if (e.HResult == WinDef.E_FILE_NOT_FOUND)
                 {
                     throw e;
                 }
@@ -226,19 +225,19 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             try
             {
-                StorageFile watermarkFile;
+                StorageFile imageFile;
                 if (filePath.Contains("ms-appx:///") || filePath.Contains("ms-appdata:///") || filePath.Contains("ms-appx-web:///"))
                 {
-                    watermarkFile = await StorageFile.GetFileFromApplicationUriAsync(new Uri(filePath));
+                    imageFile = await StorageFile.GetFileFromApplicationUriAsync(new Uri(filePath));
                 }
                 else
                 {
-                    watermarkFile = await StorageFile.GetFileFromPathAsync(filePath);
+                    imageFile = await StorageFile.GetFileFromPathAsync(filePath);
                 }
                 
-                byte[] Results = null;
+                byte[] commandData = null;
                 uint[] resizedImageInfo = new uint[2];
-                byte[] pixels =	await MPosImagePrintCommand.getResizedPixelData(watermarkFile, bitmapDecoderGuid, width, resizedImageInfo);
+                byte[] pixels =	await MPosImagePrintCommand.getResizedPixelData(imageFile, bitmapDecoderGuid, width, resizedImageInfo);
 
                 bool isDithering = true;
                 if (ditheringType == 0)
@@ -250,27 +249,27 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 {
                     // The caller's threshold is passed through unchanged, where the first overload
                     // always passes 128.
-                    Results = MPosImagePrintCommand.getLabelRleCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],/*brightness*/ 50, isDithering, threshold: threshold);
+                    commandData = MPosImagePrintCommand.getLabelRleCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],/*brightness*/ 50, isDithering, threshold: threshold);
                 }
                 else if (compressType == 2)
                 {
-                    Results = MPosImagePrintCommand.getLabelLZMACmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],/*brightness*/ 50, isDithering, threshold: threshold);
+                    commandData = MPosImagePrintCommand.getLabelLZMACmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],/*brightness*/ 50, isDithering, threshold: threshold);
                 }
                 else
                 {
-                    Results = MPosImagePrintCommand.getLabelLDCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],/*brightness*/ 50, isDithering, threshold: threshold);
+                    commandData = MPosImagePrintCommand.getLabelLDCmd(pixels, (uint)startPosX, (uint)startPosY, resizedImageInfo[0], resizedImageInfo[1],/*brightness*/ 50, isDithering, threshold: threshold);
                 }
 
-                if (Results != null)
+                if (commandData != null)
                 {
-                    byte[] sendCmdData = MPosByteArrayHelper.concat(Results, Encoding.ASCII.GetBytes("\r\n"));
+                    byte[] sendCmdData = MPosByteArrayHelper.concat(commandData, Encoding.ASCII.GetBytes("\r\n"));
 
-                    int writtenBytesCount2 = await _MPosConnection.writeAsync(DeviceID, sendCmdData, true, true, 3000);
-                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : written bytes = " + writtenBytesCount2);
+                    int writtenBytesCount = await _MPosConnection.writeAsync(DeviceID, sendCmdData, true, true, 3000);
+                    MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : written bytes = " + writtenBytesCount);
 
                     MPosDebug.WriteLine("LabelPrinterImplementation drawImageFile : END");
 
-                    if (writtenBytesCount2 <= 0)
+                    if (writtenBytesCount <= 0)
                     {
                         resultCode = 1000;
                     }
@@ -291,11 +290,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                 // Only access-denied and file-not-found are rethrown, as in the first overload.
                 // Other errors return 1000.
-                if (e.HResult == unchecked((int)0x80070005))
+                if (e.HResult == WinDef.E_ACCESSDENIED)
                 {
                     throw e;
                 }
-                else if (e.HResult == unchecked((int)0x80070002))
+                else if (e.HResult == WinDef.E_FILE_NOT_FOUND)
                 {
                     throw e;
                 }

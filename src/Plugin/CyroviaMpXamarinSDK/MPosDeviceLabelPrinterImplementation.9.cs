@@ -27,7 +27,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
          */
         public async Task<int> drawImageWithBase64(string base64String, int xPos, int yPos, int width, int brightness = 50, bool isDithering = true, bool isCompress = true)
         {
-            int posPrinterValue = 1000;
+            int resultCode = 1000;
 
             MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : brightness = " + brightness + ", xPos = " + xPos + ", yPos = " + yPos + ", width = " + width);
@@ -140,7 +140,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                                 if (ret == dataToSend.Length)
                                 {
-                                    posPrinterValue = 0;
+                                    resultCode = 0;
                                 }
 
                                 dataToSend = null;
@@ -166,7 +166,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 #endif
             }
 
-            return posPrinterValue;
+            return resultCode;
         }
 
         /**
@@ -182,7 +182,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
          */
         public async Task<int> drawImageWithBase64(string base64String, int xPos, int yPos, int width, int threshold = 128, int ditheringType = 1, int compressType = 1)
         {
-            int posPrinterValue = 1000;
+            int resultCode = 1000;
 
             MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : START");
             MPosDebug.WriteLine("LabelPrinterImplementation drawImageWithBase64 : threshold = " + threshold + ", xPos = " + xPos + ", yPos = " + yPos + ", width = " + width);
@@ -262,10 +262,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                         if (pixel != null)
                         {
                             // Dithering is used unless the dithering type is NONE
-                            bool        _drawingditheringType = true;
+                            bool        isDithering = true;
                             if (ditheringType == (int)Model.MPosImagePrintCommandFactoryDitheringType.NONE)
                             {
-                                _drawingditheringType = false;
+                                isDithering = false;
                             }
 
                             if (compressType == (int)Model.MPosImagePrintCommandFactoryCompressType.RLE)
@@ -276,8 +276,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                                                                                    (uint)yPos,                                                 // y
                                                                                    transform.ScaledWidth,
                                                                                    transform.ScaledHeight,
-                                                                                   (uint)(50),                                         // brightness
-                                                                                   _drawingditheringType,
+                                                                                   50,                                                // brightness
+                                                                                   isDithering,
                                                                                    threshold);                                         // threshold
                             }
                             else if (compressType == (int)Model.MPosImagePrintCommandFactoryCompressType.LZMA)
@@ -287,8 +287,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                                                                                   (uint)yPos,                                                 // y
                                                                                   transform.ScaledWidth,
                                                                                   transform.ScaledHeight,
-                                                                                  (uint)(50),                                         // brightness
-                                                                                  _drawingditheringType,
+                                                                                  50,                                                // brightness
+                                                                                  isDithering,
                                                                                   threshold);                                         // threshold
                             }
                             else
@@ -298,8 +298,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                                                                                   (uint)yPos,                                                 // y
                                                                                   transform.ScaledWidth,
                                                                                   transform.ScaledHeight,
-                                                                                  (uint)(50),                                         // brightness
-                                                                                  _drawingditheringType,
+                                                                                  50,                                                // brightness
+                                                                                  isDithering,
                                                                                   threshold);                                         // threshold
                             }
 
@@ -313,7 +313,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                                 if (ret == dataToSend.Length)
                                 {
-                                    posPrinterValue = 0;
+                                    resultCode = 0;
                                 }
 
                                 dataToSend = null;
@@ -339,7 +339,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 #endif
             }
 
-            return posPrinterValue;
+            return resultCode;
         }
     }
 }

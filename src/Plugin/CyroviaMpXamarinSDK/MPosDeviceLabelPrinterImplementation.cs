@@ -377,7 +377,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("LabelPrinterImplementation setCharacterset : START");
             MPosDebug.WriteLine("LabelPrinterImplementation setCharacterset : charset = " + charset.ToString());
             MPosDebug.WriteLine("LabelPrinterImplementation setCharacterset : internationalCharset = " + internationalCharset.ToString());
-            int ret = MPosConst.MPOS_FAIL_TIMEOUT;
 
             if (IsOpen == false)
             {

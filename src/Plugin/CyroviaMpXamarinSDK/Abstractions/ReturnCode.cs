@@ -3,11 +3,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
     /// <summary>
     /// Result codes that the label printer's printBuffer, checkPrinterStatus, getModelName, getFirmwareVersion and setTransaction return.
     /// </summary>
-    internal static class ReturnCode
+    internal enum ReturnCode
     {
-        public const int MPOS_SUCCESS = 0;
-        public const int MPOS_FAIL = 1000;
-        public const int MPOS_FAIL_NO_OPEN = 1002;
-        public const int MPOS_FAIL_INVALID_PARAMETER = 1004;
+        MPOS_SUCCESS = 0,
+        MPOS_FAIL = 1000,
+        MPOS_FAIL_NO_OPEN = 1002,
+        MPOS_FAIL_INVALID_PARAMETER = 1004
     }
 }
