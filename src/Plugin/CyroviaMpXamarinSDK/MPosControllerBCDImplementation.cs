@@ -492,29 +492,29 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("BCDImplementation storeImageFile : filePath = " + filePath);
             MPosDebug.WriteLine("BCDImplementation storeImageFile : width = " + width);
 
-            Guid encodingGuid;
+            Guid decoderId;
             // The decoder comes from the extension at the end of the path, so "a.png.bmp" is
             // decoded as BMP.
             var up_filePath = filePath.ToUpper();
             if (up_filePath.EndsWith(".JPG"))
             {
-                encodingGuid = Windows.Graphics.Imaging.BitmapDecoder.JpegDecoderId;
+                decoderId = Windows.Graphics.Imaging.BitmapDecoder.JpegDecoderId;
             }
             else if (up_filePath.EndsWith(".JPEG"))
             {
-                encodingGuid = Windows.Graphics.Imaging.BitmapDecoder.JpegDecoderId;
+                decoderId = Windows.Graphics.Imaging.BitmapDecoder.JpegDecoderId;
             }
             else if (up_filePath.EndsWith(".GIF"))
             {
-                encodingGuid = Windows.Graphics.Imaging.BitmapDecoder.GifDecoderId;
+                decoderId = Windows.Graphics.Imaging.BitmapDecoder.GifDecoderId;
             }
             else if (up_filePath.EndsWith(".PNG"))
             {
-                encodingGuid = Windows.Graphics.Imaging.BitmapDecoder.PngDecoderId;
+                decoderId = Windows.Graphics.Imaging.BitmapDecoder.PngDecoderId;
             }
             else if (up_filePath.EndsWith(".BMP"))
             {
-                encodingGuid = Windows.Graphics.Imaging.BitmapDecoder.BmpDecoderId;
+                decoderId = Windows.Graphics.Imaging.BitmapDecoder.BmpDecoderId;
             }
             else
             {
@@ -553,7 +553,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                 try
                 {
-                    var decoder = await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(encodingGuid, fileStream);
+                    var decoder = await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(decoderId, fileStream);
                     Commands = await getPrintImageData(decoder, width, imageNumber);
 
                     if (Commands != null)
@@ -854,7 +854,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         private byte[] getShowCursorCmd(int cursor)
         {
             // US C - Turn cursor off/on
-            byte[] cmd = { (byte)0x1F, (byte)'C', (byte)cursor };
+            byte[] cmd = { 0x1F, (byte)'C', (byte)cursor };
 
             return cmd;
         }
@@ -1031,7 +1031,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 return null;
             }
 
-            for (int i = 0; i < 0 + 6; i++)
+            for (int i = 0; i < 6; i++)
             {
                 switch (i)
                 {
@@ -1086,7 +1086,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             return printImageCmd;
         }
 
-        private async Task<byte[]> getPrintImageData(Windows.Graphics.Imaging.BitmapDecoder decoder, int width, int imageNumer)
+        private async Task<byte[]> getPrintImageData(Windows.Graphics.Imaging.BitmapDecoder decoder, int width, int imageNumber)
         {
             MPosDebug.WriteLine("BCDImplementation getPrintImageData : START");
 
@@ -1131,7 +1131,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                 byte[] resizedPixelData = pixelData.DetachPixelData();
 
-                printImageCmd = MPosImagePrintCommand.getEscICmd(resizedPixelData, newWidth, newHeight, imageNumer, 50, 0, false, 0x80);
+                printImageCmd = MPosImagePrintCommand.getEscICmd(resizedPixelData, newWidth, newHeight, imageNumber, 50, 0, false, 0x80);
 
             }
             catch (Exception ex)

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
-using Windows.Foundation;
 using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions;
 
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK

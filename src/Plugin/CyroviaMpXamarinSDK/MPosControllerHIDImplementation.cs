@@ -2,10 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 
-using static WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions.MPosErrors;
-using static WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions.MPosDevCap;
-
-using Windows.Foundation;
 
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 {
@@ -42,7 +38,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("HIDImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine("HIDImplementation openService : END");
-                return (int)MPosError.MPOS_ALREADY_OPEN;
+                return MPosError.MPOS_ALREADY_OPEN;
             }
             return await openService(DeviceID, timeout);
         }
@@ -50,7 +46,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             MPosDebug.WriteLine("HIDImplementation openService : START");
 
-            int ret = (int)MPosError.MPOS_SUCCESS;
+            int ret = MPosError.MPOS_SUCCESS;
 
             MPosDebug.WriteLine("HIDImplementation openService : ConnectionString = " + _ConnectionString);
             MPosDebug.WriteLine("HIDImplementation openService : CommandMode = " + CommandMode.ToString());
@@ -58,7 +54,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("HIDImplementation openService : MPOS_ALREADY_OPEN");
                 MPosDebug.WriteLine("HIDImplementation openService : END");
-                return (int)MPosError.MPOS_ALREADY_OPEN;
+                return MPosError.MPOS_ALREADY_OPEN;
             }
             // Uses whatever selectInterface and selectCommandMode last set; a null builder result
             // gives 1006 with no handlers attached.
@@ -108,12 +104,12 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 _MPosConnection = null;
                 ret = 1006;
             }else{
-                ret = (Int32)MPosError.MPOS_SUCCESS;
+                ret = MPosError.MPOS_SUCCESS;
             }
 
-            // Only ESC/POS opens register the device number with the shared builder, which matches
+            // Only hub-mode opens register the device number with the shared builder, which matches
             // the removal in closeService.
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == (Int32)MPosError.MPOS_SUCCESS)
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && ret == MPosError.MPOS_SUCCESS)
             {
                 MPosConnectionBuilderImplementation.AddDevice(DeviceID);
             }
@@ -149,7 +145,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 _MPosConnection = null;
             }
             MPosDebug.WriteLine("HIDImplementation closeService : END");
-            return (int)MPosError.MPOS_SUCCESS;
+            return MPosError.MPOS_SUCCESS;
         }
         public bool isOpen()
         {
@@ -161,7 +157,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("HIDImplementation selectCommandMode : commandMode = " + commandMode);
             CommandMode = (MPosCommandMode)commandMode;
             MPosDebug.WriteLine("HIDImplementation selectCommandMode : END");
-            return (int)MPosError.MPOS_SUCCESS;
+            return MPosError.MPOS_SUCCESS;
         }
         public int selectInterface(Int32 interfaceType, String address)
         {
@@ -175,11 +171,11 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 _ConnectionString = address;
                 MPosDebug.WriteLine("HIDImplementation selectInterface : _ConnectionString = " + _ConnectionString);
                 MPosDebug.WriteLine("HIDImplementation selectInterface : END");
-                return (int)MPosError.MPOS_SUCCESS;
+                return MPosError.MPOS_SUCCESS;
             }
             MPosDebug.WriteLine("HIDImplementation selectInterface : MPOS_FAIL_INVALID_PARAMETER");
             MPosDebug.WriteLine("HIDImplementation selectInterface : END");
-            return (int)MPosError.MPOS_FAIL_INVALID_PARAMETER;
+            return MPosError.MPOS_FAIL_INVALID_PARAMETER;
         }
         /// <summary>
         /// Transactions are not supported by this controller and always return 1003.
@@ -195,7 +191,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 MPosDebug.WriteLine("HIDImplementation directIO : MPOS_FAIL_NO_OPEN");
                 MPosDebug.WriteLine("HIDImplementation directIO : END");
-                return (int)MPosError.MPOS_FAIL_NO_OPEN;
+                return MPosError.MPOS_FAIL_NO_OPEN;
             }
 
             Int32 writtenBytes = 0;
@@ -216,7 +212,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 return 1000;
             }
-            return (int)MPosError.MPOS_SUCCESS;
+            return MPosError.MPOS_SUCCESS;
         }
         /// <summary>
         /// Declared async void so it can be used as a plain connection callback; an exception
@@ -228,7 +224,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             byte[] cmd = null;
             if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE )
             {
-                // In ESC/POS mode the peripheral sits behind a shared gateway, so auto read mode
+                // In hub mode the peripheral sits behind a shared gateway, so auto read mode
                 // is requested per device number rather than with a fixed command.
                 cmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
             }
@@ -263,7 +259,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 return;
             }
-            // The gateway sends data for every registered device, so in ESC/POS mode only data for
+            // The gateway sends data for every registered device, so in hub mode only data for
             // this DeviceID is passed on; other modes forward everything.
             if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && deviceId != DeviceID)
             {

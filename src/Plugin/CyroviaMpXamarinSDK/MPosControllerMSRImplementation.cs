@@ -44,7 +44,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         {
             MPosDebug.WriteLine("MSRImplementation openService : START");
             MPosDebug.WriteLine("MSRImplementation openService : ConnectionString = " + this._ConnectionString);
-            MPosDebug.WriteLine("MSRImplementation openService : CommandMode = " + (MPosCommandMode)this.CommandMode);
+            MPosDebug.WriteLine("MSRImplementation openService : CommandMode = " + this.CommandMode);
 
             if (this.IsOpen)
             {
@@ -70,8 +70,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
                 // Handlers are attached before opening, so an event the connection raises during
                 // openAsync already reaches this object.
-                bool ret = await this._MPosConnection.openAsync(this.DeviceType, timeout);
-                if (ret)
+                if (await this._MPosConnection.openAsync(this.DeviceType, timeout))
                 {
                     this.IsOpen = true;
                     // DeviceID takes the requested id only once the open succeeds. The open itself
@@ -110,9 +109,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 retVal = (int)MposRetValue.MPOS_SUCCESS;
             }
 
-            // Only a successful open in command mode adds the device to the builder's list.
+            // Only a successful open in hub mode adds the device to the builder's list.
             // closeService removes it again, but closeService does that whenever the mode is
-            // command mode.
+            // hub mode.
             if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && retVal == (int)MposRetValue.MPOS_SUCCESS)
             {
                 MPosConnectionBuilderImplementation.AddDevice(this.DeviceID);
@@ -179,8 +178,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
         public int selectInterface(int interfaceType, string address)
         {
-            int ret = (int)MposRetValue.MPOS_FAIL_INVALID_PARAMETER;
-
             MPosDebug.WriteLine("MSRImplementation selectInterface : START");
             MPosDebug.WriteLine("MSRImplementation selectInterface : interfaceType = " + interfaceType + " address = " + address);
 
@@ -197,7 +194,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             MPosDebug.WriteLine("MSRImplementation selectInterface : MPOS_FAIL_INVALID_PARAMETER");
             MPosDebug.WriteLine("MSRImplementation selectInterface : END");
-            return ret;
+            return (int)MposRetValue.MPOS_FAIL_INVALID_PARAMETER;
         }
 
         public async Task<int> setTransaction(int transactionMode)
@@ -250,7 +247,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             byte[] data = null;
 
-            // Command mode builds the auto-read command through the command builder for this
+            // Hub mode builds the auto-read command through the command builder for this
             // DeviceID. The other mode sends a fixed five-byte frame that carries the id as a
             // single byte, which is why it is limited to ids below 255.
             if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
@@ -297,7 +294,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 return;
             }
 
-            // In command mode all devices share the connection, so data tagged with another device
+            // In hub mode all devices share the connection, so data tagged with another device
             // id is dropped. In the other mode every non-null block is passed on.
             if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && (deviceId != this.DeviceID))
             {

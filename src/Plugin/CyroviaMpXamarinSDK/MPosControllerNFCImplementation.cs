@@ -87,10 +87,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 // Handlers are attached before openAsync so that events raised while opening
                 // already reach this instance.
-                _MPosConnection.addDataReadEvent(new Action<int, byte[]>(this.onDataReadEvent));
-                _MPosConnection.addDisconnectedEvent(new Action(this.onDisconnectedEvent));
-                _MPosConnection.addConnectedEvent(new Action(this.onConnectedEvent));
-                _MPosConnection.addDeviceListUpdateEvent(new Action<int[]>(this.onDeviceListUpdateEvent));
+                _MPosConnection.addDataReadEvent(this.onDataReadEvent);
+                _MPosConnection.addDisconnectedEvent(this.onDisconnectedEvent);
+                _MPosConnection.addConnectedEvent(this.onConnectedEvent);
+                _MPosConnection.addDeviceListUpdateEvent(this.onDeviceListUpdateEvent);
                 if (await _MPosConnection.openAsync(this.DeviceType, timeout))
                 {
                     this.IsOpen = true;
@@ -113,10 +113,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // dropped, and the call reports 1006.
             if (this.IsOpen == false)
             {
-                _MPosConnection.removeDataReadEvent(new Action<int, byte[]>(this.onDataReadEvent));
-                _MPosConnection.removeDisconnectedEvent(new Action(this.onDisconnectedEvent));
-                _MPosConnection.removeConnectedEvent(new Action(this.onConnectedEvent));
-                _MPosConnection.removeDeviceListUpdateEvent(new Action<int[]>(this.onDeviceListUpdateEvent));
+                _MPosConnection.removeDataReadEvent(this.onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(this.onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(this.onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(this.onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(3);
                 _MPosConnection = null;
                 retValue = 1006;
@@ -126,8 +126,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 retValue = MPosDef.MPOS_SUCCESS;
             }
 
-            //if device is in table mode, retrieve the serial number in the list of devices
-            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && retValue == 0)
+            //if device is in hub mode, retrieve the serial number in the list of devices
+            if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && retValue == MPosDef.MPOS_SUCCESS)
             {
                 //we use our singleton factory to retrieve the serial number
                 MPosConnectionBuilderImplementation.AddDevice(this.DeviceID);
@@ -163,13 +163,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             if (_MPosConnection != null)
             {
-                // new Action(this.onX) is equal to the delegate that was added, because delegate
-                // equality compares target and method. That lets this remove the handlers attached
-                // in openService.
-                _MPosConnection.removeDataReadEvent(new Action<int, byte[]>(this.onDataReadEvent));
-                _MPosConnection.removeDisconnectedEvent(new Action(this.onDisconnectedEvent));
-                _MPosConnection.removeConnectedEvent(new Action(this.onConnectedEvent));
-                _MPosConnection.removeDeviceListUpdateEvent(new Action<int[]>(this.onDeviceListUpdateEvent));
+                _MPosConnection.removeDataReadEvent(this.onDataReadEvent);
+                _MPosConnection.removeDisconnectedEvent(this.onDisconnectedEvent);
+                _MPosConnection.removeConnectedEvent(this.onConnectedEvent);
+                _MPosConnection.removeDeviceListUpdateEvent(this.onDeviceListUpdateEvent);
                 await _MPosConnection.closeAsync(closeTimeout);
                 _MPosConnection = null;
             }
@@ -319,16 +316,16 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             byte[] cmd = null;
             if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
-                // In table mode the read-mode command is built from DeviceID with AUTO_ENABLE, not
-                // hand-assembled as the controller-mode bytes are.
+                // In hub mode the read-mode command is built from DeviceID with AUTO_ENABLE, not
+                // hand-assembled as the direct-mode bytes are.
                 cmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
             }
             else if (DeviceID < 0xFF)
             {
-                // Outside table mode, only a device ID below 0xFF gets this read-mode command,
+                // Outside hub mode, only a device ID below 0xFF gets this read-mode command,
                 // because the ID has to fit in a single byte of it. For 0xFF and above, cmd stays
                 // null and a null command is passed to writeAsync.
-                cmd = (new byte[] { 0x08, (byte)0x7E, 0x52, (byte)DeviceID, (byte)0x01 });/*Read Mode on device selected by DeviceID*/
+                cmd = new byte[] { 0x08, 0x7E, 0x52, (byte)DeviceID, 0x01 };/*Read Mode on device selected by DeviceID*/
             }
 
             // This is an async void handler, so an exception thrown by writeAsync is not returned
@@ -361,8 +358,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                     // A null payload is never passed to dataEvent subscribers.
                     if (data == null) return;
 
-                    // In table mode, reads tagged with another device ID are dropped. In
-                    // controller mode every read is forwarded, whatever its deviceId.
+                    // In hub mode, reads tagged with another device ID are dropped. In
+                    // direct mode every read is forwarded, whatever its deviceId.
                     if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && deviceId != this.DeviceID)
                     {
                         //we received a message from a device which we did not connect to - discard the msg

@@ -141,7 +141,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 result = (int)eMethodReturnCode.MPOS_SUCCESS;
             }
 
-            // Only immediate mode registers the device ID with the connection builder, and only on
+            // Only hub mode registers the device ID with the connection builder, and only on
             // success. closeService removes it under the same mode test, so switching the command
             // mode between open and close leaves the two out of step.
             if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
@@ -153,7 +153,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
             MPosDebug.WriteLine("RFIDImplementation openService : END");
 
-            return (int)result;
+            return result;
         }
 
         /// <summary>
@@ -365,7 +365,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("RFIDImplementation onConnectedEvent");
 
             byte[] cmd = null;
-            // Immediate mode asks the builder for a read-mode command with auto enable. Otherwise
+            // Hub mode asks the builder for a read-mode command with auto enable. Otherwise
             // a fixed five-byte command carries DeviceID in its fourth byte, so it is built only
             // when the ID fits a byte below 255; for larger IDs cmd stays null and is still passed
             // to writeAsync.
@@ -416,7 +416,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 return;
             }
 
-            // In immediate mode data tagged with another device's ID is dropped; in consignment
+            // In hub mode data tagged with another device's ID is dropped; in direct
             // mode all data is passed on.
             if ((CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE) && (deviceId != DeviceID))
             {

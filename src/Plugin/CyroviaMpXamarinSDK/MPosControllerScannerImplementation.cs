@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Windows.Foundation.Metadata;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Runtime.InteropServices;
 using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions;
@@ -40,8 +39,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
         /// </summary>
         public async Task<int> openService(uint timeout = 5)
         {
-            int result;
-
             if (IsOpen)
             {
                 MPosDebug.WriteLine("ScannerImplementation openService : MPOS_ALREADY_OPEN");
@@ -49,9 +46,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
                 return (int)MPosResultCode.MPOS_ALREADY_OPEN;
             }
 
-            result = await openService(DeviceID, timeout);
-
-            return result;
+            return await openService(DeviceID, timeout);
         }
 
         /// <summary>
@@ -125,7 +120,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
                 result = (int)MPosResultCode.MPOS_SUCCESS;
             }
 
-            // Only a successful open in scanner-control SDK mode registers the device id with the
+            // Only a successful open in hub mode registers the device id with the
             // builder. closeService removes it again.
             if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE
                  && result == (int)MPosResultCode.MPOS_SUCCESS)
@@ -142,7 +137,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
         {
             MPosDebug.WriteLine("ScannerImplementation closeService : START");
 
-            // Runs in SDK mode even when the service was never opened.
+            // Runs in hub mode even when the service was never opened.
             if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 MPosConnectionBuilderImplementation.RemoveDevice(DeviceID);
@@ -200,8 +195,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
 
                 MPosDebug.WriteLine("ScannerImplementation selectInterface : _ConnectionString = " + _ConnectionString);
                 MPosDebug.WriteLine("ScannerImplementation selectInterface : END");
-                // Success is returned as a literal 0 rather than the named result code.
-                return 0;
+                return (int)MPosResultCode.MPOS_SUCCESS;
             }
 
             MPosDebug.WriteLine("ScannerImplementation selectInterface : MPOS_FAIL_INVALID_PARAMETER");
@@ -220,7 +214,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
 
         public async Task<int> directIO(Byte[] data)
         {
-            int result = (int)MPosResultCode.MPOS_SUCCESS;
+            int writtenBytes = 0;
 
             MPosDebug.WriteLine("ScannerImplementation directIO : START");
 
@@ -233,21 +227,21 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
                 return (int)MPosResultCode.MPOS_FAIL_NO_OPEN;
             }
 
-            // With null data nothing is written and result stays MPOS_SUCCESS.
+            // With null data nothing is written and writtenBytes stays 0.
             if (data != null)
             {
                 MPosDebug.WriteLine("ScannerImplementation directIO : data.Length = " + data.Length);
 
-                result = await _MPosConnection.writeAsync((int)DeviceID, data, false, true, 3000);
+                writtenBytes = await _MPosConnection.writeAsync(DeviceID, data, false, true, 3000);
 
-                MPosDebug.WriteLine("ScannerImplementation directIO : written bytes = " + result);
+                MPosDebug.WriteLine("ScannerImplementation directIO : written bytes = " + writtenBytes);
             }
 
             MPosDebug.WriteLine("ScannerImplementation directIO : END");
 
             // writeAsync returns a byte count; zero or a negative value is treated as a failed
             // write.
-            if (result <= 0)
+            if (writtenBytes <= 0)
             {
                 return (int)MPosResultCode.MPOS_FAIL_WRITE;
             }
@@ -267,7 +261,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
 
             if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
-                // In SDK mode the read-mode command targets this device id with automatic reading
+                // In hub mode the read-mode command targets this device id with automatic reading
                 // enabled.
                 writeData = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
             }
@@ -281,7 +275,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
                 }
             }
 
-            await _MPosConnection.writeAsync((int)DeviceID, writeData, false, false, 3000);
+            await _MPosConnection.writeAsync(DeviceID, writeData, false, false, 3000);
 
             if (statusUpdateEvent == null)
             {
@@ -291,8 +285,6 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
             MPosDebug.WriteLine("ScannerImplementation onConnectedEvent : fireStatusUpdateEvent");
 
             statusUpdateEvent?.Invoke((uint)MPosStatusUpdateEvent.MPOS_STATUS_CONNECTED);
-
-            return;
         }
 
         private void onDisconnectedEvent()
@@ -318,7 +310,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK {
                 return;
             }
             
-            // In SDK mode, data tagged with another device id is dropped. Other modes pass all
+            // In hub mode, data tagged with another device id is dropped. Other modes pass all
             // data through.
             if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {

@@ -50,8 +50,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 return 1;
             }
 
-            int ret = await openService(DeviceID, timeout);
-            return ret;
+            return await openService(DeviceID, timeout);
         }
         
         /// <summary>
@@ -287,8 +286,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             MPosDebug.WriteLine("USBSerialImplementation onConnectedEvent");
 
             byte[] arCmd = null;
-            // In by-number mode the command comes from the command builder for this device ID. In
-            // legacy mode it is built inline.
+            // In hub mode the command comes from the command builder for this device ID. In
+            // direct mode it is built inline.
             if (CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
             {
                 arCmd = MPosBgateCmdBuilder.getReadModeCmd((uint)DeviceID, BgateDeviceReadMode.AUTO_ENABLE);
@@ -297,7 +296,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 // The legacy command carries the device ID in a single byte, so this branch is
                 // taken only for IDs below 255.
-                arCmd = new byte[5] { 8, 126, 82, (byte)DeviceID, 1 };
+                arCmd = new byte[5] { 0x08, 0x7E, 0x52, (byte)DeviceID, 0x01 };
             }
             _ = await _MPosConnection.writeAsync(DeviceID, arCmd, false, false, 3000);
             if (statusUpdateEvent == null)
@@ -337,7 +336,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 return;
             }
-            // In by-number mode, data tagged with another device's ID is dropped. Legacy mode
+            // In hub mode, data tagged with another device's ID is dropped. Direct mode
             // forwards everything received.
             if(CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && deviceId != DeviceID)
             {

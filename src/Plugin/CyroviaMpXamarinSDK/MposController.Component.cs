@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Windows.Foundation;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using System.Linq;
@@ -94,7 +93,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         return MPOS_FAIL_CONNECT;
       }
 
-      int result = 0;
+      int result = MPOS_SUCCESS;
 
       try
       {
@@ -107,8 +106,8 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
           // After a successful open, this fixed 4-byte command is written to device id 255 before
           // the service is marked open. The result of getLowestDeviceId is not used.
           byte[] cmd = new byte[4] { 0x08, 0x7E, 0x50, 0x01 };
-          await _MPosConnection.writeAsync(255, cmd);
-          int lowestDeviceId = await _MPosConnection.getLowestDeviceId();
+          await _MPosConnection.writeAsync((int)BgateDeviceId.PNP_COMMAND, cmd);
+          await _MPosConnection.getLowestDeviceId();
           IsOpen = true;
         }
       }
@@ -248,8 +247,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         return MPOS_FAIL_INVALID_PARAMETER;
       }
 
-      byte[] cmd = null;
-      cmd = MPosBgateCmdBuilder.getTTYUSBSerialConfigWriteCmd(devID, baudRate, dataBit, stopBit, parityBit, flowControl);
+      byte[] cmd = MPosBgateCmdBuilder.getTTYUSBSerialConfigWriteCmd(devID, baudRate, dataBit, stopBit, parityBit, flowControl);
       // Success here means only that writeAsync reported more than zero bytes. No reply from the
       // device is awaited.
       var bytes = await _MPosConnection.writeAsync(DeviceID, cmd);
@@ -282,8 +280,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         return MPOS_FAIL_INVALID_PARAMETER;
       }
 
-      byte[] cmd = null;
-      cmd = MPosBgateCmdBuilder.getTTYUSBSerialConfigReadCmd(devID);
+      byte[] cmd = MPosBgateCmdBuilder.getTTYUSBSerialConfigReadCmd(devID);
       var bytes = await _MPosConnection.writeAsync(DeviceID, cmd);
 
       if (bytes <= 0)
@@ -335,8 +332,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
         return MPOS_FAIL_NO_OPEN;
       }
 
-      byte[] cmd = null;
-      cmd = MPosBgateCmdBuilder.getBgateSerialNumberReadCmd();
+      byte[] cmd = MPosBgateCmdBuilder.getBgateSerialNumberReadCmd();
       var bytes = await _MPosConnection.writeAsync(DeviceID, cmd);
 
       if (bytes <= 0)
@@ -380,10 +376,10 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
       // Replies are stored only when CommandMode is 0 and only when they come from device 0. In
       // any other mode, getSerialConfig and getBgateSerialNumber find no entry and return
       // MPOS_FAIL after their wait.
-      if (data == null || (int)CommandMode != 0)
+      if (data == null || CommandMode != MPosCommandMode.MPOS_COMMAND_MODE_BGATE)
         return;
 
-      if (deviceId != 0) return;
+      if (deviceId != (int)BgateDeviceId.COMMAND) return;
 
       foreach (byte d in data)
       {
