@@ -23,7 +23,7 @@ namespace WinRT.EltaTix.UwpWrapper
 
         public DallasKeyUwpBridge() : base()
         {
-            _dallasKeyDev = new MPosControllerDallasKeyImplementation(70, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
+            _dallasKeyDev = new MPosControllerDallasKeyImplementation((int)MPosDeviceType.MPOS_DEVICE_DALLAS_KEY, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace WinRT.EltaTix.UwpWrapper
 
             // Raised from the device side, so the app's handler is marshalled onto the main view's
             // thread; the awaited RunAsync only covers queuing the handler onto that thread.
-            var iasync = CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(
+            await CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(
                 CoreDispatcherPriority.Normal,
                 () =>
                 {
@@ -52,16 +52,13 @@ namespace WinRT.EltaTix.UwpWrapper
 
                     statusUpdateEvent?.Invoke(this, formattedData);
                 });
-
-            await iasync;
-
         }
 
         async void onDataEvent(byte[] data)
         {
             MPosDebug.WriteLine("MPosControllerDallasKeyImpl onDataEvent, dataEvent?.Invoke, data = " + data);
 
-            var iasync = CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(
+            await CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(
                 CoreDispatcherPriority.Normal,
                 () =>
                 {
@@ -77,23 +74,22 @@ namespace WinRT.EltaTix.UwpWrapper
 
                     // Each byte is written as a decimal number, e.g. bytes 0x01 0xFF give
                     // [{"deviceid": 2048,"data": [1,255]}]; an empty array gives "data": [].
-                    string formattedData2 = $"[{{\"deviceid\": {deviceId},";
-                    formattedData2 += $"\"data\": [";
+                    string formattedData = $"[{{\"deviceid\": {deviceId},";
+                    formattedData += $"\"data\": [";
                     for (int i = 0; i < data.Length; i++)
                     {
-                        formattedData2 += $"{string.Format("{0:d}", data[i])}";
+                        formattedData += string.Format("{0:d}", data[i]);
                         if (i != data.Length - 1)
                         {
-                            formattedData2 += ",";
+                            formattedData += ",";
                         }
                     }
-                    formattedData2 += "]" + "}]";
+                    formattedData += "]" + "}]";
 
-                    MPosDebug.WriteLine("MPosControllerDallasKeyImpl onDataEvent, dataInJsonFormat length = " + formattedData2.Length);
-                    dataEvent?.Invoke(this, formattedData2);
+                    MPosDebug.WriteLine("MPosControllerDallasKeyImpl onDataEvent, dataInJsonFormat length = " + formattedData.Length);
+                    dataEvent?.Invoke(this, formattedData);
                 }
             );
-            await iasync;
         }
 
         public IAsyncOperation<int> openService(uint deviceId, uint timeout)
@@ -130,9 +126,7 @@ namespace WinRT.EltaTix.UwpWrapper
                 _dallasKeyDev.statusUpdateEvent -= this.onStatusUpdateEvent;
                 _dallasKeyDev.dataEvent -= this.onDataEvent;
 
-                int result = await _dallasKeyDev.closeService(closeTimeout);
-
-                return result;
+                return await _dallasKeyDev.closeService(closeTimeout);
             }).AsAsyncOperation();
         }
 
@@ -155,8 +149,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async () =>
             {
-                int ret = await _dallasKeyDev.setTransaction(transactionMode);
-                return ret;
+                return await _dallasKeyDev.setTransaction(transactionMode);
             }).AsAsyncOperation();
         }
 
@@ -169,8 +162,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async () =>
             {
-                int ret = await _dallasKeyDev.directIO(data);
-                return ret;
+                return await _dallasKeyDev.directIO(data);
             }).AsAsyncOperation();
         }
 

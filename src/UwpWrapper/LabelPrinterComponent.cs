@@ -35,18 +35,18 @@ namespace WinRT.EltaTix.UwpWrapper
         /// provide, so the handlers are kept in this table. It is created lazily the first time it
         /// is used.
         /// </summary>
-        private EventRegistrationTokenTable<EventHandler<string>> __statusUpdateEventEventSource;
+        private EventRegistrationTokenTable<EventHandler<string>> _statusUpdateEvent;
         [EditorBrowsable(EditorBrowsableState.Never)]
         public event EventHandler<string> statusUpdateEvent
         {
             // Synchronized locks on the instance, so an add and a remove running at the same time
             // cannot corrupt the table.
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add => EventRegistrationTokenTable<EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref __statusUpdateEventEventSource).AddEventHandler(value);
+            add => EventRegistrationTokenTable<EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref _statusUpdateEvent).AddEventHandler(value);
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             remove
             {
-                EventRegistrationTokenTable < EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref __statusUpdateEventEventSource).RemoveEventHandler(value);
+                EventRegistrationTokenTable < EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref _statusUpdateEvent).RemoveEventHandler(value);
             }
         }
 
@@ -59,16 +59,16 @@ namespace WinRT.EltaTix.UwpWrapper
         /// This table holds the dataEvent handlers, which are registered by token in the same way
         /// as statusUpdateEvent.
         /// </summary>
-        private EventRegistrationTokenTable<EventHandler<string>> __dataEventEventSource;
+        private EventRegistrationTokenTable<EventHandler<string>> _dataEvent;
         [EditorBrowsable(EditorBrowsableState.Never)]
         public event EventHandler<string> dataEvent
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add => EventRegistrationTokenTable<EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref __dataEventEventSource).AddEventHandler(value);
+            add => EventRegistrationTokenTable<EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref _dataEvent).AddEventHandler(value);
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             remove
             {
-                EventRegistrationTokenTable < EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref __dataEventEventSource).RemoveEventHandler(value);
+                EventRegistrationTokenTable < EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref _dataEvent).RemoveEventHandler(value);
             }
         }
 
@@ -78,7 +78,7 @@ namespace WinRT.EltaTix.UwpWrapper
         /// one.
         /// </summary>
         public LabelPrinterComponent(){
-            _printerDev = new MPosDeviceLabelPrinterImplementation(1, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
+            _printerDev = new MPosDeviceLabelPrinterImplementation((int)MPosDeviceType.MPOS_DEVICE_LABEL_PRINTER, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace WinRT.EltaTix.UwpWrapper
 
                 // With no handlers this only logs and then carries on. The ?.Invoke below turns
                 // the raise into a no-op.
-                if (EventRegistrationTokenTable<EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref __statusUpdateEventEventSource).InvocationList == null)
+                if (EventRegistrationTokenTable<EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref _statusUpdateEvent).InvocationList == null)
                 {
                     MPosDebug.WriteLine($"MPosDeviceLabelPrinterImpl onStatusUpdateEvent, statusUpdateEvent is null ");
                 }
@@ -114,7 +114,7 @@ namespace WinRT.EltaTix.UwpWrapper
                 statusInJsonFormat +=
                     @"""status"": " + status + "}]";
 
-                EventRegistrationTokenTable<EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref __statusUpdateEventEventSource).InvocationList?.Invoke(this, statusInJsonFormat);
+                EventRegistrationTokenTable<EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref _statusUpdateEvent).InvocationList?.Invoke(this, statusInJsonFormat);
             });
         }
 
@@ -131,7 +131,7 @@ namespace WinRT.EltaTix.UwpWrapper
             {
                 // When nothing is subscribed, this returns before building the string, because
                 // building it costs one concatenation per byte.
-                if (EventRegistrationTokenTable<EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref __dataEventEventSource).InvocationList == null)
+                if (EventRegistrationTokenTable<EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref _dataEvent).InvocationList == null)
                 {
                     MPosDebug.WriteLine($"MPosDeviceLabelPrinterImpl onDataEvent, dataEvent is null ");
                     return;
@@ -161,7 +161,7 @@ namespace WinRT.EltaTix.UwpWrapper
 
                 MPosDebug.WriteLine("MPosDeviceLabelPrinterImpl onDataEvent, dataInJsonFormat = " + dataInJsonFormat);
 
-                EventRegistrationTokenTable<EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref __dataEventEventSource).InvocationList?.Invoke(this, dataInJsonFormat);
+                EventRegistrationTokenTable<EventHandler<string>>.GetOrCreateEventRegistrationTokenTable(ref _dataEvent).InvocationList?.Invoke(this, dataInJsonFormat);
             });
         }
 
@@ -202,8 +202,7 @@ namespace WinRT.EltaTix.UwpWrapper
                 // returns.
                 _printerDev.statusUpdateEvent -= onStatusUpdateEvent;
                 _printerDev.dataEvent -= onDataEvent;
-                int status = await _printerDev.closeService(closeTimeout);
-                return status;
+                return await _printerDev.closeService(closeTimeout);
             }).AsAsyncOperation();
         }
 
@@ -234,8 +233,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.directIO(data);
-                return status;
+                return await _printerDev.directIO(data);
             }).AsAsyncOperation();
         }
 
@@ -256,8 +254,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setTransaction(transactionMode);
-                return status;
+                return await _printerDev.setTransaction(transactionMode);
             }).AsAsyncOperation();
         }
 
@@ -270,9 +267,8 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setCharacterset(charset, 
+                return await _printerDev.setCharacterset(charset, 
                     internationalCharset);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -280,8 +276,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setPrintingType(printingType);
-                return status;
+                return await _printerDev.setPrintingType(printingType);
             }).AsAsyncOperation();
         }
 
@@ -289,8 +284,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setMargin(horizontalMargin, verticalMargin);
-                return status;
+                return await _printerDev.setMargin(horizontalMargin, verticalMargin);
             }).AsAsyncOperation();
         }
 
@@ -298,8 +292,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setBackFeedOption(bEnable, stepQuantity);
-                return status;
+                return await _printerDev.setBackFeedOption(bEnable, stepQuantity);
             }).AsAsyncOperation();
         }
 
@@ -307,8 +300,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setLength(labelLength, gapLength, mediaType, offsetLength);
-                return status;
+                return await _printerDev.setLength(labelLength, gapLength, mediaType, offsetLength);
             }).AsAsyncOperation();
         }
 
@@ -316,8 +308,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setWidth(labelWidth);
-                return status;
+                return await _printerDev.setWidth(labelWidth);
             }).AsAsyncOperation();
         }
 
@@ -325,8 +316,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setBufferMode(doubleBufferEnable);
-                return status;
+                return await _printerDev.setBufferMode(doubleBufferEnable);
             }).AsAsyncOperation();
         }
 
@@ -334,8 +324,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setSpeed(speed);
-                return status;
+                return await _printerDev.setSpeed(speed);
             }).AsAsyncOperation();
         }
 
@@ -343,8 +332,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setDensity(density);
-                return status;
+                return await _printerDev.setDensity(density);
             }).AsAsyncOperation();
         }
 
@@ -352,8 +340,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setOrientation(orientation);
-                return status;
+                return await _printerDev.setOrientation(orientation);
             }).AsAsyncOperation();
         }
 
@@ -361,8 +348,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setOffset(offset);
-                return status;
+                return await _printerDev.setOffset(offset);
             }).AsAsyncOperation();
         }
 
@@ -370,8 +356,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setCuttingPosition(cuttingPosition);
-                return status;
+                return await _printerDev.setCuttingPosition(cuttingPosition);
             }).AsAsyncOperation();
         }
 
@@ -379,8 +364,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setAutoCutter(enable, period);
-                return status;
+                return await _printerDev.setAutoCutter(enable, period);
             }).AsAsyncOperation();
         }
 
@@ -392,8 +376,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.printBuffer(numberOfCopies);
-                return status;
+                return await _printerDev.printBuffer(numberOfCopies);
             }).AsAsyncOperation();
         }
 
@@ -417,10 +400,9 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawTextDeviceFont(data, xPos, yPos, fontSelection,
+                return await _printerDev.drawTextDeviceFont(data, xPos, yPos, fontSelection,
                     fontWidth, fontHeight, rightSpace, rotation,
                     reverse, bold, rightToLeft, alignment);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -430,10 +412,9 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawTextVectorFont(
+                return await _printerDev.drawTextVectorFont(
                 data, xPos, yPos, fontSelection, fontWidth, fontHeight, rightSpace,
                 rotation, reverse, bold, italic, rightToLeft, alignment);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -441,8 +422,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawCircle(xPos, yPos, sizeSelection, multiplier);
-                return status;
+                return await _printerDev.drawCircle(xPos, yPos, sizeSelection, multiplier);
             }).AsAsyncOperation();
         }
 
@@ -451,9 +431,8 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawImageFile(filePath, xPos, yPos, width,
+                return await _printerDev.drawImageFile(filePath, xPos, yPos, width,
                     brightness, isDithering, isCompress);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -463,9 +442,8 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawImageWithBase64(base64String, xPos, yPos, width,
+                return await _printerDev.drawImageWithBase64(base64String, xPos, yPos, width,
                     brightness, isDithering, isCompress);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -474,9 +452,8 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawBlock(startPosX, startPosY, endPosX,
+                return await _printerDev.drawBlock(startPosX, startPosY, endPosX,
                     endPosY, option, thickness);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -485,9 +462,8 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawBarcode1D(data, xPos, yPos, barcodeType, widthNarrow,
+                return await _printerDev.drawBarcode1D(data, xPos, yPos, barcodeType, widthNarrow,
                     widthWide, height, hri, quietZoneWidth, rotation);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -495,8 +471,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawBarcodeMaxiCode(data, xPos, yPos, mode);
-                return status;
+                return await _printerDev.drawBarcodeMaxiCode(data, xPos, yPos, mode);
             }).AsAsyncOperation();
         }
 
@@ -507,10 +482,9 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawBarcodePDF417(data, xPos, yPos, maximumRowCount,
+                return await _printerDev.drawBarcodePDF417(data, xPos, yPos, maximumRowCount,
                     maximumColumnCount, errorCorrectionLevel, dataCompressionMethod, hri, barcodeOriginPoint,
                     moduleWidth, barHeight, rotation);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -519,9 +493,8 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawBarcodeQRCode(data, xPos, yPos, size, model, 
+                return await _printerDev.drawBarcodeQRCode(data, xPos, yPos, size, model, 
                     errorCorrectionLevel, rotation);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -530,9 +503,8 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawBarcodeDataMatrix(data, xPos, yPos, size,
+                return await _printerDev.drawBarcodeDataMatrix(data, xPos, yPos, size,
                     reverse, rotation);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -541,9 +513,8 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawBarcodeAztec(data, xPos, yPos, size, extendedChannel, 
+                return await _printerDev.drawBarcodeAztec(data, xPos, yPos, size, extendedChannel, 
                     errorCorrectionLevel, menuSymbol, numberOfSymbols, optionalID, rotation);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -552,9 +523,8 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawBarcodeCode49(data, xPos, yPos, widthNarrow, 
+                return await _printerDev.drawBarcodeCode49(data, xPos, yPos, widthNarrow, 
                     widthWide, height, hri, startingMode, rotation);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -564,10 +534,9 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawBarcodeCodaBlock(data, xPos, yPos, widthNarrow, 
+                return await _printerDev.drawBarcodeCodaBlock(data, xPos, yPos, widthNarrow, 
                     widthWide, height, securityLevel, 
                     numberOfCharactersPerRow, mode, numberOfRowToEncode);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -576,9 +545,8 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawBarcodeMicroPDF(data, xPos, yPos, moduleWidth,
+                return await _printerDev.drawBarcodeMicroPDF(data, xPos, yPos, moduleWidth,
                 moduleHeight, mode, rotation);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -586,8 +554,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawBarcodeIMB(data, xPos, yPos, hri, rotation);
-                return status;
+                return await _printerDev.drawBarcodeIMB(data, xPos, yPos, hri, rotation);
             }).AsAsyncOperation();
         }
 
@@ -597,10 +564,9 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawBarcodeMSI(data, xPos, yPos, narrowWidth,
+                return await _printerDev.drawBarcodeMSI(data, xPos, yPos, narrowWidth,
             wideWidth, height, checkDigitSelection, printCheckDigit,
             hri, rotation);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -610,9 +576,8 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawBarcodePlessey(data, xPos, yPos, narrowWidth,
+                return await _printerDev.drawBarcodePlessey(data, xPos, yPos, narrowWidth,
             wideWidth, height, printCheckDigit, hri, rotation);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -621,9 +586,8 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawBarcodeTLC39(data, xPos, yPos, narrowWidth,
+                return await _printerDev.drawBarcodeTLC39(data, xPos, yPos, narrowWidth,
             wideWidth, height, rowHeightOfMicroPDF417, narrowWidthOfMicroPDF417, rotation);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -632,9 +596,8 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawBarcodeRSS(data, xPos, yPos, barcodeType,
+                return await _printerDev.drawBarcodeRSS(data, xPos, yPos, barcodeType,
             magnification, separatorHeight, barcodeHeight, segmentWidth, rotation);
-                return status;
             }).AsAsyncOperation();
         }
 
@@ -646,8 +609,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setupRFID(rfidType, numberOfRetries, numberofLabel, radioPower);
-                return status;
+                return await _printerDev.setupRFID(rfidType, numberOfRetries, numberofLabel, radioPower);
             }).AsAsyncOperation();
         }
 
@@ -655,8 +617,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.calibrateRFID();
-                return status;
+                return await _printerDev.calibrateRFID();
             }).AsAsyncOperation();
         }
 
@@ -664,8 +625,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setRFIDPosition(transPosition);
-                return status;
+                return await _printerDev.setRFIDPosition(transPosition);
             }).AsAsyncOperation();
         }
 
@@ -673,8 +633,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.writeRFID(dataType, startingBlockNumber, dataLength, data);
-                return status;
+                return await _printerDev.writeRFID(dataType, startingBlockNumber, dataLength, data);
             }).AsAsyncOperation();
         }
 
@@ -685,8 +644,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setRFIDPassword(oldAccessPwd, oldKillPwd, newAccessPwd, newKillPwd);
-                return status;
+                return await _printerDev.setRFIDPassword(oldAccessPwd, oldKillPwd, newAccessPwd, newKillPwd);
             }).AsAsyncOperation();
         }
 
@@ -694,22 +652,20 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.lockRFID();
-                return status;
+                return await _printerDev.lockRFID();
             }).AsAsyncOperation();
         }
         public IAsyncOperation<int> setEPCDataStructure(int totalSize, string fieldSizes)
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.setEPCDataStructure(totalSize, fieldSizes);
-                return status;
+                return await _printerDev.setEPCDataStructure(totalSize, fieldSizes);
             }).AsAsyncOperation();
         }
 
         /// <summary>
         /// This uses the same driver call as drawImageFile. threshold and ditheringType take the
-        /// brightness and dithering positions, and the last argument is a fixed 2. An int literal
+        /// brightness and dithering positions, and the last argument is LZMA as an int. An int
         /// cannot convert to bool, so this resolves to a different driver overload than the
         /// isCompress one.
         /// </summary>
@@ -719,10 +675,9 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawImageFile(filePath, startPosX, startPosY,
+                return await _printerDev.drawImageFile(filePath, startPosX, startPosY,
                     width,
-                    threshold, ditheringType, 2);
-                return status;
+                    threshold, ditheringType, (int)Plugin.CyroviaMpXamarinSDK.Model.MPosImagePrintCommandFactoryCompressType.LZMA);
             }).AsAsyncOperation();
         }
 
@@ -736,10 +691,9 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async delegate
             {
-                int status = await _printerDev.drawImageWithBase64(base64String, startPosX, startPosY,
+                return await _printerDev.drawImageWithBase64(base64String, startPosX, startPosY,
                     width,
-                    threshold, ditheringType, 2);
-                return status;
+                    threshold, ditheringType, (int)Plugin.CyroviaMpXamarinSDK.Model.MPosImagePrintCommandFactoryCompressType.LZMA);
             }).AsAsyncOperation();
         }
     }

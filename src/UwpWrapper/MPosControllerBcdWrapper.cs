@@ -109,7 +109,7 @@ namespace WinRT.EltaTix.UwpWrapper
         // Each wrapper takes the next id from a static counter starting at 0x2000, so the first
         // instance gets 0x2000 and the next 0x2001. The counter is taken atomically, so instances
         // built on different threads at once get different ids.
-        _BCDDev = new Plugin.CyroviaMpXamarinSDK.MPosControllerBCDImplementation(110, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
+        _BCDDev = new Plugin.CyroviaMpXamarinSDK.MPosControllerBCDImplementation((int)Plugin.CyroviaMpXamarinSDK.Abstractions.MPosDeviceType.MPOS_DEVICE_DISPLAY, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
     }
 
     public Windows.Foundation.IAsyncOperation<int> openService(uint deviceId, uint timeout)

@@ -23,7 +23,7 @@ namespace WinRT.EltaTix.UwpWrapper
 
         public MPosControllerHidAdapter()
         {
-            _hidDev = new MPosControllerHIDImplementation(20, System.Threading.Interlocked.Increment(ref MPosControllerHidAdapter._uniqueDeviceId) - 1);
+            _hidDev = new MPosControllerHIDImplementation((int)MPosDeviceType.MPOS_DEVICE_HID, System.Threading.Interlocked.Increment(ref MPosControllerHidAdapter._uniqueDeviceId) - 1);
         }
 
         private async void onStatusUpdateEvent(uint status)  //callback function from MPosControllerHIDImplementation class

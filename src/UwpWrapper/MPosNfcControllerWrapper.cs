@@ -21,7 +21,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             // Each instance takes the next id from a shared counter starting at 2048, so wrappers
             // created in one process get distinct ids.
-            _nfcDev = new CyroviaMpXamarinSDK.MPosControllerNFCImplementation(80, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
+            _nfcDev = new CyroviaMpXamarinSDK.MPosControllerNFCImplementation((int)CyroviaMpXamarinSDK.Abstractions.MPosDeviceType.MPOS_DEVICE_NFC, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         async void onStatusUpdateEvent(uint status)
@@ -106,8 +106,7 @@ namespace WinRT.EltaTix.UwpWrapper
                 // the app while the device is closing or after it closes.
                 _nfcDev.statusUpdateEvent -= onStatusUpdateEvent;
                 _nfcDev.dataEvent -= onDataEvent;
-                int ret = await _nfcDev.closeService(closeTimeout);
-                return ret;
+                return await _nfcDev.closeService(closeTimeout);
             }).AsAsyncOperation();
         }
 
@@ -130,8 +129,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async () =>
             {
-                int ret = await _nfcDev.setTransaction(transactionMode);
-                return ret;
+                return await _nfcDev.setTransaction(transactionMode);
             }).AsAsyncOperation();
         }
 
@@ -148,8 +146,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async () =>
             {
-                int ret = await _nfcDev.directIO(data);
-                return ret;
+                return await _nfcDev.directIO(data);
             }).AsAsyncOperation();
         }
     }

@@ -51,7 +51,7 @@ namespace WinRT.EltaTix.UwpWrapper
 		{
             // Each instance takes the next value of the shared static counter, so wrappers created
             // in one process get 1024, 1025 and so on.
-            _configDev = new MposConfigurationImplementation(255, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
+            _configDev = new MposConfigurationImplementation((int)MPosDeviceType.MPOS_DEVICE_CONFIG_LOOKUP, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         private async void onStatusUpdateEvent(UInt32 status)

@@ -22,7 +22,7 @@ namespace WinRT.EltaTix.UwpWrapper {
         /// seed; nothing is opened here, openService must succeed before events are wired up.
         /// </summary>
         public PrinterWrapper() {
-            _printerDev = new WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MPosDevicePrinterImplementation(10, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
+            _printerDev = new WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MPosDevicePrinterImplementation((int)WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions.MPosDeviceType.MPOS_DEVICE_PRINTER, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         /// <summary>
@@ -106,8 +106,7 @@ namespace WinRT.EltaTix.UwpWrapper {
                 // no-op, so closing an unopened device is harmless here.
                 _printerDev.statusUpdateEvent -= onStatusUpdateEvent;
                 _printerDev.dataEvent -= onDataEvent;
-                var r = await _printerDev.closeService(closeTimeout);
-                return r;
+                return await _printerDev.closeService(closeTimeout);
             }).AsAsyncOperation();
         }
 
@@ -129,8 +128,7 @@ namespace WinRT.EltaTix.UwpWrapper {
         /// </summary>
         public Windows.Foundation.IAsyncOperation<int> directIO([System.Runtime.InteropServices.WindowsRuntime.ReadOnlyArray] byte[] data) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.directIO(data);
-                return r;
+                return await _printerDev.directIO(data);
             }).AsAsyncOperation();
         }
 
@@ -142,14 +140,12 @@ namespace WinRT.EltaTix.UwpWrapper {
             if (pinNumber == 0) {
                 return System.Threading.Tasks.Task.Run(async () => {
                     byte[] data = { 0x1b, 0x70, 0x00, 0x19, 0xff };
-                    var r = await _printerDev.directIO(data);
-                    return r;
+                    return await _printerDev.directIO(data);
                 }).AsAsyncOperation();
             }
             return System.Threading.Tasks.Task.Run(async () => {
                 byte[] data = { 0x1b, 0x70, 0x01, 0x19, 0xff };
-                var r = await _printerDev.directIO(data);
-                return r;
+                return await _printerDev.directIO(data);
             }).AsAsyncOperation();
         }
 
@@ -160,70 +156,60 @@ namespace WinRT.EltaTix.UwpWrapper {
             if (cutType == 1) {
                 return System.Threading.Tasks.Task.Run(async () => {
                     byte[] data = { 0x1d, 0x56, 0x01 };
-                    var r = await _printerDev.directIO(data);
-                    return r;
+                    return await _printerDev.directIO(data);
                 }).AsAsyncOperation();
             }
             return System.Threading.Tasks.Task.Run(async () => {
                 byte[] data = { 0x1d, 0x56, 0x42, 0x00 };
-                var r = await _printerDev.directIO(data);
-                return r;
+                return await _printerDev.directIO(data);
             }).AsAsyncOperation();
         }
 
         public Windows.Foundation.IAsyncOperation<int> asbEnable(bool enable) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.asbEnable(enable);
-                return r;
+                return await _printerDev.asbEnable(enable);
             }).AsAsyncOperation();
         }
 
         public Windows.Foundation.IAsyncOperation<uint> checkBattStatus() {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.checkBattStatus();
-                return r;
+                return await _printerDev.checkBattStatus();
             }).AsAsyncOperation();
         }
 
         public Windows.Foundation.IAsyncOperation<uint> checkPrinterStatus() {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.checkPrinterStatus();
-                return r;
+                return await _printerDev.checkPrinterStatus();
             }).AsAsyncOperation();
         }
 
         public Windows.Foundation.IAsyncOperation<int> printDataMatrix(string data, int alignment, int moduleSize) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.printDataMatrix(data, alignment, moduleSize);
-                return r;
+                return await _printerDev.printDataMatrix(data, alignment, moduleSize);
             }).AsAsyncOperation();
         }
 
         public Windows.Foundation.IAsyncOperation<int> printQRCode(string data, int model, int alignment, int moduleSize, int eccLevel) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.printQRCode(data, model, alignment, moduleSize, eccLevel);
-                return r;
+                return await _printerDev.printQRCode(data, model, alignment, moduleSize, eccLevel);
             }).AsAsyncOperation();
         }
 
         public Windows.Foundation.IAsyncOperation<int> printPDF417(string data, int symbology, int alignment, int columnNumber, int rowNumber, int moduleWidth, int moduleHeight, int eccLevel) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.printPDF417(data, symbology, alignment, columnNumber, rowNumber, moduleWidth, moduleHeight, eccLevel);
-                return r;
+                return await _printerDev.printPDF417(data, symbology, alignment, columnNumber, rowNumber, moduleWidth, moduleHeight, eccLevel);
             }).AsAsyncOperation();
         }
 
         public Windows.Foundation.IAsyncOperation<int> printGS1Databar(string data, int symbology, int alignment, int moduleSize) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.printGS1Databar(data, symbology, alignment, moduleSize);
-                return r;
+                return await _printerDev.printGS1Databar(data, symbology, alignment, moduleSize);
             }).AsAsyncOperation();
         }
 
         public Windows.Foundation.IAsyncOperation<int> print1DBarcode(string data, int symbology, int width, int height, int alignment, int textPosition) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.print1DBarcode(data, symbology, width, height, alignment, textPosition);
-                return r;
+                return await _printerDev.print1DBarcode(data, symbology, width, height, alignment, textPosition);
             }).AsAsyncOperation();
         }
 
@@ -247,43 +233,37 @@ namespace WinRT.EltaTix.UwpWrapper {
                     fontAttribute.Reverse = attribute.Reverse;
                     fontAttribute.CodePage = attribute.CodePage;
                 }
-                var r = await _printerDev.printText(data, fontAttribute);
-                return r;
+                return await _printerDev.printText(data, fontAttribute);
             }).AsAsyncOperation();
         }
 
         public Windows.Foundation.IAsyncOperation<int> printBitmapWithBase64(string base64String, int width, int alignment, int brightness, bool isDithering, bool isCompress) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.PrintBitmapWithBase64(base64String, width, alignment, brightness, isDithering, isCompress);
-                return r;
+                return await _printerDev.PrintBitmapWithBase64(base64String, width, alignment, brightness, isDithering, isCompress);
             }).AsAsyncOperation();
         }
 
         public Windows.Foundation.IAsyncOperation<int> printBitmapFile(string filePath, int width, int alignment, int brightness, bool isDithering, bool isCompress) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.printBitmapFile(filePath, width, alignment, brightness, isDithering, isCompress);
-                return r;
+                return await _printerDev.printBitmapFile(filePath, width, alignment, brightness, isDithering, isCompress);
             }).AsAsyncOperation();
         }
 
         public Windows.Foundation.IAsyncOperation<int> printBitmap(object platformImage, int width, int alignment, int brightness, bool isDithering, bool isCompress) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.printBitmap(platformImage, width, alignment, brightness, isDithering, isCompress);
-                return r;
+                return await _printerDev.printBitmap(platformImage, width, alignment, brightness, isDithering, isCompress);
             }).AsAsyncOperation();
         }
 
         public Windows.Foundation.IAsyncOperation<int> printPDFfile(string filePath, int startPage, int endPage, int width, int alignment, int brightness, bool isDithering, bool isCompress) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.printPDFfile(filePath, startPage, endPage, width, alignment, brightness, isDithering, isCompress);
-                return r;
+                return await _printerDev.printPDFfile(filePath, startPage, endPage, width, alignment, brightness, isDithering, isCompress);
             }).AsAsyncOperation();
         }
 
         public Windows.Foundation.IAsyncOperation<int> setCharacterset(int characterset) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.setCharacterset(characterset);
-                return r;
+                return await _printerDev.setCharacterset(characterset);
             }).AsAsyncOperation();
         }
 
@@ -293,15 +273,13 @@ namespace WinRT.EltaTix.UwpWrapper {
 
         public Windows.Foundation.IAsyncOperation<int> setInternationalCharacterset(int internationalCharacterset) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.setInternationalCharacterset(internationalCharacterset);
-                return r;
+                return await _printerDev.setInternationalCharacterset(internationalCharacterset);
             }).AsAsyncOperation();
         }
 
         public Windows.Foundation.IAsyncOperation<int> setPagemode(int pageMode) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.setPagemode(pageMode);
-                return r;
+                return await _printerDev.setPagemode(pageMode);
             }).AsAsyncOperation();
         }
 
@@ -319,8 +297,7 @@ namespace WinRT.EltaTix.UwpWrapper {
 
         public Windows.Foundation.IAsyncOperation<int> setTransaction(int transactionMode) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.setTransaction(transactionMode);
-                return r;
+                return await _printerDev.setTransaction(transactionMode);
             }).AsAsyncOperation();
         }
 
@@ -330,13 +307,12 @@ namespace WinRT.EltaTix.UwpWrapper {
 
         /// <summary>
         /// Maps onto printBitmapFile with threshold and ditheringType in the brightness and
-        /// dithering slots and a fixed 2 as the last argument, which the other overload takes as
+        /// dithering slots and LZMA as the last argument, which the other overload takes as
         /// isCompress; this relies on an overload taking ints there.
         /// </summary>
         public Windows.Foundation.IAsyncOperation<int> printBitmapFileLZMA(string filePath, int width, int alignment, int threshold, int ditheringType) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.printBitmapFile(filePath, width, alignment, threshold, ditheringType, 2);
-                return r;
+                return await _printerDev.printBitmapFile(filePath, width, alignment, threshold, ditheringType, (int)WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Model.MPosImagePrintCommandFactoryCompressType.LZMA);
             }).AsAsyncOperation();
         }
 
@@ -345,8 +321,7 @@ namespace WinRT.EltaTix.UwpWrapper {
         /// </summary>
         public Windows.Foundation.IAsyncOperation<int> printBitmapWithBase64LZMA(string base64String, int width, int alignment, int threshold, int ditheringType) {
             return System.Threading.Tasks.Task.Run(async () => {
-                var r = await _printerDev.PrintBitmapWithBase64(base64String, width, alignment, threshold, ditheringType, 2);
-                return r;
+                return await _printerDev.PrintBitmapWithBase64(base64String, width, alignment, threshold, ditheringType, (int)WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Model.MPosImagePrintCommandFactoryCompressType.LZMA);
             }).AsAsyncOperation();
         }
     }

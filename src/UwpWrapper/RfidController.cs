@@ -20,7 +20,7 @@ namespace WinRT.EltaTix.UwpWrapper
 
         public RfidController()
         {
-            _rfidDev = new MPosControllerRFIDImplementation(60, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
+            _rfidDev = new MPosControllerRFIDImplementation((int)MPosDeviceType.MPOS_DEVICE_RFID, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         private async void onStatusUpdateEvent(uint status)
@@ -117,8 +117,7 @@ namespace WinRT.EltaTix.UwpWrapper
                 // shuts down no longer reach the app.
                 _rfidDev.statusUpdateEvent -=onStatusUpdateEvent;
                 _rfidDev.dataEvent -= onDataEvent;
-                int result = await _rfidDev.closeService(closeTimeout);
-                return result;
+                return await _rfidDev.closeService(closeTimeout);
             }).AsAsyncOperation();
         }
 
@@ -141,8 +140,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async () =>
             {
-                int result = await _rfidDev.setTransaction(transactionMode);
-                return result;
+                return await _rfidDev.setTransaction(transactionMode);
             }).AsAsyncOperation();
         }
 
@@ -155,8 +153,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async () =>
             {
-                int result = await _rfidDev.directIO(data);
-                return result;
+                return await _rfidDev.directIO(data);
             }).AsAsyncOperation();
         }
     }

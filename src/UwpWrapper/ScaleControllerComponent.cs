@@ -24,7 +24,7 @@ namespace WinRT.EltaTix.UwpWrapper
 
         public ScaleControllerComponent()
         {
-            _scaleDev = new WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MPosControllerScaleImplementation(130, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
+            _scaleDev = new WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MPosControllerScaleImplementation((int)WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions.MPosDeviceType.MPOS_DEVICE_SCALE, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         private async void onStatusUpdateEvent(uint status)
@@ -87,7 +87,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             // Task.Run wraps the awaited call so it can be returned as IAsyncOperation, which a
             // Windows Runtime component exposes instead of Task.
-            var result = Task.Run(async () =>
+            return Task.Run(async () =>
             {
                 // Any id outside 130 to 139 is replaced by 256 before opening, so callers cannot
                 // open an arbitrary id.
@@ -100,29 +100,26 @@ namespace WinRT.EltaTix.UwpWrapper
 
                 // Listeners are attached only after a successful open, so a failed open leaves no
                 // handlers on the device.
-                if (returnValue == (int)MPosFunctionReturnValue.MPOS_SUCCESS)
+                if (returnValue == MPosFunctionReturnValue.MPOS_SUCCESS)
                 {
                     /* Add Event Listener */
                     _scaleDev.statusUpdateEvent += onStatusUpdateEvent;
                     _scaleDev.dataEvent += onDataEvent;
                 }
                 return returnValue;
-            });
-            return result.AsAsyncOperation<int>();
+            }).AsAsyncOperation<int>();
         }
 
         public IAsyncOperation<int> closeService(uint closeTimeout)
         {
-            var result = Task.Run(async () =>
+            return Task.Run(async () =>
             {
                 /* Remove Event Listener */
                 _scaleDev.statusUpdateEvent -= onStatusUpdateEvent;
                 _scaleDev.dataEvent -= onDataEvent;
 
-                int rtn = await _scaleDev.closeService(closeTimeout);
-                return rtn;
-            });
-            return result.AsAsyncOperation<int>();
+                return await _scaleDev.closeService(closeTimeout);
+            }).AsAsyncOperation<int>();
         }
 
         /// <param name="interfaceType">選択されるインターフェースの種別</param>
@@ -152,12 +149,10 @@ namespace WinRT.EltaTix.UwpWrapper
 
         public IAsyncOperation<int> setTransaction(int transactionMode)
         {
-            var result = Task.Run(async () =>                
+            return Task.Run(async () =>                
             {
-                int rtn = await _scaleDev.setTransaction(transactionMode);
-                return rtn;
-            });
-            return result.AsAsyncOperation<int>();
+                return await _scaleDev.setTransaction(transactionMode);
+            }).AsAsyncOperation<int>();
         }
 
         public int getDeviceId()
@@ -167,12 +162,10 @@ namespace WinRT.EltaTix.UwpWrapper
 
         public IAsyncOperation<int> directIO([global::System.Runtime.InteropServices.WindowsRuntime.ReadOnlyArray()] Byte[] data)
         {
-            var result = Task.Run(async () =>
+            return Task.Run(async () =>
             {
-                int rtn = await _scaleDev.directIO(data);
-                return rtn;
-            });
-            return result.AsAsyncOperation<int>();
+                return await _scaleDev.directIO(data);
+            }).AsAsyncOperation<int>();
         }
     }
 }

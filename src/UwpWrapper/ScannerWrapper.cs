@@ -22,7 +22,7 @@ namespace WinRT.EltaTix.UwpWrapper
 
         public ScannerWrapper()
         {
-            _scannerDev = new MPosControllerScannerImplementation(40, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
+            _scannerDev = new MPosControllerScannerImplementation((int)MPosDeviceType.MPOS_DEVICE_SCANNER, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         /****************** Status Update *****************/
@@ -52,9 +52,9 @@ namespace WinRT.EltaTix.UwpWrapper
                         MPosDebug.WriteLine("MPosControllerScannerImpl onStatusUpdateEvent, statusUpdateEvent is null ");
                     }
                     // With device id 40 and status 2 this gives [{"deviceid": 40,"status": 2}].
-                    String data = "[{\"deviceid\": " + deviceId + ",";
-                    data += "\"status\": " + status + "}]";
-                    eventTableStatusUpdateEvent.InvocationList?.Invoke(this, data);
+                    String statusInJsonFormat = "[{\"deviceid\": " + deviceId + ",";
+                    statusInJsonFormat += "\"status\": " + status + "}]";
+                    eventTableStatusUpdateEvent.InvocationList?.Invoke(this, statusInJsonFormat);
                 });
         }
         /****************** End Of Status Update *****************/
@@ -185,8 +185,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async () =>
             {
-                int error = await _scannerDev.setTransaction(transactionMode);
-                return error;
+                return await _scannerDev.setTransaction(transactionMode);
             }).AsAsyncOperation();
         }
 
@@ -217,8 +216,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return Task.Run(async () =>
             {
-                int error = await _scannerDev.directIO(data);
-                return error;
+                return await _scannerDev.directIO(data);
             }).AsAsyncOperation();
         }
     }

@@ -5,9 +5,7 @@ using System.Threading.Tasks;
 using Windows.ApplicationModel.Core;
 using Windows.Foundation;
 using Windows.Foundation.Metadata;
-using Windows.Storage;
 using Windows.UI.Core;
-using Windows.UI.Xaml;
 using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK;
 
 namespace WinRT.EltaTix.UwpWrapper
@@ -34,7 +32,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             // 120 is passed to the driver at construction; it lies inside the 120 to 129 range
             // that openService accepts.
-            _usbSerialDev = new MPosControllerUSBSerialImplementation(120, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
+            _usbSerialDev = new MPosControllerUSBSerialImplementation((int)Plugin.CyroviaMpXamarinSDK.Abstractions.MPosDeviceType.MPOS_DEVICE_USB_TO_SERIAL, System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             get
             {
-                if (IntefaceType == 4) return MacAddress;
+                if (IntefaceType == (int)global::WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions.MPosInterfaceType.MPOS_INTERFACE_BLUETOOTH) return MacAddress;
                 return IpAddress + ":" + PortNumber;
             }
         }

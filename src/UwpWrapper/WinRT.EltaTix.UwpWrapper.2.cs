@@ -17,8 +17,7 @@ namespace WinRT.EltaTix.UwpWrapper
             // the timeout.
             return System.WindowsRuntimeSystemExtensions.AsAsyncOperation(global::System.Threading.Tasks.Task.Run(async () =>
              {
-                 int result = await global::WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MposLookupImplementation.Instance.refreshDeivcesList(interfaceType, timeout);
-                 return result;
+                 return await global::WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MposLookupImplementation.Instance.refreshDeivcesList(interfaceType, timeout);
              }));
         }
 
@@ -36,7 +35,7 @@ namespace WinRT.EltaTix.UwpWrapper
             {
                 global::WinRT.EltaTix.UwpWrapper.MposConnectionInfo o = new global::WinRT.EltaTix.UwpWrapper.MposConnectionInfo();
                 // The library's interface type is cast to an integer so the address getter can
-                // compare it with 4.
+                // compare it with the Bluetooth type.
                 o.IntefaceType = (int)s.IntefaceType;
                 o.Name = s.Name;
                 o.MacAddress = s.MacAddress;

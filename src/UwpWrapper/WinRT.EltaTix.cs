@@ -64,7 +64,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             // The inner reader is created with the fixed value 30 and the next free id; the id
             // is taken atomically, so controllers built concurrently get different ids.
-            _msrDev = new global::WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MPosControllerMSRImplementation(30, global::System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
+            _msrDev = new global::WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.MPosControllerMSRImplementation((int)global::WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions.MPosDeviceType.MPOS_DEVICE_MSR, global::System.Threading.Interlocked.Increment(ref _uniqueDeviceId) - 1);
         }
         private async void onStatusUpdateEvent(uint status)
         {
@@ -84,21 +84,19 @@ namespace WinRT.EltaTix.UwpWrapper
                     global::WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions.MPosDebug.WriteLine("MPosControllerMSRImpl onStatusUpdateEvent, statusUpdateEvent is null ");
                 }
 
-                String temp;
+                String statusInJsonFormat;
                 // Builds a one-element JSON array by hand, for example device 2048 with status 3
                 // gives [{"deviceid": 2048,"status": 3}].
-                temp = "[{" + "\"deviceid\": " + deviceId + ",";
-                temp = temp + "\"status\": " + status + "}]";
+                statusInJsonFormat = "[{" + "\"deviceid\": " + deviceId + ",";
+                statusInJsonFormat = statusInJsonFormat + "\"status\": " + status + "}]";
                 global::System.Runtime.InteropServices.WindowsRuntime.EventRegistrationTokenTable<global::System.EventHandler<string>>.
-                GetOrCreateEventRegistrationTokenTable(ref _statusUpdateEvent).InvocationList?.Invoke(this, temp);
+                GetOrCreateEventRegistrationTokenTable(ref _statusUpdateEvent).InvocationList?.Invoke(this, statusInJsonFormat);
             }
-
-            Windows.UI.Core.DispatchedHandler handler = statusUpdateLambda;
 
             // Subscribers are raised on the main view's UI thread instead of the reader's callback
             // thread. Because the method is async void, an exception from the dispatcher call
             // cannot be caught by the caller.
-            await global::Windows.ApplicationModel.Core.CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(global::Windows.UI.Core.CoreDispatcherPriority.Normal, handler);
+            await global::Windows.ApplicationModel.Core.CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(global::Windows.UI.Core.CoreDispatcherPriority.Normal, statusUpdateLambda);
         }
         private async void onDataEvent(byte[] data)
         {
@@ -137,9 +135,7 @@ namespace WinRT.EltaTix.UwpWrapper
                     GetOrCreateEventRegistrationTokenTable(ref _dataEvent).InvocationList?.Invoke(this, dataString);
             }
 
-            Windows.UI.Core.DispatchedHandler dataDispatchHandler = dataLambda;
-
-            await global::Windows.ApplicationModel.Core.CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(global::Windows.UI.Core.CoreDispatcherPriority.Normal, dataDispatchHandler);
+            await global::Windows.ApplicationModel.Core.CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(global::Windows.UI.Core.CoreDispatcherPriority.Normal, dataLambda);
 
         }
         public global::Windows.Foundation.IAsyncOperation<int> openService(uint deviceId, uint timeout)
@@ -178,8 +174,7 @@ namespace WinRT.EltaTix.UwpWrapper
                 // after the close never reach the app.
                 _msrDev.statusUpdateEvent -= onStatusUpdateEvent;
                 _msrDev.dataEvent -= onDataEvent;
-                var closeReturnValue = await _msrDev.closeService(closeTimeout);
-                return closeReturnValue;
+                return await _msrDev.closeService(closeTimeout);
             }
 
             ).AsAsyncOperation();
@@ -200,8 +195,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return global::System.Threading.Tasks.Task.Run(async () =>
             {
-                var setTransactionReturnValue = await _msrDev.setTransaction(transactionMode);
-                return setTransactionReturnValue;
+                return await _msrDev.setTransaction(transactionMode);
             }
 
             ).AsAsyncOperation();
@@ -219,8 +213,7 @@ namespace WinRT.EltaTix.UwpWrapper
         {
             return global::System.Threading.Tasks.Task.Run(async () =>
             {
-                var directIOReturnValue = await _msrDev.directIO(data);
-                return directIOReturnValue;
+                return await _msrDev.directIO(data);
             }
 
             ).AsAsyncOperation();
