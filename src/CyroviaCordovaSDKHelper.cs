@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using Windows.Storage;
-using Windows.Foundation;
 using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions;
 using WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK;
 using Windows.Storage.Streams;
@@ -155,7 +154,7 @@ namespace WinRT.EltaTix
     public async Task<int> Claim(string deviceName, uint timeout = 3000)
     {
       var result = 1006;
-      var interfaceType = 4;
+      var interfaceType = (int)MPosInterfaceType.MPOS_INTERFACE_BLUETOOTH;
       CyroviaDeviceInfoEntry item;
 
       MPosDebug.WriteLine("Claim : deviceName = " + deviceName + ", timeout =" + timeout);
@@ -174,17 +173,16 @@ namespace WinRT.EltaTix
 
       // Saved interface types 0, 1 and 3 map to device interfaces 4, 2 and 1. Any other value
       // fails with 1001 before the semaphore is taken.
-      interfaceType = 4;
       switch (item.InterfaceType.Trim())
       {
         case "0":
-          interfaceType = 4;
+          interfaceType = (int)MPosInterfaceType.MPOS_INTERFACE_BLUETOOTH;
           break;
         case "1":
-          interfaceType = 2;
+          interfaceType = (int)MPosInterfaceType.MPOS_INTERFACE_ETHERNET;
           break;
         case "3":
-          interfaceType = 1;
+          interfaceType = (int)MPosInterfaceType.MPOS_INTERFACE_WIFI;
           break;
 
         default:
@@ -199,14 +197,14 @@ namespace WinRT.EltaTix
         await _printSemaphore.WaitAsync();
 
         MposDeviceObj.selectInterface(interfaceType, item.Address.Trim());
-        MposDeviceObj.selectCommandMode(1);
+        MposDeviceObj.selectCommandMode((int)MPosCommandMode.MPOS_COMMAND_MODE_DIRECT);
         result = await MposDeviceObj.openService(timeout);
 
         if (result == 0)
         {
           // On a successful open, the printer's current code page is read so the text encoding
           // matches it before the device is marked claimed.
-          await ((MPosControllerPrinter)MposDeviceObj).getCodePageName(new Action<string>(name => { SetTextEncoding(name); }));
+          await ((MPosControllerPrinter)MposDeviceObj).getCodePageName(SetTextEncoding);
           DeviceClaimed = true;
         }
       }
@@ -240,11 +238,7 @@ namespace WinRT.EltaTix
 
     public async Task<int> Close()
     {
-      var result = 1006;
-
-      result = await Release();
-
-      return result;
+      return await Release();
     }
 
     public async Task<int> AddEntry(string deviceName, string interfaceType, string address)
@@ -268,10 +262,10 @@ namespace WinRT.EltaTix
       {
         MPosDebug.WriteLine("AddEntry : LocalFolder.Path = " + ApplicationData.Current.LocalFolder.Path);
 
-        var fileIO = await ApplicationData.Current.LocalFolder.CreateFileAsync(XmlFileName, CreationCollisionOption.ReplaceExisting);
-        using (var writer = await fileIO.OpenAsync(FileAccessMode.ReadWrite))
+        var file = await ApplicationData.Current.LocalFolder.CreateFileAsync(XmlFileName, CreationCollisionOption.ReplaceExisting);
+        using (var stream = await file.OpenAsync(FileAccessMode.ReadWrite))
         {
-          var outputStream = writer.AsStreamForWrite();
+          var outputStream = stream.AsStreamForWrite();
           var settings = new XmlWriterSettings() { Async = true, Indent = true };
 
           MPosDebug.WriteLine("AddEntry : _deviceEntryCollection.Count = " + _deviceEntryCollection.Count);
@@ -321,7 +315,7 @@ namespace WinRT.EltaTix
       if (DeviceEnable == false)
       {
         MPosDebug.WriteLine("TransactionPrint : MPOS_FAIL_DEVICE_DISABLE");
-        return 6000;
+        return (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       }
 
       if ((MposDeviceObj != null) && (MposDeviceObj is MPosControllerPrinter))
@@ -329,11 +323,11 @@ namespace WinRT.EltaTix
         if (mode == 11)
         {
           // Mode 11 turns the transaction on, and any other value turns it off.
-          result = await ((MPosControllerPrinter)MposDeviceObj).setTransaction(1);
+          result = await ((MPosControllerPrinter)MposDeviceObj).setTransaction((int)MPosTransactionMode.MPOS_TRANSACTION_IN);
         }
         else
         {
-          result = await ((MPosControllerPrinter)MposDeviceObj).setTransaction(0);
+          result = await ((MPosControllerPrinter)MposDeviceObj).setTransaction((int)MPosTransactionMode.MPOS_TRANSACTION_OUT);
         }
       }
 
@@ -347,7 +341,7 @@ namespace WinRT.EltaTix
       if (DeviceEnable == false)
       {
         MPosDebug.WriteLine("directIO : MPOS_FAIL_DEVICE_DISABLE");
-        return 6000;
+        return (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       }
 
       if ((MposDeviceObj != null) && (MposDeviceObj is MPosControllerPrinter))
@@ -365,7 +359,7 @@ namespace WinRT.EltaTix
       if (DeviceEnable == false)
       {
         MPosDebug.WriteLine("PrintNormal : MPOS_FAIL_DEVICE_DISABLE");
-        return 6000;
+        return (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       }
 
       if ((MposDeviceObj != null) && (MposDeviceObj is MPosControllerPrinter))
@@ -383,7 +377,7 @@ namespace WinRT.EltaTix
       if (DeviceEnable == false)
       {
         MPosDebug.WriteLine("Print2dCode : MPOS_FAIL_DEVICE_DISABLE");
-        return 6000;
+        return (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       }
 
       result = 1004;
@@ -401,14 +395,14 @@ namespace WinRT.EltaTix
         case UposCodeType.PTR_BCS_UPDF417:
           if (MposDeviceObj is MPosControllerPrinter)
           {
-            result = await ((MPosControllerPrinter)MposDeviceObj).printPDF417(data, 201, alignment, 0, 0, 3, 3, 48);
+            result = await ((MPosControllerPrinter)MposDeviceObj).printPDF417(data, (int)MPos2dCodeType.MPOS_BARCODE_PDF417, alignment, 0, 0, 3, 3, (int)MPosPDF417ECCLevel.MPOS_PDF417_ECC_LEVEL_0);
           }
           break;
         case UposCodeType.PTR_BCS_QRCODE:
         case UposCodeType.PTR_BCS_UQRCODE:
           if (MposDeviceObj is MPosControllerPrinter)
           {
-            result = await ((MPosControllerPrinter)MposDeviceObj).printQRCode(data, 205, alignment, 3, 51);
+            result = await ((MPosControllerPrinter)MposDeviceObj).printQRCode(data, (int)MPos2dCodeType.MPOS_BARCODE_QRCODE_MODEL2, alignment, 3, (int)MPosQRCodeECCLevel.MPOS_QRCODE_ECC_LEVEL_H);
           }
           break;
 
@@ -427,7 +421,7 @@ namespace WinRT.EltaTix
       if (DeviceEnable == false)
       {
         MPosDebug.WriteLine("PrintBarCode : MPOS_FAIL_DEVICE_DISABLE");
-        return 6000;
+        return (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       }
 
       // Symbology values of 131 and above are handed to Print2dCode, which does its own alignment
@@ -461,7 +455,7 @@ namespace WinRT.EltaTix
             // put in front of it; odd-length data is passed through with no prefix.
             if ((UposCodeType)symbology == UposCodeType.PTR_BCS_CODE128_PARSED)
             {
-              symbology = 110;
+              symbology = (int)UposCodeType.PTR_BCS_CODE128;
               if (data.Length % 2 == 0)
               {
                 data = "{C" + data;
@@ -484,16 +478,16 @@ namespace WinRT.EltaTix
 
     public async Task<int> PrintBitmapWithURL(string uriString, int width, int alignment)
     {
-      var result = 6000;
+      var result = (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       var tempFilePath = "";
 
       if (DeviceEnable == false)
       {
         MPosDebug.WriteLine("PrintBitmapWithURL : MPOS_FAIL_DEVICE_DISABLE");
-        return 6000;
+        return (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       }
 
-      result = 6003;
+      result = (int)cordovaResult.MPOS_FAIL_IMAGE_CREATION;
 
       MPosDebug.WriteLine("PrintBitmapWithURL : uriString = " + uriString);
 
@@ -511,7 +505,7 @@ namespace WinRT.EltaTix
         {
           // With no width given, the call passes -2 as the width, with the same -a - 1 alignment
           // mapping as the width > 0 branch.
-          result = await ((MPosControllerPrinter)MposDeviceObj).printBitmapFile(tempFilePath, -2, (alignment * -1) - 1, 50, true, true);
+          result = await ((MPosControllerPrinter)MposDeviceObj).printBitmapFile(tempFilePath, (int)MPosImageWidth.MPOS_IMAGE_WIDTH_ORIGIN_SIZE, (alignment * -1) - 1, 50, true, true);
         }
 
       }
@@ -526,7 +520,7 @@ namespace WinRT.EltaTix
       if (DeviceEnable == false)
       {
         MPosDebug.WriteLine("PrintBitmapWithBase64 : MPOS_FAIL_DEVICE_DISABLE");
-        return 6000;
+        return (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       }
 
       try
@@ -592,7 +586,7 @@ namespace WinRT.EltaTix
       catch (Exception ex)
       {
         MPosDebug.WriteLine("printBitmapWithBase64 : ex = " + ex.ToString());
-        result = 6002;
+        result = (int)cordovaResult.MPOS_FAIL_IMAGE_DECODE;
       }
 
       return result;
@@ -733,7 +727,7 @@ namespace WinRT.EltaTix
       if (DeviceEnable == false)
       {
         MPosDebug.WriteLine("GetPrinterStatus : MPOS_FAIL_DEVICE_DISABLE");
-        return 6000;
+        return (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       }
 
       if ((MposDeviceObj != null)
@@ -790,7 +784,7 @@ namespace WinRT.EltaTix
       if (DeviceEnable == false)
       {
         MPosDebug.WriteLine("CheckHealth : MPOS_FAIL_DEVICE_DISABLE");
-        return 6000;
+        return (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       }
 
       if ((MposDeviceObj != null) && (MposDeviceObj is MPosControllerPrinter))
@@ -860,7 +854,7 @@ namespace WinRT.EltaTix
       if (DeviceEnable == false)
       {
         MPosDebug.WriteLine("PageModePrint : MPOS_FAIL_DEVICE_DISABLE");
-        return 6000;
+        return (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       }
 
       if ((MposDeviceObj != null) && (MposDeviceObj is MPosControllerPrinter))
@@ -883,7 +877,7 @@ namespace WinRT.EltaTix
       if (DeviceEnable == false)
       {
         MPosDebug.WriteLine("SetCharacterSet : MPOS_FAIL_DEVICE_DISABLE");
-        return 6000;
+        return (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       }
 
       // Most code pages pass through unchanged. The 8411–8442, 7065, 303x and the CJK codes are
@@ -1198,7 +1192,7 @@ namespace WinRT.EltaTix
       // DeviceEnable and returns 6000 when it is false.
       if (DeviceClaimed == false)
       {
-        result = 6001;
+        result = (int)cordovaResult.MPOS_FAIL_NOT_CLAIMED;
         MPosDebug.WriteLine("SetDeviceEnable : MPOS_FAIL_NOT_CLAIMED");
         return result;
       }
@@ -1221,8 +1215,7 @@ namespace WinRT.EltaTix
       if (DeviceEnable == false)
       {
         MPosDebug.WriteLine("SetPageModePrintArea : MPOS_FAIL_DEVICE_DISABLE");
-        result = 6000;
-        return result;
+        return (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       }
 
       if ((MposDeviceObj != null) && (MposDeviceObj is MPosControllerPrinter))
@@ -1240,8 +1233,7 @@ namespace WinRT.EltaTix
       if (DeviceEnable == false)
       {
         MPosDebug.WriteLine("SetPageModePrintDirection : MPOS_FAIL_DEVICE_DISABLE");
-        result = 6000;
-        return result;
+        return (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       }
 
       if ((MposDeviceObj != null) && (MposDeviceObj is MPosControllerPrinter))
@@ -1259,8 +1251,7 @@ namespace WinRT.EltaTix
       if (DeviceEnable == false)
       {
         MPosDebug.WriteLine("SetPageModeVerticalPosition : MPOS_FAIL_DEVICE_DISABLE");
-        result = 6000;
-        return result;
+        return (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       }
 
       if ((MposDeviceObj != null) && (MposDeviceObj is MPosControllerPrinter))
@@ -1280,8 +1271,7 @@ namespace WinRT.EltaTix
       if (DeviceEnable == false)
       {
         MPosDebug.WriteLine("SetPageModeHorizontalPosition : MPOS_FAIL_DEVICE_DISABLE");
-        result = 6000;
-        return result;
+        return (int)cordovaResult.MPOS_FAIL_DEVICE_DISABLE;
       }
 
       if ((MposDeviceObj != null) && (MposDeviceObj is MPosControllerPrinter))
