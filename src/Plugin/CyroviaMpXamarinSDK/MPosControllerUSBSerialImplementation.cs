@@ -294,7 +294,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             }
             else if (DeviceID < 255)
             {
-                // The legacy command carries the device ID in a single byte, so this branch is
+                // The direct-mode command carries the device ID in a single byte, so this branch is
                 // taken only for IDs below 255.
                 arCmd = new byte[5] { 0x08, 0x7E, 0x52, (byte)DeviceID, 0x01 };
             }

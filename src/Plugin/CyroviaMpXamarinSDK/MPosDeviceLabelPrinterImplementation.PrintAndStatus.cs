@@ -89,7 +89,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
 
             byte[] writeCommandData = Encoding.ASCII.GetBytes("^cp\r\n");
 
-            // In this command mode the request is preceded by a read-mode command that turns on
+            // In hub mode the request is preceded by a read-mode command that turns on
             // automatic reads and is wrapped in a device header; otherwise the raw ASCII text is
             // sent as is.
             if (this.CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE)

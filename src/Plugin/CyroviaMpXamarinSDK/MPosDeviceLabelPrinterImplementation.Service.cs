@@ -49,9 +49,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             {
                 this._DeviceDataProcessor.initDataStream();
 
-                this._MPosConnection.addDataReadEvent(new Action<int, byte[]>(this.onDataReadEvent));
-                this._MPosConnection.addDisconnectedEvent(new Action(this.onDisconnectedEvent));
-                this._MPosConnection.addConnectedEvent(new Action(this.onConnectedEvent));
+                this._MPosConnection.addDataReadEvent(this.onDataReadEvent);
+                this._MPosConnection.addDisconnectedEvent(this.onDisconnectedEvent);
+                this._MPosConnection.addConnectedEvent(this.onConnectedEvent);
 
                 if (await this._MPosConnection.openAsync(this.DeviceType, timeout) == true)
                 {
@@ -114,9 +114,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
             // fixed timeout and dropped so a later openService starts from a fresh Build.
             if (this.IsOpen == false)
             {
-                this._MPosConnection.removeDataReadEvent(new Action<int, byte[]>(this.onDataReadEvent));
-                this._MPosConnection.removeDisconnectedEvent(new Action(this.onDisconnectedEvent));
-                this._MPosConnection.removeConnectedEvent(new Action(this.onConnectedEvent));
+                this._MPosConnection.removeDataReadEvent(this.onDataReadEvent);
+                this._MPosConnection.removeDisconnectedEvent(this.onDisconnectedEvent);
+                this._MPosConnection.removeConnectedEvent(this.onConnectedEvent);
                 await this._MPosConnection.closeAsync(3);
                 this._MPosConnection = null;
 
@@ -192,9 +192,9 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 // The handlers are removed with new delegate instances; this works because
                 // delegate equality compares target and method, so these match the ones added in
                 // openService.
-                this._MPosConnection.removeDataReadEvent(new Action<int, byte[]>(this.onDataReadEvent));
-                this._MPosConnection.removeDisconnectedEvent(new Action(this.onDisconnectedEvent));
-                this._MPosConnection.removeConnectedEvent(new Action(this.onConnectedEvent));
+                this._MPosConnection.removeDataReadEvent(this.onDataReadEvent);
+                this._MPosConnection.removeDisconnectedEvent(this.onDisconnectedEvent);
+                this._MPosConnection.removeConnectedEvent(this.onConnectedEvent);
 
                 await this._MPosConnection.closeAsync(closeTimeout);
 

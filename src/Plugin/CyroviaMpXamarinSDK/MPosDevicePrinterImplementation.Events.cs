@@ -286,7 +286,7 @@ namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK
                 return;
             }
 
-            // In command mode, data from any other device id is ignored; in other modes all data
+            // In hub mode, data from any other device id is ignored; in other modes all data
             // is passed on.
             if(CommandMode == MPosCommandMode.MPOS_COMMAND_MODE_BGATE && deviceId != DeviceID) {
                 return;

@@ -1,7 +1,7 @@
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
 {
     /// <summary>
-    /// Result codes that the label printer's printImageFile returns.
+    /// Result codes that the label printer's printImageFile, drawImage and drawPDFFile return.
     /// </summary>
     internal static class MPosConstants
     {

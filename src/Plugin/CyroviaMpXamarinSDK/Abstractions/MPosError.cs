@@ -1,7 +1,7 @@
 namespace WinRT.EltaTix.Plugin.CyroviaMpXamarinSDK.Abstractions
 {
     /// <summary>
-    /// Result codes of the HID controller, as int constants.
+    /// Result codes of the HID controller and the label printer's openService, as int constants.
     /// </summary>
     internal static class MPosError
     {
